@@ -1,0 +1,103 @@
+using System;
+using System.Runtime.CompilerServices;
+using JaldaFen;
+using TMPro;
+using UnityEngine;
+
+public class MedalScreen : MonoBehaviour
+{
+	public GameObject SettingsButton;
+
+	public TextMeshProUGUI comingSoonText;
+
+	public TextMeshProUGUI comingSoonText2;
+
+	public TextMeshProUGUI comingSoonText3;
+
+	public TextMeshProUGUI titleText;
+
+	public TextMeshProUGUI totalText;
+
+	public TextMeshProUGUI collectedText;
+
+	public MedalUI MedalUIPrefab;
+
+	public RectTransform MedalGrid;
+
+	public Medal MedalPrefab;
+
+	private MedalUI[] _medalUIObjects;
+
+	public void ShowScreen()
+	{
+		UIFeedback.SFX(true);
+		bool flag = this._medalUIObjects == null;
+		if (flag)
+		{
+			// Eighteen matches MedalType.COUNT; the slots are built once and reused on later
+			// opens.
+			this._medalUIObjects = new MedalUI[18];
+			for (int i = 0; i < 18; i++)
+			{
+				this._medalUIObjects[i] = UnityEngine.Object.Instantiate<MedalUI>(this.MedalUIPrefab);
+				this._medalUIObjects[i].medalImage.sprite = this.MedalPrefab.medalSprites[i];
+				this._medalUIObjects[i].transform.SetParent(this.MedalGrid, false);
+			}
+		}
+		int num = 0;
+		int num2 = 0;
+		for (int j = 0; j < 18; j++)
+		{
+			// Reads the same enum-name keys that MedalManager writes.
+			int @int = PlayerPrefs.GetInt(((Medal.MedalType)j).ToString(), 0);
+			this._medalUIObjects[j].SetCount(@int);
+			num += @int;
+			bool flag2 = @int > 0;
+			if (flag2)
+			{
+				num2++;
+			}
+		}
+		this.comingSoonText.text = LocMaster.GetText("STR_COMINGSOON_01");
+		this.comingSoonText2.text = LocMaster.GetText("STR_COMINGSOON_02");
+		this.comingSoonText3.text = LocMaster.GetText("STR_COMINGSOON_03");
+		this.titleText.text = LocMaster.GetText("STR_MEDAL_UI_01");
+		this.totalText.text = LocMaster.GetText("STR_MEDAL_UI_02").Replace("<n>", num.ToString());
+		// num is the total of all awards earned, num2 the number of distinct types with at least
+		// one.
+		this.collectedText.text = LocMaster.GetText("STR_MEDAL_UI_03").Replace("<n>", num2.ToString()).Replace("<nn>", 18.ToString());
+		this.SettingsButton.SetActive(false);
+		Game.Instance.ModeList.gameObject.SetActive(false);
+		Game.Instance.WeeklyRules.gameObject.SetActive(false);
+		base.gameObject.SetActive(true);
+		// The panel starts one screen height up and drops into place.
+		base.rectTransform().anchoredPosition = new Vector2(0f, (float)Screen.height);
+		DDTween.TweenPosition(base.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, Vector2.zero, true, 0f, false, -1f, false);
+		Game.MenuIsOpen = true;
+	}
+
+	public void HideScreen()
+	{
+		UIFeedback.SFX(false);
+		this.SettingsButton.SetActive(true);
+		base.rectTransform().anchoredPosition = Vector2.zero;
+		DDTween.TweenPosition(base.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, new Vector2(0f, (float)Screen.height), false, 0f, false, -1f, false);
+		Game.MenuIsOpen = false;
+	}
+
+	public void BackToModeScreen()
+	{
+		this.HideScreen();
+		Game.Instance.ShowModeSelection(false);
+	}
+
+	private void Update()
+	{
+		// Escape works whenever this object is active, including during the hide tween.
+		bool keyDown = Input.GetKeyDown(KeyCode.Escape);
+		if (keyDown)
+		{
+			this.BackToModeScreen();
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component; it carries no state or behaviour of its own.
+/// </summary>
+public class ObstacleState : MonoBehaviour
+{
+}
