@@ -20,6 +20,12 @@ public class ARScanFeedback : ARScan
 
 	private float _pathDelta;
 
+	private Vector3 _devicePos;
+
+	private Vector2[] _pathVectors;
+
+	private Vector3[] _pathDeviceVectors;
+
 	private enum DevicePath
 	{
 		HorizontalBottom,

@@ -37,6 +37,10 @@ public class ARScanUpDownLeftRight : ARScan
 
 	private bool _isPortrait = true;
 
+	private Vector2[] _pathVectorsPortrait;
+
+	private Vector2[] _pathVectorsLandscape;
+
 	private enum DevicePath
 	{
 		Left,

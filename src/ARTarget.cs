@@ -306,7 +306,7 @@ public class ARTarget : MonoBehaviour
 			// Music is muted while scanning.
 			if (_scanSFXSource == null)
 			{
-				_scanSFXSource = JaldaFen.DDAudio.PlayEffect(_ScanSFX, Vector3.zero, 0.2f, 1f, 4.5f, loop: true);
+				_scanSFXSource = JaldaFen.DDAudio.PlayEffect(_ScanSFX, Vector3.zero, 0.2f, 1f, 4.5f, looping: true);
 			}
 			else
 			{
@@ -337,7 +337,7 @@ public class ARTarget : MonoBehaviour
 			instance.resetButton.gameObject.SetActive(true);
 			if (OptionsPanel.EnableSFX)
 			{
-				JaldaFen.DDAudio.PlayEffect(instance.arOriginTapSFX, Vector3.zero, 1f, 1f, 0f, loop: false);
+				JaldaFen.DDAudio.PlayEffect(instance.arOriginTapSFX, Vector3.zero, 1f, 1f, 0f, looping: false);
 			}
 			break;
 		}

@@ -3,6 +3,9 @@ using UnityEngine;
 
 public partial class AR_Screen : MonoBehaviour {
 
+	protected Vector3 _savedPosition;
+	protected Vector3 _savedScale;
+
 	/// <summary>
 	/// Stores the scale that subclasses tween back to. Must run before any show or hide.
 	/// </summary>

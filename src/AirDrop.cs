@@ -15,6 +15,7 @@ public partial class AirDrop : MonoBehaviour
     public const float FLOOR_Y = 0.75f;
 
     private bool _landed;
+    public Vector3 targetPosition;
 
 	private void Awake()
     {

@@ -43,6 +43,7 @@ public partial class CollisionResolver : MonoBehaviour
         #region Private Variables
         private string description;
         private float timer;
+        private Vector3 objectPos, objectDir, objectVel;
         #endregion
 
         public DebugPosition(Tank tank, int index)
@@ -92,6 +93,7 @@ public partial class CollisionResolver : MonoBehaviour
         private Quaternion otherRot;
         private FixedObject.ExtentsShape otherShape;
         private float timer;
+        private Vector3 objectPos, objectDir, objectLastPos, objectExtents, adjustedPos, adjustedDir, otherPos, otherDir, otherExtents;
         #endregion
 
         public DebugCollision(FixedObject objA, FixedObject objB, Fixed3 adjustedObjPos, Fixed3 adjustedObjDir, int index)

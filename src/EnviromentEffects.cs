@@ -20,7 +20,7 @@ public class EnviromentEffects : MonoBehaviour
     public void Init()
     {
         // Falls back to summer when no match is running, such as in a standalone scene.
-        Match.Season season = (Game.Instance.CurrentMatch != null) ? Game.Instance.CurrentMatch.season : Match.Season.summer;
+        Match.Season season = (Game.Instance.CurrentMatch != null) ? Game.Instance.CurrentMatch.season : Match.Season.Summer;
         int seasonIndex = (int)season;
 
         CreateEffectArray();

@@ -32,6 +32,8 @@ public class FancyObject : FixedObject
 
 	private int _flashCount;
 
+	private Color _flashColor;
+
 	public override Fixed3 scale
 	{
 		get

@@ -20,6 +20,8 @@ public partial class FixedObject : MonoBehaviour
 
     [Space, Header("Fixed Object")]
     public bool DebugExtents;
+    public Color DebugColor;
+    public Transform gameTransform { get { return transform; } }
     private Fixed3 _position;
     private Fixed3 _lastPosition;
     private Fixed3 _extents;

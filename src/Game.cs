@@ -228,8 +228,8 @@ public class Game : MonoBehaviour
 	[SerializeField]
 	private GameObject _Ground;
 
-	public static Color playerColor = UnityEngine.Color.blue;
-	public static Color enemyColor = UnityEngine.Color.red;
+	public Color playerColor = UnityEngine.Color.blue;
+	public Color enemyColor = UnityEngine.Color.red;
 	public static Color missionColor = UnityEngine.Color.magenta;
 
 	public static bool PlayerTwoIsRed { get { return Instance._PlayerTwoIsRed; } }
@@ -809,9 +809,9 @@ public class Game : MonoBehaviour
 		// Same 10% smoothing for the frame delta, so a single slow frame shifts it only a little.
 		deltaTime += (Time.deltaTime - deltaTime) * 0.1f;
 
-		// Tanks update only once the match has reached Playing or a later state in the MatchState
-		// order.
-		if (_currentMatch != null && _currentMatch.CurrentState >= Match.MatchState.Playing)
+		// Tanks update only once the match has reached RoundStarting or a later state in the
+		// MatchState order.
+		if (_currentMatch != null && _currentMatch.CurrentState >= Match.MatchState.RoundStarting)
 		{
 			_currentMatch.UpdateTanks();
 		}
@@ -826,14 +826,14 @@ public class Game : MonoBehaviour
 		// time, so all devices count it the same way.
 		__fixedTime += __fixedTickTime;
 
-		// Obstacles and item drops tick from the start of a match, including before Playing is
-		// reached.
+		// Obstacles and item drops tick from the start of a match, including before RoundStarting
+		// is reached.
 		if (_currentMatch != null)
 		{
 			ObstacleManager.FixedUpdateObstacles();
 			ItemDropManager.FixedUpdateItemDrops();
 
-			if (_currentMatch.CurrentState >= Match.MatchState.Playing)
+			if (_currentMatch.CurrentState >= Match.MatchState.RoundStarting)
 			{
 				_currentMatch.FixedUpdateTanks();
 			}

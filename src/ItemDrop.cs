@@ -112,7 +112,7 @@ public class ItemDrop : FancyObject
 			// Hidden reveal mode or a drop with no set power shows the Random icon, so players
 			// cannot tell the contents in advance.
 			SupportIcons[i].material.mainTexture = 
-				(RulesPanel.ItemDropVisibility == ItemDropReveal.Hidden || _supportPower == null) 
+				(RulesPanel.ItemDropVisibility == RulesPanel.ItemVisibility.Random || _supportPower == null) 
 					? SupportPowerManager.GetSupportPowerFromType(SupportPower.SupportType.Random).icon.texture 
 					: powerReference.icon.texture ;
 		}
@@ -151,7 +151,7 @@ public class ItemDrop : FancyObject
 		for (int i = 0 ; i < SupportIcons.Length ; ++i)
 		{
 			SupportIcons[i].material.mainTexture = 
-				(RulesPanel.ItemDropVisibility == ItemDropReveal.Hidden || _supportPower == null) 
+				(RulesPanel.ItemDropVisibility == RulesPanel.ItemVisibility.Random || _supportPower == null) 
 					? SupportPowerManager.GetSupportPowerFromType(SupportPower.SupportType.Random).icon.texture 
 					: powerReference.icon.texture ;
 		}

@@ -180,7 +180,7 @@ public class ItemDropManager : MonoBehaviour
 			{
 				for (int x = 0; x < Game.MapSizeX; x++)
 				{
-					if (ObstacleManager.GetTypeAtGridPos(x, y) == ObstacleType.None)
+					if (ObstacleManager.GetTypeAtGridPos(x, y) == Obstacle.ObstacleType.None)
 					{
 						validSpawns.Add(new Fixed2(x, y));
 					}

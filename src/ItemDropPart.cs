@@ -24,6 +24,7 @@ public partial class ItemDropPart : FancyObject
     private float _fireDelay ;
     private float _obstacle_radius ;
     private float _force ;
+    private Vector3 _force_position ;
     
     private Renderer _renderer ;
 

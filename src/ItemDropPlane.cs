@@ -16,6 +16,8 @@ public partial class ItemDropPlane : MonoBehaviour
 
     private float _lerpTime ;
 
+    private Vector2 _startPos, _endPos ;
+
     private void Awake()
     {
         gameObject.SetActive(false) ;

@@ -13,6 +13,7 @@ public class Laser : SupportPowerItem
   Fixed _delay;
   ParticleSystem _particleSystem;
   ParticleCollisionTest _pct;
+  Vector3 _firePosition;
 
   protected override void Awake ()
   {

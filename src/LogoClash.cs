@@ -24,6 +24,8 @@ public partial class LogoClash : MonoBehaviour
 
 	private Quaternion _origExclamatonRot;
 
+	private Vector3 _origSmashPos, _origTanksPos, _origExclamationPos, _origExclamationScale;
+
 	private void Awake()
 	{
 		// The rest pose of each part is stored once so every replay can reset to the same start

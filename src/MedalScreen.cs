@@ -71,8 +71,8 @@ public class MedalScreen : MonoBehaviour
 		Game.Instance.WeeklyRules.gameObject.SetActive(false);
 		base.gameObject.SetActive(true);
 		// The panel starts one screen height up and drops into place.
-		base.rectTransform().anchoredPosition = new Vector2(0f, (float)Screen.height);
-		DDTween.TweenPosition(base.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, Vector2.zero, true, 0f, false, -1f, false);
+		this.rectTransform().anchoredPosition = new Vector2(0f, (float)Screen.height);
+		DDTween.TweenPosition(this.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, Vector2.zero, true, 0f, false, -1f, false);
 		Game.MenuIsOpen = true;
 	}
 
@@ -80,8 +80,8 @@ public class MedalScreen : MonoBehaviour
 	{
 		UIFeedback.SFX(false);
 		this.SettingsButton.SetActive(true);
-		base.rectTransform().anchoredPosition = Vector2.zero;
-		DDTween.TweenPosition(base.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, new Vector2(0f, (float)Screen.height), false, 0f, false, -1f, false);
+		this.rectTransform().anchoredPosition = Vector2.zero;
+		DDTween.TweenPosition(this.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, new Vector2(0f, (float)Screen.height), false, 0f, false, -1f, false);
 		Game.MenuIsOpen = false;
 	}
 

@@ -81,7 +81,7 @@ public class Multiplayer : MonoBehaviour {
 		_opponentDiceRoll = _INVALID_DICE_ROLL;
 
 
-		ZALRETRO.NetworkingPlatforms platform = (multiplayer) ? ZALRETRO.NetworkingPlatforms.Steam : ZALRETRO.NetworkingPlatforms.Unity;
+		ZALRETRO.NetworkingPlatforms platform = (multiplayer) ? ZALRETRO.NetworkingPlatforms.Android : ZALRETRO.NetworkingPlatforms.Unity;
 		ZALRETRO.StartNetwork(platform, _NetworkResult);
 	}
 

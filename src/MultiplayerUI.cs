@@ -1,6 +1,5 @@
 using JaldaFen;
 using JaldaFen.ZALRETRO;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 

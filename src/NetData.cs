@@ -228,6 +228,33 @@ public static class NetData {
 			return false;
 		}
 
+		public bool NextVector2 (out Vector2 vecValue) {
+			if (_NextTypeIs(NetDataType.Vector2) && NextFloat(out float x) && NextFloat(out float y)) {
+				vecValue = new Vector2(x, y);
+				return true;
+			}
+			vecValue = Vector2.zero;
+			return false;
+		}
+
+		public bool NextVector3 (out Vector3 vecValue) {
+			if (_NextTypeIs(NetDataType.Vector3) && NextFloat(out float x) && NextFloat(out float y) && NextFloat(out float z)) {
+				vecValue = new Vector3(x, y, z);
+				return true;
+			}
+			vecValue = Vector3.zero;
+			return false;
+		}
+
+		public bool NextQuaternion (out Quaternion quatValue) {
+			if (_NextTypeIs(NetDataType.Quaternion) && NextFloat(out float x) && NextFloat(out float y) && NextFloat(out float z) && NextFloat(out float w)) {
+				quatValue = new Quaternion(x, y, z, w);
+				return true;
+			}
+			quatValue = Quaternion.identity;
+			return false;
+		}
+
 	    public bool NextString (out string stringValue) {
 			if (_NextTypeIs(NetDataType.String)) {
 	            int stringLength = 0;
@@ -276,6 +303,24 @@ public static class NetData {
 			} else {
 				fixedValue = Fixed.Zero;
 			}
+			return false;
+		}
+
+		public bool NextFixed2 (out Fixed2 fixedValue) {
+			if (_NextTypeIs(NetDataType.Fixed2) && NextFixed(out Fixed x) && NextFixed(out Fixed y)) {
+				fixedValue = new Fixed2(x, y);
+				return true;
+			}
+			fixedValue = Fixed2.zero;
+			return false;
+		}
+
+		public bool NextFixed3 (out Fixed3 fixedValue) {
+			if (_NextTypeIs(NetDataType.Fixed3) && NextFixed(out Fixed x) && NextFixed(out Fixed y) && NextFixed(out Fixed z)) {
+				fixedValue = new Fixed3(x, y, z);
+				return true;
+			}
+			fixedValue = Fixed3.zero;
 			return false;
 		}
 

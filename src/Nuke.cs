@@ -198,9 +198,9 @@ public class Nuke : SupportPowerItem
 
 	public override void FixedTick ()
 	{
-		// Only run while the match state lies in the seven states before
-		// SetTurnSupportPowerOrderOfPlay; in any other state the missile is torn down.
-		if ( Game.Instance.CurrentMatch != null && Game.Instance.CurrentMatch.CurrentState < Match.State.SetTurnSupportPowerOrderOfPlay && Game.Instance.CurrentMatch.CurrentState > Match.State.SetTurnSupportPowerOrderOfPlay - 7)
+		// Only run while the match state lies in the six states before RoundEnding (Settling to
+		// KO); in any other state the missile is torn down.
+		if ( Game.Instance.CurrentMatch != null && Game.Instance.CurrentMatch.CurrentState < Match.MatchState.RoundEnding && Game.Instance.CurrentMatch.CurrentState > Match.MatchState.RoundEnding - 7)
 		{
 			if ( !_fired && Fixed.Zero <= _delay )
 			{

@@ -6,6 +6,8 @@ public partial class NukeIndicator : MonoBehaviour
 
 	private float _pulseTimer;
 	private float _pulseTime;
+	private Vector3 _originalScale;
+	private Vector3 _shrinkScale;
 
 	void Awake()
 	{

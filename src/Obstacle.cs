@@ -31,6 +31,10 @@ public class Obstacle : FancyObject
 	public float PartMass;
 	public float PartDrag;
 
+	private Color _mainColor;
+	private Vector3 _originalUp, _upDirection, _upTargetDirection;
+	private Vector2 _originalXZ;
+
 	/// <summary>
 	/// Defaults are set in the constructor, then overwritten by any serialized inspector values on
 	/// load.
@@ -41,7 +45,7 @@ public class Obstacle : FancyObject
 		PartForceRadius = 2.0f;
 		PartMass= 200;
 		PartDrag = 10.0f;
-		FlashColor = new Color (0, 0, 0, 0);
+		flashColor = new Color (0, 0, 0, 0);
 		hits = DEFAULT_REQUIRED_HITS;
 		minDeprenetationVelocity = -1.0f;
 		maxDeprenetationVelocity = -1.0f;
@@ -457,7 +461,7 @@ public class Obstacle : FancyObject
 					// radius along the direction from this obstacle towards it.
 					Game.Instance.CurrentMatch.tankUI.NewComboCounter(tank, (Vector2)(positionXZ + (fromObject.positionXZ - positionXZ).normalized * radius), ++tank.comboCount);
 
-					Game.Instance.CurrentMatch.tankUI.NewHitCounter(tank, base.transform.position + (fromObject.transform.position - base.transform.position).normalized * (float)radius, (int)tank.power, false);
+					Game.Instance.CurrentMatch.tankUI.NewHitCounter(tank, base.transform.position + (fromObject.transform.position - base.transform.position).normalized * (float)radius, (int)tank.power, false, false);
 				}
 			}
         }

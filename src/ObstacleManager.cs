@@ -331,14 +331,14 @@ public class ObstacleManager : MonoBehaviour {
 						// Z is negated so row 0 sits at the positive-Z edge.
 						Fixed objY = -((Fixed)i - ((Fixed)(Game.MapSizeZ / 2) - (Fixed).5m)) * (Fixed)NEW_MAP_GRID_SIZE;
 						// Group "5" marks an item drop spawn point, not an obstacle; option 0
-						// always maps to SPEED.
+						// always maps to PowerUp.
 						if(options[0] == "5")
                         {
 							if (Game.Instance.CurrentMatch != null && Game.Instance.CurrentMatch.tankSelectUI != null)
                             {
 								int option1 = 0;
 								int.TryParse(options[1], out option1);
-								SupportPower.SupportType supportType = option1 == 0 ? SupportPower.SupportType.SPEED : Game.Instance.CurrentMatch.tankSelectUI.supportPowers[option1].supportType;
+								SupportPower.SupportType supportType = option1 == 0 ? SupportPower.SupportType.PowerUp : Game.Instance.CurrentMatch.tankSelectUI.supportPowers[option1].supportType;
 								ItemDropManager.AddSpawnPoint(supportType, new Fixed2(objX, objY));
 							}
 						}

@@ -29,6 +29,8 @@ public class ObstaclePart : FancyObject
 	private Obstacle _obstacle;
 	public bool _Fire = true;
 	private Quaternion _originalRot;
+	private Vector3 _originalPos;
+	private Vector3 _force_position;
 	
     #region DDNet | INITIALIZATION
 

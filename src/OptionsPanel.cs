@@ -117,7 +117,7 @@ public class OptionsPanel : MonoBehaviour {
 		DDAudio.SetMusicVolume(EnableMusic ? 0.75f : 0);
 		// The localization language name is built from the enum name, e.g. Simplified_Chinese
 		// becomes "SIMPLIFIED CHINESE".
-		I2.Loc.LocMaster.SetLanguage(Language.ToString().ToUpper().Replace('_',' '));
+		LocMaster.SetLanguage(Language.ToString().ToUpper().Replace('_',' '));
 	}
 
 	/// <summary>
@@ -135,19 +135,19 @@ public class OptionsPanel : MonoBehaviour {
 		VOToggle.isOn = EnableVO;
 		NamesToggle.isOn = EnableNames;
 		RumbleToggle.isOn = EnableRumble;
-		LanguageSub.text = I2.Loc.LocMaster.GetText("STR_SETTINGS_07");
+		LanguageSub.text = LocMaster.GetText("STR_SETTINGS_07");
 		DDAudio.SetMusicVolume(EnableMusic ? 0.75f : 0);
 		SetLabels();
 		_firstLoad = false;
 	}
 
 	public void SetLabels() {
-		MusicLabel.text = I2.Loc.LocMaster.GetText("STR_SETTINGS_01");
-		SFXLabel.text = I2.Loc.LocMaster.GetText("STR_SETTINGS_02");
-		VOLabel.text = I2.Loc.LocMaster.GetText("STR_SETTINGS_03");
-		NamesLabel.text = I2.Loc.LocMaster.GetText("STR_SETTINGS_04");
-		RumbleLabel.text = I2.Loc.LocMaster.GetText("STR_SETTINGS_05");
-		LanguageLabel.text = I2.Loc.LocMaster.GetText("STR_SETTINGS_06");
+		MusicLabel.text = LocMaster.GetText("STR_SETTINGS_01");
+		SFXLabel.text = LocMaster.GetText("STR_SETTINGS_02");
+		VOLabel.text = LocMaster.GetText("STR_SETTINGS_03");
+		NamesLabel.text = LocMaster.GetText("STR_SETTINGS_04");
+		RumbleLabel.text = LocMaster.GetText("STR_SETTINGS_05");
+		LanguageLabel.text = LocMaster.GetText("STR_SETTINGS_06");
 	}
 
 	/// <summary>
@@ -200,7 +200,7 @@ public class OptionsPanel : MonoBehaviour {
 		if (next >= (int)Languages.COUNT) next = 0;
 		Language = (Languages)next; 
 		PlayerPrefs.SetInt("LanguageINT", (int)Language);
-		I2.Loc.LocMaster.SetLanguage(Language.ToString().ToUpper().Replace('_',' '));
+		LocMaster.SetLanguage(Language.ToString().ToUpper().Replace('_',' '));
 		// Labels are refreshed right after switching so they show in the new language.
 		SetLabels();
 		if (!_firstLoad) UIFeedback.SFX(true);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 public partial class ParticleCollisionTest : FixedObject
 {
+	[SerializeField] private Vector2 Direction = Vector2.zero;
 	[SerializeField] private float Speed = 0.0f;
 	[SerializeField] private bool Explosion = true;
 	[SerializeField] private bool ExpandingExplosion = false;
@@ -70,9 +71,9 @@ public partial class ParticleCollisionTest : FixedObject
 	{
 		base.Awake();
 
-		SetLogicalPosition( transform.localPosition, false );
+		SetLogicalPosition( (Fixed3)transform.localPosition, false );
 
-		_direction = Direction;
+		_direction = (Fixed2)Direction;
 		_speed = Speed;
 
 		SetExtentsFromCollider( gameObject.GetComponent<Collider>() );
@@ -112,7 +113,7 @@ public partial class ParticleCollisionTest : FixedObject
 		// Clearing _hits lets a reused test hit the same objects again.
 		CollisionResolver.RemoveParticleTest( this );
 		position = Fixed3.zero;
-		_direction = Direction;
+		_direction = (Fixed2)Direction;
 		_speed = Speed;
 		_fired = false;
 		_hits.Clear();

@@ -17,6 +17,7 @@ public partial class PlayerInput : MonoBehaviour
     float _hintTimer = HINT_TIME;
     float _tapTimer = TAP_TIME;
     bool _startedMove = false;
+    Vector2 _startPos, _endPos;
     
     public PlayerInput()
     {
@@ -165,7 +166,7 @@ public partial class PlayerInput : MonoBehaviour
                         // it being set.
                         if (Game.Instance.CurrentMatch.turnCount <= 1 || activeTank.supportPower.hits >= Fixed.One)
                         {
-                            this.GestureHelper.ShowHelper(activeTank.supportPower.hits >= Fixed.One ? GestureHelper.GestureType.Tap : (inputActive ? (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Aim ? GestureHelper.GestureType.FullDrag : (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Drag ? GestureHelper.GestureType.BackForth : GestureHelper.GestureType.BackForth)) : (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Drag ? GestureHelper.GestureType.SlowBackForth : GestureHelper.GestureType.BackForth)));
+                            this.GestureHelper.ShowHelper(activeTank.supportPower.hits >= Fixed.One ? GestureHelper.GestureType.Tap : (inputActive ? (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Aim ? GestureHelper.GestureType.Drag : (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Drag ? GestureHelper.GestureType.Aim : GestureHelper.GestureType.Aim)) : (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Drag ? GestureHelper.GestureType.Drag : GestureHelper.GestureType.Aim)));
                         }
                     }
                     else if(lastTouch)

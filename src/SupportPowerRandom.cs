@@ -27,6 +27,7 @@ public class SupportPowerRandom : SupportPower
 	private SupportPower[] _PowerSelection;
 	private SupportPower _currentPower;
 	private Sprite _originalIcon;
+	private Color _originalColor;
 
 	private JaldaFen.Fixed _rollTimer = JaldaFen.Fixed.Zero;
 	private int _rollCounter;

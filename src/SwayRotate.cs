@@ -17,6 +17,8 @@ public partial class SwayRotate : MonoBehaviour {
 	public bool reset;
 	public bool randomTime = true;
 
+	private Vector3 _originalEuler;
+
 	private void Awake () {
 		_originalEuler = transform.localEulerAngles;
 

@@ -330,7 +330,7 @@ public class Tank : FancyObject
         _originalForward = new Fixed3(transform.forward);
         // The tank starts with full friction, so it rests until it is launched.
         _friction = jFiz.TankThings.FrictionMax * Game.FixedTickScalar;
-        rotation = transform.localRotation;
+        rotation = (FixedQuat)transform.localRotation;
         _originalRotation = rotation.eulerAngles.y;
         _trundleOffset = Random.Range(0, 10000);
         _trundleTurnRate = Random.Range(0.25f, 1f);
@@ -1026,7 +1026,7 @@ public class Tank : FancyObject
         // A shielded tank takes no damage from this hit. The hit just drops the shield.
         if (!_shielded)
         {
-            if (!DebugPanel.FIRING_RANGE && !_dead && Game.Instance.CurrentMatch.CurrentState >= Match.State.ATTACK && Game.Instance.CurrentMatch.CurrentState <= Match.State.RESET)
+            if (!DebugPanel.FIRING_RANGE && !_dead && Game.Instance.CurrentMatch.CurrentState >= Match.MatchState.Settling && Game.Instance.CurrentMatch.CurrentState <= Match.MatchState.KO)
             {
                 // Hit medals are awarded only when the victim's side matches the match's inversion
                 // flag, and only for direct hits, not support powers.
@@ -1111,7 +1111,7 @@ public class Tank : FancyObject
         if (!_shielded)
         {
             // Zero or negative obstacle damage is ignored entirely.
-            if (!_dead && 0 < amount && Game.Instance.CurrentMatch.CurrentState >= Match.State.ATTACK && Game.Instance.CurrentMatch.CurrentState <= Match.State.RESET)
+            if (!_dead && 0 < amount && Game.Instance.CurrentMatch.CurrentState >= Match.MatchState.Settling && Game.Instance.CurrentMatch.CurrentState <= Match.MatchState.KO)
             {
                 // Only the first obstacle hit between settles shows combo and hit counters. Later
                 // hits still cost health. The flag is cleared in Settle.

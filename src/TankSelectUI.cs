@@ -42,6 +42,8 @@ public partial class TankSelectUI : UIScreen
 	private		bool[]			_blockedTanks;
 	private		bool			_lockedSelection;
 	private		int				invertOffset;
+	private		Color			_originalCellColor;
+	private		Vector2			_originalGridPos;
 
 	void Awake()
 	{

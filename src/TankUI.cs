@@ -366,7 +366,7 @@ public class TankUI : MonoBehaviour {
             // Rebuilds the icon when missing or when the tank's power changed; positioning waits
             // for a later call.
             if (tank.supportIcon == null || tank.supportPower != tank.supportIconUI.supportPower) {
-                if (tank.supportPower.supportType != SupportType.noPowerSelected) {
+                if (tank.supportPower.supportType != SupportPower.SupportType.None) {
                     if (tank.supportIconUI == null) {
                         tank.supportIconUI = Instantiate(supportIconPrefab.gameObject).GetComponent<SupportIconUI>();
                         tank.supportIconUI.transform.SetParent(supportIconPrefab.transform.parent, false);

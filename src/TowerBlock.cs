@@ -73,7 +73,7 @@ public class TowerBlock : Obstacle
     private ParticleSystem[] _breakParticles = null;
 
     private int _hits = 1;
-    private Color _originalColor = Color.white;
+    protected Color _originalColor = Color.white;
 
     private float _introDelay = 0f;
     private float _introDuration = 0f;

@@ -3,6 +3,8 @@ using UnityEngine;
 public partial class TreadTrail : MonoBehaviour {
 	public ParticleSystem trailParticleSystem;
 	public float emissionRateMultiplier = 1f;
+	public Vector3 direction;
+	private Vector3 _previousPosition;
 
 	void Awake() {
 		trailParticleSystem.Stop();

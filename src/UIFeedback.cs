@@ -24,7 +24,7 @@ public class UIFeedback : MonoBehaviour {
 	/// <summary>
 	/// Plays nothing when sound effects are off in the options.
 	/// </summary>
-	public static void SFX(bool positive) {
+	public static void SFX(bool positive = true) {
 		if(positive) {
 			Instance._PositiveFeedback();
 		} else {

@@ -33,6 +33,8 @@ public partial class VSUI : UIScreen
 
 	public TextMeshProUGUI[] youLabels;
 
+	private Vector2 rulesPos;
+
 	private void Awake()
 	{
 		// Captures the resting layout positions once, before any tween moves the panels, so every

@@ -40,7 +40,7 @@ public class WallBoundary : MonoBehaviour
         }
     }
     
-    public void WallsIn(float zOffset)
+    public void WallsIn(float zOffset = 0f)
     {
     }
     

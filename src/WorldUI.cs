@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using JaldaFen;
 
 
-using SmashTanks2.utils;
 
 public class WorldUI : UIScreen {
 	public Image findingOpponentScreen;

@@ -35,6 +35,9 @@ public static partial class DDTween {
 		private Quaternion _targetRotation;
 		private float _originalSizeText;
 		private Quaternion _originalRotation;
+		private Vector2 _originalPosition2D, _targetPosition2D, _originalScale2D, _targetScale2D, _originalSize2D, _targetSize2D;
+		private Vector3 _originalPosition, _targetPosition, _originalScale, _targetScale;
+		private Color _originalColor, _targetColor;
 
 
 		public enum TweenType {

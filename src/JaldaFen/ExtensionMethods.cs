@@ -29,6 +29,14 @@ namespace JaldaFen
 		}
 
 		/// <summary>
+		/// The component's transform as a RectTransform (UI objects carry one).
+		/// </summary>
+		public static RectTransform rectTransform(this Component component)
+		{
+			return component.transform as RectTransform;
+		}
+
+		/// <summary>
 		/// With the Conditional attribute, calls to this method are removed from builds where DEBUG
 		/// is not defined, so argument expressions are not evaluated there.
 		/// </summary>

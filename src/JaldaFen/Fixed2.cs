@@ -190,7 +190,7 @@ namespace JaldaFen
 			return new Fixed2(value);
 		}
 
-		public static explicit operator Vector2(Fixed2 value)
+		public static implicit operator Vector2(Fixed2 value)
 		{
 			return new Vector2((float)value._x, (float)value._y);
 		}

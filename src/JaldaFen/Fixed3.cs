@@ -256,7 +256,7 @@ namespace JaldaFen
             return new Fixed3(value);
         }
 
-        public static explicit operator Vector3(Fixed3 value)
+        public static implicit operator Vector3(Fixed3 value)
         {
             return new Vector3((float)value._x, (float)value._y, (float)value._z);
         }

@@ -103,7 +103,7 @@ namespace JaldaFen {
 			return new FixedQuat(value);
 		}
 
-		public static explicit operator Quaternion(FixedQuat value) {
+		public static implicit operator Quaternion(FixedQuat value) {
 			return new Quaternion((float)value._x, (float)value._y, (float)value._z, (float)value._w);
 		}
 

@@ -9,7 +9,7 @@ namespace JaldaFen.ZALRETRO
 	/// </summary>
 	public struct Message
 	{
-		public Message(MessageType type, byte[] content, int receivedID=0)
+		public Message(ZALRETRO.MessageType type, byte[] content, int receivedID=0)
 		{
 			// A zero id means a new message, so its id is taken from the clock ticks cut to 32
 			// bits; UnSerialize passes no id, so a read-back message gets a fresh id, not the
@@ -30,8 +30,8 @@ namespace JaldaFen.ZALRETRO
 			}
 		}
 
-		private MessageType _type;
-		public MessageType type
+		private ZALRETRO.MessageType _type;
+		public ZALRETRO.MessageType type
 		{
 			get
 			{
@@ -124,7 +124,7 @@ namespace JaldaFen.ZALRETRO
 			int typeLen = sizeof(int);
 
 			//get the type of object first
-			MessageType type = (MessageType)BitConverter.ToInt32(bytes, 0);
+			ZALRETRO.MessageType type = (ZALRETRO.MessageType)BitConverter.ToInt32(bytes, 0);
 			// Everything after the first 4 bytes is content; a 4-byte input leaves content null
 			// with size 0.
 			int size = bytes.Length - typeLen;

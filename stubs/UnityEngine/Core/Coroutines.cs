@@ -1,0 +1,120 @@
+// Stand-in for UnityEngine's coroutine types: Coroutine, YieldInstruction, WaitForSeconds, CustomYieldInstruction, WaitWhile, WaitUntil.
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float _seconds;
+
+        public WaitForSeconds(float seconds) { _seconds = seconds; }
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+
+        public object Current => null;
+
+        public bool MoveNext() => keepWaiting;
+
+        public void Reset() { }
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        private readonly Func<bool> _predicate;
+
+        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
+
+        public override bool keepWaiting => _predicate();
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> _predicate;
+
+        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
+
+        public override bool keepWaiting => !_predicate();
+    }
+
+    // A running routine; the engine loop resumes it once per frame when what it yielded is over.
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour _owner;
+        internal readonly IEnumerator _routine;
+        internal bool _done;
+        private object _waitingOn;
+        private double _resumeTime;
+        private int _yieldFrame;
+
+        private Coroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            _owner = owner;
+            _routine = routine;
+        }
+
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
+        {
+            var c = new Coroutine(owner, routine);
+            owner._coroutines.Add(c);
+            EngineLoop.Coroutines.Add(c);
+            c.Advance();
+            return c;
+        }
+
+        internal void Stop()
+        {
+            _done = true;
+            _owner._coroutines.Remove(this);
+        }
+
+        internal bool IsReady()
+        {
+            if (_done || Time.frameCount == _yieldFrame) return false;
+            switch (_waitingOn)
+            {
+                case null: return true;
+                case WaitForSeconds _: return Time._time + 1e-6 >= _resumeTime;
+                case Coroutine inner: return inner._done;
+                case CustomYieldInstruction custom: return !custom.keepWaiting;
+                default: return true;
+            }
+        }
+
+        internal void Advance()
+        {
+            bool more;
+            try
+            {
+                more = _routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                EngineLoop.Report(e);
+                more = false;
+            }
+            if (!more)
+            {
+                Stop();
+                return;
+            }
+            _yieldFrame = Time.frameCount;
+            object yielded = _routine.Current;
+            switch (yielded)
+            {
+                case WaitForSeconds wait:
+                    _resumeTime = Time._time + wait._seconds;
+                    break;
+                case IEnumerator nested when !(yielded is CustomYieldInstruction):
+                    yielded = Start(_owner, nested);
+                    break;
+            }
+            _waitingOn = yielded;
+        }
+    }
+}

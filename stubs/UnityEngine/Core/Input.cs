@@ -1,0 +1,76 @@
+// Stand-in for UnityEngine's Input, Touch, TouchPhase, KeyCode, DeviceOrientation and Gyroscope; the player sets this frame's input.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public enum KeyCode { Escape = 27 }
+
+    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+
+    public struct Touch
+    {
+        public Vector2 position { get; set; }
+
+        public Vector2 deltaPosition { get; set; }
+
+        public TouchPhase phase { get; set; }
+    }
+
+    public sealed class Gyroscope
+    {
+        public Quaternion attitude { get; set; } = Quaternion.identity;
+    }
+
+    public static class Input
+    {
+        private static Touch[] __touches = new Touch[0];
+        private static readonly HashSet<KeyCode> __down = new HashSet<KeyCode>(), __up = new HashSet<KeyCode>();
+        private static readonly Dictionary<string, float> __axes = new Dictionary<string, float>();
+
+        public static Touch[] touches => (Touch[])__touches.Clone();
+
+        public static int touchCount => __touches.Length;
+
+        public static bool GetKeyDown(KeyCode key) => __down.Contains(key);
+
+        public static bool GetKeyUp(KeyCode key) => __up.Contains(key);
+
+        public static float GetAxis(string axisName) => __axes.TryGetValue(axisName, out float v) ? v : 0f;
+
+        public static Vector3 acceleration { get; set; }
+
+        public static Gyroscope gyro { get; } = new Gyroscope();
+
+        public static DeviceOrientation deviceOrientation { get; set; }
+
+        /// <summary>Touches seen by the next frame (cleared after it).</summary>
+        public static void SetTouches(params Touch[] touches) => __touches = touches ?? new Touch[0];
+
+        /// <summary>Key pressed during the next frame (cleared after it).</summary>
+        public static void SetKeyDown(KeyCode key) => __down.Add(key);
+
+        /// <summary>Key released during the next frame (cleared after it).</summary>
+        public static void SetKeyUp(KeyCode key) => __up.Add(key);
+
+        /// <summary>Axis value that stays until changed.</summary>
+        public static void SetAxis(string axisName, float value) => __axes[axisName] = value;
+
+        internal static void EndFrame()
+        {
+            __touches = new Touch[0];
+            __down.Clear();
+            __up.Clear();
+        }
+
+        internal static void ResetAll()
+        {
+            EndFrame();
+            __axes.Clear();
+            acceleration = Vector3.zero;
+            gyro.attitude = Quaternion.identity;
+            deviceOrientation = DeviceOrientation.Unknown;
+        }
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for UnityEngine's QualitySettings, LayerMask, Canvas and Gizmos: settings held, nothing drawn.
+
+namespace UnityEngine
+{
+    public static class QualitySettings
+    {
+        public static float shadowDistance { get; set; } = 150f;
+    }
+
+    public struct LayerMask
+    {
+        // The built-in layers; a user layer is given the next free number when a name is first asked for.
+        private static readonly string[] __names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
+            null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null };
+
+        public int value;
+
+        public static implicit operator int(LayerMask mask) => mask.value;
+
+        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
+
+        public static int NameToLayer(string layerName)
+        {
+            int free = -1;
+            for (int i = 0; i < __names.Length; i++)
+            {
+                if (__names[i] == layerName) return i;
+                if (free < 0 && i >= 8 && __names[i] is null) free = i;
+            }
+            if (free >= 0) __names[free] = layerName;
+            return free;
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int layer = NameToLayer(n);
+                if (layer >= 0) mask |= 1 << layer;
+            }
+            return mask;
+        }
+    }
+
+    public sealed class Canvas : Behaviour { }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        public static void DrawRay(Vector3 from, Vector3 direction) { }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+    }
+}
