@@ -43,6 +43,7 @@ public class Game : MonoBehaviour
     public const int DEFAULT_REMAINING_USES = 10;
 
     public WorldUI _worldScreen;
+    [SerializeField]
     private ArmyUI _armyScreen;
 
     private Camera _worldCamera;

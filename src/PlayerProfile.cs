@@ -49,6 +49,7 @@ public class PlayerProfile : MonoBehaviour
     
     void Awake()
     {                
+        FB.Init(OnInitComplete, OnHideUnity);
     }
     
     /// Log the user into Facebook

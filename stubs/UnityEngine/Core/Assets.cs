@@ -79,6 +79,7 @@ namespace UnityEngine
             else
                 asset = (Object)Activator.CreateInstance(type, true);
             asset.name = Path.GetFileNameWithoutExtension(file);
+            if (asset is ScriptableObject) EngineLoop.Send(asset, "Awake");
             __cache[(key, type)] = asset;
             return asset;
         }

@@ -21,6 +21,7 @@ namespace UnityEngine
                 Object copy = NewInstance(original);
                 CopyFields(original, copy, map);
                 copy.name = original.name + "(Clone)";
+                if (copy is ScriptableObject) EngineLoop.Send(copy, "Awake");
                 return copy;
             }
 

@@ -1,0 +1,153 @@
+// The player's commands (one a line) and its entry point: frames, UI calls, touches, keys and a text view of the screen.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Commands
+{
+    private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+    private readonly Game _game;
+    private readonly TextWriter _out;
+
+    public Commands(Game game, TextWriter output = null)
+    {
+        _game = game;
+        _out = output ?? Console.Out;
+    }
+
+    /// <summary>Runs one command line; false once the program should end (quit, or the game quit).</summary>
+    public bool Run(string line)
+    {
+        string[] a = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (a.Length == 0 || a[0].StartsWith("#")) return true;
+        _out.WriteLine("> " + line.Trim());
+        switch (a[0])
+        {
+            case "wait": EngineLoop.Run(F(a[1])); break;
+            case "frames": for (int i = int.Parse(a[1]); i > 0 && !Application.HasQuit; i--) EngineLoop.Step(); break;
+            case "call": Call(a[1], a.Skip(2).ToArray()); break;
+            case "drag": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), a.Length > 5 ? F(a[5]) : 0.5f); break;
+            case "tap": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[1]), F(a[2])), 0f); break;
+            case "key":
+                var key = (KeyCode)Enum.Parse(typeof(KeyCode), a[1]);
+                Input.SetKeyDown(key);
+                EngineLoop.Step();
+                Input.SetKeyUp(key);
+                EngineLoop.Step();
+                break;
+            case "show": Show(); break;
+            case "quit": return false;
+            default: _out.WriteLine("unknown command: " + a[0]); break;
+        }
+        return !Application.HasQuit;
+    }
+
+    private static float F(string s) => float.Parse(s, Inv);
+
+    // A scene's button calls a public method on its target object, active or not.
+    private void Call(string target, string[] args)
+    {
+        int dot = target.LastIndexOf('.');
+        string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+        Component obj = Scene.Root.GetComponentsInChildren<Component>(true)
+            .Where(c => c.GetType().Name == typeName).OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault();
+        if (obj == null)
+        {
+            _out.WriteLine("no object of type " + typeName);
+            return;
+        }
+        MethodInfo method = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.HasDefaultValue) <= args.Length && m.GetParameters().Length >= args.Length);
+        if (method == null)
+        {
+            _out.WriteLine($"no method {typeName}.{methodName} taking {args.Length} argument(s)");
+            return;
+        }
+        object[] values = method.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+        try
+        {
+            method.Invoke(obj, values);
+        }
+        catch (TargetInvocationException e)
+        {
+            _out.WriteLine("Exception: " + e.InnerException);
+        }
+    }
+
+    private static object Convert(string s, Type type) =>
+        type.IsEnum ? Enum.Parse(type, s, true) : System.Convert.ChangeType(s, type, Inv);
+
+    // One finger: Began at the start, Moved in per-frame steps over the given seconds, Ended at the end.
+    private static void Drag(Vector2 from, Vector2 to, float seconds)
+    {
+        Touch(from, Vector2.zero, TouchPhase.Began);
+        int steps = Mathf.Max(1, Mathf.RoundToInt(seconds / EngineLoop.FrameTime));
+        Vector2 last = from;
+        for (int i = 1; i <= steps && seconds > 0f; i++)
+        {
+            Vector2 p = Vector2.Lerp(from, to, (float)i / steps);
+            Touch(p, p - last, TouchPhase.Moved);
+            last = p;
+        }
+        Touch(to, to - last, TouchPhase.Ended);
+    }
+
+    private static void Touch(Vector2 position, Vector2 delta, TouchPhase phase)
+    {
+        Input.SetTouches(new Touch { position = position, deltaPosition = delta, phase = phase });
+        EngineLoop.Step();
+    }
+
+    /// <summary>Prints the match state, every tank, and the text of every active UI text.</summary>
+    public void Show()
+    {
+        Match match = _game.CurrentMatch;
+        Tank[] tanks = match?.tanks ?? _game.playerTanks.Concat(_game.enemyTanks).ToArray();
+        if (SettingsScreen.IsShowing) _out.WriteLine("settings open");
+        if (match == null) _out.WriteLine("no match");
+        else
+        {
+            Tank active = match.ActiveTank;
+            _out.WriteLine($"match {match.CurrentState} round {match.round} turn {match.turnCount} score blue {match.playerScore} red {match.enemyScore}" +
+                           (active != null ? $" active {Side(active)} {active.id}" : ""));
+        }
+        foreach (Tank t in tanks.Where(t => t.gameObject.activeInHierarchy))
+            _out.WriteLine(string.Format(Inv, "  {0,-4} {1,2} pos ({2:0.00}, {3:0.00}) health {4,3} {5} screen {6}", Side(t), t.id,
+                (float)t.position.x, (float)t.position.z, t.currentHealth, t.dead ? "dead" : "alive", Screen(t)));
+        var obstacles = ObstacleManager.Obstacles.Where(o => o != null && o.gameObject.activeInHierarchy).ToList();
+        _out.WriteLine($"  obstacles {obstacles.Count(o => o.hits > 0)} standing" +
+                       string.Concat(obstacles.Where(o => o.hits <= 0).Select(o => " " + o.name + ":destroyed")));
+        var texts = UnityEngine.Object.FindObjectsOfType<Text>().Select(t => (t.name, t.text))
+            .Concat(UnityEngine.Object.FindObjectsOfType<TMP_Text>().Select(t => (t.name, t.text)))
+            .Where(t => !string.IsNullOrEmpty(t.text));
+        foreach (var (name, text) in texts) _out.WriteLine($"  text {name}: {text}");
+    }
+
+    private static string Side(Tank t) => t.playerOwned ? "blue" : "red";
+
+    private string Screen(Tank t)
+    {
+        Vector3 p = _game.WorldCamera.WorldToScreenPoint(t.transform.position);
+        return string.Format(Inv, "({0:0}, {1:0})", p.x, p.y);
+    }
+}
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        PlayerOptions options = PlayerOptions.Parse(args);
+        Game game = Scene.Build(options);
+        var commands = new Commands(game);
+        TextReader input = options.Script != null ? new StreamReader(options.Script) : Console.In;
+        string line;
+        while ((line = input.ReadLine()) != null)
+            if (!commands.Run(line)) break;
+        return 0;
+    }
+}

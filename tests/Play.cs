@@ -1,0 +1,42 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>The player's scene and commands, driven from a test.</summary>
+public class Play
+{
+	public readonly Game Game;
+	public readonly Commands Commands;
+	public readonly StringWriter Output = new StringWriter();
+
+	public Play(string name = null, string prefs = null)
+	{
+		Game = Scene.Build(new PlayerOptions { Name = name, Prefs = prefs ?? Directory.CreateTempSubdirectory().FullName });
+		EngineLoop.RethrowExceptions = true;
+		Commands = new Commands(Game, Output);
+	}
+
+	public Match Match => Game.CurrentMatch;
+
+	public Play Run(params string[] lines)
+	{
+		foreach (string line in lines) Commands.Run(line);
+		return this;
+	}
+
+	/// <summary>Launches the active tank at the nearest living tank of the other side, as a drag on the screen.</summary>
+	public Tank Launch()
+	{
+		Tank active = Match.ActiveTank;
+		Tank target = Match.tanks.Where(t => t.playerOwned != active.playerOwned && !t.dead && t.gameObject.activeInHierarchy)
+			.OrderBy(t => ((Vector3)t.position - (Vector3)active.position).sqrMagnitude).First();
+		Camera cam = Game.WorldCamera;
+		Vector3 a = cam.WorldToScreenPoint(active.transform.position), b = cam.WorldToScreenPoint(target.transform.position);
+		Vector2 away = -((Vector2)(b - a)).normalized * 400f;
+		Run($"drag 960 540 {960 + away.x:0} {540 + away.y:0}", "wait 7");
+		return target;
+	}
+
+	public static string Positions(Match match) =>
+		string.Join(" ", match.tanks.Select(t => $"{t.id}:{t.position.x.RawValue},{t.position.z.RawValue}"));
+}
