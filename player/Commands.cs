@@ -33,6 +33,9 @@ public class Commands
             case "call": Call(a[1], a.Skip(2).ToArray()); break;
             case "drag": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), a.Length > 5 ? F(a[5]) : 0.5f); break;
             case "tap": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[1]), F(a[2])), 0f); break;
+            case "twist": TwoFingers(F(a[1]), 1f, a.Length > 2 ? F(a[2]) : 0.5f); break;
+            case "pinch": TwoFingers(0f, F(a[1]), a.Length > 2 ? F(a[2]) : 0.5f); break;
+            case "look": UnityEngine.XR.iOS.ARDevice.Rotation = Quaternion.Euler(F(a[1]), a.Length > 2 ? F(a[2]) : 0f, 0f); EngineLoop.Step(); break;
             case "key":
                 var key = (KeyCode)Enum.Parse(typeof(KeyCode), a[1]);
                 Input.SetKeyDown(key);
@@ -41,6 +44,11 @@ public class Commands
                 EngineLoop.Step();
                 break;
             case "show": Show(); break;
+            case "press": Press(a[1], a.Length > 2 ? a[2] : null); break;
+            case "popup":
+                if (MNPopup.Answer(int.Parse(a[1]))) EngineLoop.Step();
+                else _out.WriteLine("no popup choice " + a[1]);
+                break;
             case "quit": return false;
             default: _out.WriteLine("unknown command: " + a[0]); break;
         }
@@ -61,7 +69,7 @@ public class Commands
             _out.WriteLine("no object of type " + typeName);
             return;
         }
-        MethodInfo method = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+        MethodInfo method = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
             .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.HasDefaultValue) <= args.Length && m.GetParameters().Length >= args.Length);
         if (method == null)
         {
@@ -76,6 +84,34 @@ public class Commands
         catch (TargetInvocationException e)
         {
             _out.WriteLine("Exception: " + e.InnerException);
+        }
+    }
+
+    // A press on the active UI object whose path ends with PATH: its Button's listeners, or the named public method of the
+    // nearest component above it that has one (the OnClick target a scene sets on a button).
+    private void Press(string path, string methodName)
+    {
+        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        GameObject target = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+            .FirstOrDefault(g => PathOf(g.transform) == path || PathOf(g.transform).EndsWith("/" + path));
+        if (target == null)
+        {
+            _out.WriteLine("nothing to press at " + path);
+            return;
+        }
+        Component owner = null;
+        for (Transform t = target.transform; t != null && owner == null && methodName != null; t = t.parent)
+            owner = t.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetMethod(methodName, Type.EmptyTypes) != null);
+        try
+        {
+            if (methodName == null) target.GetComponent<Button>()?.onClick.Invoke();
+            else if (owner == null) _out.WriteLine("no " + methodName + " above " + path);
+            else owner.GetType().GetMethod(methodName, Type.EmptyTypes).Invoke(owner, null);
+        }
+        catch (Exception e)
+        {
+            _out.WriteLine("Exception: " + (e.InnerException ?? e));
+            if (EngineLoop.RethrowExceptions) throw;
         }
     }
 
@@ -103,12 +139,30 @@ public class Commands
         EngineLoop.Step();
     }
 
+    // Two fingers 200 px either side of the screen centre: the line between them turns by the degrees (anticlockwise) and
+    // their distance grows by the factor, over the given seconds.
+    private static void TwoFingers(float degrees, float factor, float seconds)
+    {
+        var centre = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2);
+        int steps = Mathf.Max(1, Mathf.RoundToInt(seconds / EngineLoop.FrameTime));
+        for (int i = 0; i <= steps + 1; i++)
+        {
+            float t = (float)Mathf.Min(i, steps) / steps, angle = degrees * t * Mathf.Deg2Rad;
+            Vector2 arm = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * (200f * Mathf.Lerp(1f, factor, t));
+            TouchPhase phase = i == 0 ? TouchPhase.Began : i > steps ? TouchPhase.Ended : TouchPhase.Moved;
+            Input.SetTouches(new Touch { position = centre - arm, phase = phase }, new Touch { position = centre + arm, phase = phase });
+            EngineLoop.Step();
+        }
+    }
+
     /// <summary>Prints the match state, every tank, and the text of every active UI text.</summary>
     public void Show()
     {
         Match match = _game.CurrentMatch;
         Tank[] tanks = match?.tanks ?? _game.playerTanks.Concat(_game.enemyTanks).ToArray();
         if (SettingsScreen.IsShowing) _out.WriteLine("settings open");
+        if (_game.missionScreen.gameObject.activeInHierarchy) _out.WriteLine($"mission list open, {_game.missionScreen.MissionGrid.childCount} buttons");
+        if (_game.AR_MODE) ShowAR();
         if (match == null) _out.WriteLine("no match");
         else
         {
@@ -126,6 +180,25 @@ public class Commands
             .Concat(UnityEngine.Object.FindObjectsOfType<TMP_Text>().Select(t => (t.name, t.text)))
             .Where(t => !string.IsNullOrEmpty(t.text));
         foreach (var (name, text) in texts) _out.WriteLine($"  text {name}: {text}");
+        ShowHint();
+    }
+
+    // Where the board stands on the table, and the AR score screen's markers.
+    private void ShowAR()
+    {
+        Vector3 o = Game.WorldOrigin;
+        var score = UnityEngine.Object.FindObjectOfType<ScoreScreen_AR>();
+        _out.WriteLine(string.Format(Inv, "ar origin ({0:0.00}, {1:0.00}, {2:0.00}) yaw {3:0.0} scalar {4:0.00}{5}", o.x, o.y, o.z,
+            Game.WorldOrientation.eulerAngles.y, Game.WorldScalar, (_game.arOriginButton.gameObject.activeInHierarchy ? " origin button shown" : "") + (_game.welcomeScreen.IsShowing ? " welcome shown" : "")) +
+            (score != null ? $" score markers blue {score.blueWins.Count(r => r.enabled)} red {score.redWins.Count(r => r.enabled)}" : ""));
+    }
+
+    // The animated hand of a mission's gesture hint, while it plays.
+    private void ShowHint()
+    {
+        var hint = UnityEngine.Object.FindObjectOfType<GestureHelper>();
+        FieldInfo Field(string name) => typeof(GestureHelper).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+        if (hint != null && (bool)Field("_showing").GetValue(hint)) _out.WriteLine("  hint " + Field("_gestureType").GetValue(hint));
     }
 
     private static string Side(Tank t) => t.playerOwned ? "blue" : "red";

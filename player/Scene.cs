@@ -47,7 +47,7 @@ public static class Scene
     {
         EngineLoop.Reset();
         ResetStatics();
-        if (options.Name != null) SystemInfo.deviceName = options.Name;
+        if (options.Name != null) SystemInfo.deviceName = Facebook.Unity.FB.UserName = options.Name;
         if (options.Prefs != null) PlayerPrefs.Folder = options.Prefs;
 
         _prefabs = Go("Prefabs", null).transform;
@@ -74,7 +74,12 @@ public static class Scene
         Transform canvas = BuildCanvas(game, scene);
         BuildTanks(game, scene);
         BuildManagers(game, scene, canvas);
+        BuildPowers(game, scene, canvas);
+        BuildProfile(game, canvas);
+        BuildMissions(game);
+        BuildSettings(game);
         game.AR2D.SetActive(options.AR);
+        BuildAR(game, scene, options.AR);
         FillArt(scene);
         FillArt(_prefabs);
 
@@ -202,8 +207,9 @@ public static class Scene
             t.transform.localRotation = blue ? Quaternion.identity : Quaternion.Euler(0f, 180f, 0f);
             return t;
         }
-        game.playerTanks = Enumerable.Range(1, 5).Select(id => Clone(game.PlayerTanksParent, id, true)).ToArray();
-        game.enemyTanks = Enumerable.Range(6, 16).Select(id => Clone(game.EnemyTanksParent, id, false)).ToArray();
+        // The tanks a three-tank match plays (2-4, 7-9) come first: tank select hands its picks out in this order.
+        game.playerTanks = new[] { 2, 3, 4, 1, 5 }.Select(id => Clone(game.PlayerTanksParent, id, true)).ToArray();
+        game.enemyTanks = new[] { 7, 8, 9, 6, 10 }.Concat(Enumerable.Range(11, 11)).Select(id => Clone(game.EnemyTanksParent, id, false)).ToArray();
         game.rangeTanks = Enumerable.Range(1, 7).Select(id => Clone(game.RangeTanksParent, id, true)).ToArray();
     }
 
@@ -232,6 +238,7 @@ public static class Scene
     {
         Add<Multiplayer>(scene, "Multiplayer")._multiplayerUI = canvas.GetComponentsInChildren<MultiplayerUI>(true)[0];
         Add<jFiz>(scene, "jFiz");
+        Add<CPUPlayer>(scene, "CPUPlayer");
         Add<CollisionResolver>(scene, "CollisionResolver");
         Add<CollisionDebugDraw>(scene, "CollisionDebugDraw");
         var walls = Add<WallBoundary>(scene, "WallBoundary");
@@ -334,6 +341,57 @@ public static class Scene
         return tower;
     }
 
+    // The Facebook sign-in and the player's profile card, shown on the settings screen.
+    private static void BuildProfile(Game game, Transform canvas)
+    {
+        Fill(Add<PlayerProfile>(canvas, "PlayerProfile"), "profileCardObj signInObj");
+        game.playerProfileCard = Fill(Add<ProfileCard>(game.settingsScreen.settingsScreen, "ProfileCard"), "profileImage profileText");
+    }
+
+    // Missions: the mission list (MissionScreen.Start makes one button, a prefab holding a child "Button", per mission
+    // asset) and the parts a destroyed mission target breaks into.
+    private static void BuildMissions(Game game)
+    {
+        GameObject parts = Go("TargetParts", _prefabs);
+        foreach (Tank t in game.enemyTanks) t.targetPartsPrefab = parts;
+        MissionScreen missions = game.missionScreen;
+        missions.SettingsButton = game.SettingsButton.gameObject;
+        missions.MissionGrid = Rect(missions.transform, "MissionGrid");
+        missions.MissionButtonPrefab = Rect(_prefabs, "MissionButton").gameObject;
+        Add<Button>(missions.MissionButtonPrefab.transform, "Button");
+    }
+
+    // The settings panels' toggles wired to their handlers, the army screen, the links and the version label.
+    private static void BuildSettings(Game game)
+    {
+        SettingsScreen settings = game.settingsScreen;
+        foreach (Component panel in new Component[] { game.rulesPanel, settings.optionsPanel.GetComponent<OptionsPanel>(), settings.debugPanel.GetComponent<DebugPanel>() })
+            foreach (FieldInfo f in panel.GetType().GetFields().Where(f => f.FieldType == typeof(Toggle) || f.FieldType == typeof(Toggle[])))
+                foreach (Toggle toggle in f.GetValue(panel) as Toggle[] ?? new[] { (Toggle)f.GetValue(panel) })
+                {
+                    toggle.isOn = f.FieldType == typeof(Toggle); // on, a toggle's default; the weekly-rules ones start off
+                    string handler = f.Name == "WeeklyToggles" ? "WeeklyRulesToggle" : "Change" + f.Name;
+                    toggle.onValueChanged.AddListener((UnityEngine.Events.UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<bool>), panel, handler));
+                }
+        Set(game, "_armyScreen", Fill(Add<ArmyUI>(game.UICanvas.transform, "ArmyUI"), "bluePanel redPanel midLine versusText"));
+        Transform links = settings.categoryPanel;
+        Add<RateUsLink>(links, "RateUs");
+        Add<FacebookLink>(links, "FacebookPage");
+        Add<SendSupportEmail>(links, "SupportMail");
+        Fill(Add<VersionNumber>(links, "Version"), "versionText");
+        // Each dialog's texts and buttons sit in its box, so closing the box hides them.
+        InternalAlert alert = game.UICanvas.GetComponentsInChildren<InternalAlert>(true)[0];
+        foreach (Component c in new Component[] { alert.alertCloseButton, alert.alertTitle, alert.alertDescription })
+            c.transform.SetParent(alert.alertBox, false);
+        foreach (Component c in new Component[] { alert.trialButton, alert.purchaseAlertTitle, alert.trialButtonText, alert.purchaseTrialRemaining, alert.purchaseButtonText, alert.restoreButtonText })
+            c.transform.SetParent(alert.purchaseAlertBox, false);
+        foreach (Component c in new Component[] { alert.quitAlertTitle, alert.quitYesButtonText, alert.quitNoButtonText })
+            c.transform.SetParent(alert.quitAlertBox, false);
+        // The firing range keeps the range tanks where the scene puts them: three at the near edge, four further up.
+        for (int i = 0; i < game.rangeTanks.Length; i++)
+            game.rangeTanks[i].transform.localPosition = i < 3 ? new Vector3((i - 1) * 4f, 0f, -9f) : new Vector3((i - 3) * 4f - 6f, 0f, 8f);
+    }
+
     // Every sound, sprite and material reference the scene leaves empty gets a blank placeholder, as the art would be.
     private static void FillArt(Transform under)
     {
@@ -343,6 +401,125 @@ public static class Scene
                     if ((f.FieldType == typeof(SFXGroup) || f.FieldType == typeof(AudioClip) || f.FieldType == typeof(Sprite) || f.FieldType == typeof(Material))
                         && !(Object)f.GetValue(c))
                         f.SetValue(c, Make(f.FieldType, null, f.Name));
+    }
+
+    // AR: the tracked device's camera, the gesture recogniser, ARTarget's placement parts, and the AR screens, which
+    // stand on the board (world objects, outside the AR2D overlay that hides once the table is chosen).
+    private static void BuildAR(Game game, Transform scene, bool ar)
+    {
+        UnityEngine.XR.iOS.ARDevice.Reset();
+        Add<HedgehogTeam.EasyTouch.EasyTouch>(scene, "EasyTouch");
+        game.arManager.enabled = ar;
+        foreach (Camera tracked in new[] { game.ARWorldCam, game.ARAndroidWorldCam }) // at the tracking origin until tracked
+        {
+            tracked.transform.localPosition = Vector3.zero;
+            tracked.transform.localRotation = Quaternion.identity;
+        }
+        Transform overlay = game.AR2D.transform, board = (Transform)FindField(typeof(Game), "_rootTransform").GetValue(game);
+        Fill(game, "arOriginButton lookAroundText hintText resetButton", overlay);
+
+        ARTarget target = scene.GetComponentsInChildren<ARTarget>(true)[0];
+        Set(target, "_ScanObject", Fill(Add<ARScanUpDownLeftRight>(overlay, "ScanFeedback"), "_DeviceSpritePortrait _DeviceSpriteLandscape"));
+        Fill(target, "_EditObject _Blueprint");
+        Fill(target, "_ScanObjLabels*2", target.GetComponentsInChildren<BoxCollider>(true)[0].transform); // labels on the placed board
+        ARBlueprint blueprint = target.GetComponentsInChildren<ARBlueprint>(true)[0];
+        Set(blueprint, "_Width", 20f); // the board's footprint, as ARTarget sizes its edit collider
+        Set(blueprint, "_Height", 26f);
+
+        game.welcomeScreen.transform.SetParent(board, false);
+        game.welcomeScreen.gameObject.SetActive(false);
+        Fill(Fill(game.welcomeScreen, "logoClash").logoClash, "SmashObj TanksObj ExclamationObj swayRotate");
+        UI_AR screens = scene.GetComponentsInChildren<UI_AR>(true)[0];
+        screens.transform.SetParent(board, false);
+        Fill(screens.turnScreen, "Text Background").Text.name = "TurnText";
+        Fill(screens.roundScreen, "RoundText TankText");
+        Fill(screens.scoreScreen, "blueWins*5 redWins*5");
+        Fill(screens.victoryScreen, "Text Background").Text.name = "VictoryText";
+        foreach (AR_Screen shown in new AR_Screen[] { screens.turnScreen, screens.roundScreen, screens.scoreScreen, screens.versusScreen })
+            shown.gameObject.SetActive(false);
+    }
+
+    // Support powers, item drops, the air drop and the medal screen: the prefabs their code instantiates, wired into the
+    // power assets (Resources.Load caches, so every later load and copy sees them).
+    private static void BuildPowers(Game game, Transform scene, Transform canvas)
+    {
+        game.NormalWorldCam.gameObject.tag = "MainCamera";
+        canvas.GetComponentsInChildren<TankUI>(true)[0].gameObject.tag = "TankUI";
+        ParticleCollisionTest Pct(string name, float radius, float speed = 0f, bool multiple = false)
+        {
+            var pct = Add<ParticleCollisionTest>(_prefabs, name + "PCT");
+            pct.gameObject.AddComponent<SphereCollider>().radius = radius;
+            Set(pct, "Speed", speed);
+            Set(pct, "MultipleHits", multiple);
+            return pct;
+        }
+        T Item<T>(string name, float radius) where T : SupportPowerItem
+        {
+            var item = Add<T>(_prefabs, name);
+            item.gameObject.AddComponent<SphereCollider>().radius = radius;
+            item.gameObject.AddComponent<MeshRenderer>();
+            return item;
+        }
+        SupportPower Power(string file, ParticleCollisionTest pct)
+        {
+            var power = Resources.Load<SupportPower>("SupportPowers/" + file);
+            power.particleCollisionTest = pct;
+            return power;
+        }
+
+        var laser = Power("01_Laser", Pct("Laser", 0.5f, 25f));
+        laser.blueParticles = new[] { Add<ParticleSystem>(_prefabs, "BlueLaser").gameObject };
+        laser.redParticles = new[] { Add<ParticleSystem>(_prefabs, "RedLaser").gameObject };
+        var ball = Item<Cannonball>("Cannonball", 0.6f);
+        ball.speed = new Fixed(12);
+        ball.decel = new Fixed(2);
+        ball.navalMine = Go("Model", ball.transform);
+        Power("02_Cannonball", Pct("Cannonball", 0.6f)).items = new[] { ball.gameObject };
+        var missile = Item<HailfireMissile>("HailfireMissile", 0.3f);
+        missile.speed = new Fixed(20);
+        Fill(missile, "smokeTrail rocketFire");
+        missile.rocketFire.emission.SetBursts(new ParticleSystem.Burst[1]);
+        Set(Power("03_Missiles", Pct("Missile", 0.6f)), "_MissilePrefab", missile);
+        var mine = Item<DumbMine>("DumbMine", 0.4f);
+        mine.explosionParticleCollisionTest = Pct("MineExplosion", 2f);
+        Power("04_Mines", Pct("Mine", 0.6f)).items = new[] { mine.gameObject };
+        Power("05_Blast", Pct("Blast", 4f));
+        Power("06_Repair", Pct("Repair", 4f));
+        var nuke = Item<Nuke>("Nuke", 0.5f);
+        Set(nuke, "_FloorHitPCT", Pct("NukeExplosion", 8f));
+        Set(nuke, "_SirenSFX", Resources.Load<SFXGroup>("SFX/Blank"));
+        var indicator = Add<NukeIndicator>(_prefabs, "NukeIndicator");
+        indicator.nukeRenderer = indicator.gameObject.AddComponent<MeshRenderer>();
+        Set(nuke, "_BlastAreaIndicator", indicator);
+        Set(Power("08_Nuke", Pct("Nuke", 0.5f)), "_NukePrefab", nuke);
+        var grenade = Item<Grenade>("Grenade", 0.3f);
+        Set(grenade, "_FloorHitPCT", Pct("GrenadeExplosion", 1.5f));
+        Set(Power("10_Grenades", Pct("Grenade", 0.4f)), "_GrenadePrefab", grenade);
+
+        var tankSelect = canvas.GetComponentsInChildren<TankSelectUI>(true)[0];
+        tankSelect.readyButton.gameObject.AddComponent<Image>();
+        foreach (TankPreview preview in new[] { tankSelect.tankPreview1, tankSelect.tankPreview2, tankSelect.tankPreview3 })
+            preview.supportIconUI = SupportIcon(preview.transform, "SupportIcon");
+
+        var drops = scene.GetComponentsInChildren<ItemDropManager>(true)[0];
+        var drop = Fill(Add<ItemDrop>(_prefabs, "ItemDrop"), "ItemBoxParts ItemBoxParticles CrateChuteRoot CrateRoot TransparentChute SupportIcons*2");
+        for (int i = 0; i < 4; i++) Add<MeshRenderer>(drop.ItemBoxParts.transform, "Part" + i).gameObject.AddComponent<ItemDropPart>();
+        Add<MeshRenderer>(drop.TransparentChute.transform, "Chute");
+        drops.ItemDropPrefab = drop;
+        drops.DropMarkerPrefab = Go("DropMarker", _prefabs);
+        drops.ItemDropPlanePrefab = Add<ItemDropPlane>(_prefabs, "ItemDropPlane");
+
+        var spawner = scene.GetComponentsInChildren<PowerUpSpawner>(true)[0];
+        spawner.airDropPrefab = Add<AirDrop>(_prefabs, "AirDrop");
+        Go("Crate", spawner.airDropPrefab.transform);
+        var repair = Fill(Add<PowerUp>(_prefabs, "RepairPowerUp"), "particlePrefab imagePrefab");
+        repair.chance = 1f;
+        spawner.powerUpPrefabs = new[] { repair };
+
+        var medals = Fill(game.medalScreen, "comingSoonText comingSoonText2 comingSoonText3 titleText totalText collectedText MedalGrid");
+        medals.SettingsButton = game.SettingsButton.gameObject;
+        medals.MedalPrefab = canvas.GetComponentsInChildren<MedalManager>(true)[0].MedalPrefab;
+        medals.MedalUIPrefab = Fill(Add<MedalUI>(_prefabs, "MedalUI"), "medalImage medalCountText");
     }
 
     // ---- small builders ----

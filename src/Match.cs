@@ -739,12 +739,12 @@ public class Match
 		// Set/Send support power data only for the first player.
 		if (_localTanksSelected == false)
 		{
-			// The layout per tank is support type, hits, then name, for five tanks.
+			// The layout per picked tank is support type, hits, then name.
 			// SetEnemySupportPowers reads it back in exactly this order.
 			NetMessage.SendMessage msg = new NetMessage.SendMessage(ZALRETRO.MessageType.Turn, Multiplayer.MessageSubType.TankSelect, 64);
 			Dictionary<int, Tank> playerTanks = invertAllTheThings ? _enemyTanks : _playerTanks;
 			List<Tank> tanks = new List<Tank>(playerTanks.Values);
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < supportPowers.Length; i++)
 			{
 				Tank t = tanks[i];
 				msg.Add((int)supportPowers[i].supportType);
@@ -775,7 +775,7 @@ public class Match
 			{
 				int i = 0;
 				Dictionary<int, Tank> playerTanks = _enemyTanks;
-				foreach (Tank t in playerTanks.Values)
+				foreach (Tank t in new List<Tank>(playerTanks.Values).GetRange(0, supportPowers.Length))
 				{
 					t.SetSupportPower(supportPowers[i++], false);
 				}
@@ -1420,7 +1420,7 @@ public class Match
 							};
 
 							SetPlayerSupportPowers(playerSupportPowers);
-							SetEnemySupportPowers(enemySupportPowers);
+							if (!DebugPanel.FIRING_RANGE) SetEnemySupportPowers(enemySupportPowers); // the range has no red side
 						}
 						ShowTanks();
 						SetMatchState(MatchState.RoundStarting);
@@ -1447,7 +1447,7 @@ public class Match
 						if (Game.AI_MODE == false && Game.MULTI_MODE == false)
 						{
 							_coUI.HidePortraits();
-							_redTankSelectUI.ShowSelector( _red_prev_select_dead, new Fixed[] { _enemyTanks[4].charge, _enemyTanks[5].charge, _enemyTanks[6].charge } );
+							_redTankSelectUI.ShowSelector( _red_prev_select_dead, new Fixed[] { _enemyTanks[6].charge, _enemyTanks[7].charge, _enemyTanks[8].charge } );
 						}
 						else
 							DelayState(MatchState.TankSelect, CAMERA_TROOP_HIDE_DISTANCE);

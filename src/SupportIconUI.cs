@@ -63,8 +63,8 @@ public class SupportIconUI : MonoBehaviour
 				// Usable needs a full charge, a tank with input, and either that tank's owner
 				// having the turn or the match being in tank select.
 				if (supportPower.hits >= Fixed.One &&
-				    supportPower.tank.input &&
-				    (supportPower.tank != null && supportPower.tank.playerOwned == Game.Instance.CurrentMatch.playerTurn || Game.Instance.CurrentMatch.CurrentState == Match.MatchState.TankSelect))
+				    supportPower.tank != null && supportPower.tank.input &&
+				    (supportPower.tank.playerOwned == Game.Instance.CurrentMatch.playerTurn || Game.Instance.CurrentMatch.CurrentState == Match.MatchState.TankSelect))
 				{
 					// Runs only when no tween is active, so a running animation is not restarted
 					// each frame.

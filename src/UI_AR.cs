@@ -72,6 +72,16 @@ public class UI_AR : MonoBehaviour {
 		_Instance._ChangeMatchUIState(matchState);
 	}
 
+	/// <summary>
+	/// Both sides score a round in which every tank died.
+	/// </summary>
+	private void _AddRoundWins () {
+		Match match = Game.Instance.CurrentMatch;
+		if(match.playerWon) scoreScreen.AddWin(true);
+		if(match.enemyWon) scoreScreen.AddWin(false);
+		scoreScreen.ShowScreen();
+	}
+
 	private void _ChangeMatchUIState (Match.MatchState matchState) {
 		// Repeated calls with the same state do nothing. The initial Exiting value means a first
 		// Exiting call is ignored too.
@@ -101,12 +111,13 @@ public class UI_AR : MonoBehaviour {
 			break;
 
 			case Match.MatchState.RoundStarting:
+				roundScreen.ShowScreen();
 			break;
 
 			case Match.MatchState.PlayerTurn:
-			break;
-
 			case Match.MatchState.EnemyTurn:
+				turnScreen.SetTurn(matchState == Match.MatchState.PlayerTurn);
+				turnScreen.ShowScreen();
 			break;
 
 			case Match.MatchState.Settling:
@@ -116,8 +127,10 @@ public class UI_AR : MonoBehaviour {
 			break;
 
 			case Match.MatchState.RoundEnded:
+				_AddRoundWins();
 				// True while neither side has reached two round wins.
 				if(Game.Instance.CurrentMatch.playerScore < 2 && Game.Instance.CurrentMatch.enemyScore < 2) {
+					scoreScreen.HideScreen();
 				}
 			break;
 
@@ -125,6 +138,9 @@ public class UI_AR : MonoBehaviour {
 			break;
 
 			case Match.MatchState.MatchOver:
+				_AddRoundWins();
+				victoryScreen.SetWinner(Game.Instance.CurrentMatch.playerWon);
+				victoryScreen.ShowScreen();
 			break;
 
 			case Match.MatchState.Results:

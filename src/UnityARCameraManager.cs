@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.XR.iOS;
 
 /// <summary>
 /// Drives the AR world camera: the world scale (tracked positions are multiplied by Scalar) and a
@@ -29,6 +30,11 @@ public class UnityARCameraManager : MonoBehaviour
 
 	private void Update()
 	{
+		UnityARSessionNativeInterface session = UnityARSessionNativeInterface.GetARSessionNativeInterface();
+		Matrix4x4 pose = session.GetCameraPose();
+		arCamera.transform.localPosition = UnityARMatrixOps.GetPosition(pose) * Scalar;
+		arCamera.transform.localRotation = UnityARMatrixOps.GetRotation(pose);
+		arCamera.fieldOfView = session.GetCameraFieldOfView();
 		if (_updateDelegate != null)
 		{
 			_updateDelegate(arCamera);

@@ -5,7 +5,8 @@ using UnityEngine.XR.iOS;
 namespace GoogleARCore.HelloAR
 {
 	/// <summary>
-	/// Android AR hit testing against the detected planes, in world units (scaled by the world scalar).
+	/// Android AR hit testing against the detected planes, in tracking space (unscaled: ARTarget scales the
+	/// result by the world scalar).
 	/// </summary>
 	public class AndroidARController
 	{
@@ -16,7 +17,7 @@ namespace GoogleARCore.HelloAR
 			List<ARHitTestResult> list = UnityARSessionNativeInterface.GetARSessionNativeInterface().HitTest(point, ARHitTestResultType.ARHitTestResultTypeExistingPlane);
 			if (0 < list.Count)
 			{
-				hitPos = UnityARMatrixOps.GetPosition(list[0].worldTransform) * Game.WorldScalar;
+				hitPos = UnityARMatrixOps.GetPosition(list[0].worldTransform);
 				hitRot = UnityARMatrixOps.GetRotation(list[0].worldTransform);
 				return true;
 			}

@@ -1,4 +1,4 @@
-// Stand-in for the native popup MNPopup: the dialog prints its title, message and choices and keeps them; nothing is picked.
+// Stand-in for the native popup MNPopup: the dialog prints its title, message and numbered choices; the player answers it.
 using System;
 using System.Collections.Generic;
 
@@ -19,10 +19,25 @@ public class MNPopup
 
     public void AddDismissListener(Action callback) => _onDismiss += callback;
 
+    /// <summary>The popup on screen until it is answered.</summary>
+    public static MNPopup Showing { get; private set; }
+
     public void Show()
     {
         var choices = new List<string>();
-        foreach (var a in _actions) choices.Add(a.Key);
+        foreach (var a in _actions) choices.Add(choices.Count + 1 + " " + a.Key);
         Console.WriteLine("Popup: " + _title + " | " + _message + " [" + string.Join(" / ", choices) + "]");
+        Showing = this;
+    }
+
+    /// <summary>Answers the popup on screen: 1..n runs that action, 0 dismisses it. False if none is showing or no such action.</summary>
+    public static bool Answer(int choice)
+    {
+        MNPopup popup = Showing;
+        if (popup == null || choice < 0 || choice > popup._actions.Count) return false;
+        Showing = null;
+        if (choice == 0) popup._onDismiss?.Invoke();
+        else popup._actions[choice - 1].Value?.Invoke();
+        return true;
     }
 }

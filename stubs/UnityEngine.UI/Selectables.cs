@@ -31,14 +31,14 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        [System.Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
     public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        [System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
         private bool _isOn;
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.XR.iOS' hit test types: no plane is ever detected, so a hit test finds nothing.
+// Stand-in for UnityEngine.XR.iOS' session and hit test types: a device held over one detected horizontal surface; a hit test follows the screen ray from the device's camera to it.
 using System.Collections.Generic;
 
 namespace UnityEngine.XR.iOS
@@ -23,33 +23,61 @@ namespace UnityEngine.XR.iOS
         public string anchorIdentifier;
     }
 
+    /// <summary>The tracked device and the surface it has found, in tracking space (metres). The player and tests move it.</summary>
+    public static class ARDevice
+    {
+        public static Vector3 Position;
+        public static Quaternion Rotation;
+        public static float FieldOfView;
+        /// <summary>The surface: a level rectangle of this size (x by z) centred here.</summary>
+        public static Vector3 SurfaceCentre;
+        public static Vector2 SurfaceSize;
+
+        static ARDevice() => Reset();
+
+        /// <summary>Held level 0.5 m above a 1.2 m by 0.8 m table and 0.6 m back from its middle (40 degrees down looks at it).</summary>
+        public static void Reset()
+        {
+            Position = new Vector3(0f, 0.5f, -0.6f);
+            Rotation = Quaternion.identity;
+            FieldOfView = 60f;
+            SurfaceCentre = Vector3.zero;
+            SurfaceSize = new Vector2(1.2f, 0.8f);
+        }
+    }
+
     public class UnityARSessionNativeInterface
     {
         private static readonly UnityARSessionNativeInterface __session = new UnityARSessionNativeInterface();
 
         public static UnityARSessionNativeInterface GetARSessionNativeInterface() => __session;
 
-        public List<ARHitTestResult> HitTest(ARPoint point, ARHitTestResultType types) => new List<ARHitTestResult>();
+        public Matrix4x4 GetCameraPose() => Matrix4x4.Translate(ARDevice.Position) * Matrix4x4.Rotate(ARDevice.Rotation);
+
+        /// <summary>The device camera's vertical field of view in degrees; its aspect is the screen's.</summary>
+        public float GetCameraFieldOfView() => ARDevice.FieldOfView;
+
+        /// <summary>The ray through the viewport point (0..1 from the bottom left) meets the surface, or the list is empty.</summary>
+        public List<ARHitTestResult> HitTest(ARPoint point, ARHitTestResultType types)
+        {
+            var hits = new List<ARHitTestResult>();
+            float tan = Mathf.Tan(ARDevice.FieldOfView * 0.5f * Mathf.Deg2Rad), aspect = (float)Screen.width / Screen.height;
+            Vector3 ray = ARDevice.Rotation * new Vector3(((float)point.x * 2f - 1f) * tan * aspect, ((float)point.y * 2f - 1f) * tan, 1f);
+            float height = ARDevice.Position.y - ARDevice.SurfaceCentre.y;
+            if (ray.y >= 0f || height <= 0f) return hits;
+            Vector3 hit = ARDevice.Position + ray * (height / -ray.y);
+            Vector3 offset = hit - ARDevice.SurfaceCentre;
+            if (Mathf.Abs(offset.x) <= ARDevice.SurfaceSize.x * 0.5f && Mathf.Abs(offset.z) <= ARDevice.SurfaceSize.y * 0.5f)
+                hits.Add(new ARHitTestResult { worldTransform = Matrix4x4.Translate(hit), anchorIdentifier = "Surface" });
+            return hits;
+        }
     }
 
     public static class UnityARMatrixOps
     {
-        public static Vector3 GetPosition(Matrix4x4 matrix)
-        {
-            System.Numerics.Vector3 t = Numerics(matrix).Translation;
-            return new Vector3(t.X, t.Y, t.Z);
-        }
+        public static Vector3 GetPosition(Matrix4x4 matrix) => matrix.MultiplyPoint3x4(Vector3.zero);
 
-        public static Quaternion GetRotation(Matrix4x4 matrix)
-        {
-            System.Numerics.Matrix4x4 m = Numerics(matrix);
-            var forward = new Vector3(m.M31, m.M32, m.M33);
-            var up = new Vector3(m.M21, m.M22, m.M23);
-            return Quaternion.LookRotation(forward, up);
-        }
-
-        // Matrix4x4 keeps a System.Numerics matrix (row-vector form) as its only field.
-        private static System.Numerics.Matrix4x4 Numerics(Matrix4x4 matrix) =>
-            System.Runtime.CompilerServices.Unsafe.As<Matrix4x4, System.Numerics.Matrix4x4>(ref matrix);
+        public static Quaternion GetRotation(Matrix4x4 matrix) =>
+            Quaternion.LookRotation(matrix.MultiplyVector(Vector3.forward), matrix.MultiplyVector(Vector3.up));
     }
 }

@@ -82,6 +82,8 @@ namespace JaldaFen.ZALRETRO
         public delegate void ReceivedMessageDelegate(Message message);
         public static void AddReceivedMessageDelegate(ReceivedMessageDelegate receivedMessageDelegate)
         {
+            // Once per listener: a second online search would otherwise replay every message twice.
+            Messaging.RemoveReceivedMessageDelegate(receivedMessageDelegate);
             Messaging.AddReceivedMessageDelegate(receivedMessageDelegate);
         }
 
@@ -259,7 +261,7 @@ namespace JaldaFen.ZALRETRO
             public static Coroutine searchRoutine = null;
             public static MatchMakerBehaviour behaviour = null;
 
-            public static List<MatchMakerPlatform> _platforms;
+            public static List<MatchMakerPlatform> _platforms = new List<MatchMakerPlatform>();
             
             
             public static void Init(NetworkingPlatforms platform, ZALRETRODelegate success)
@@ -449,6 +451,8 @@ namespace JaldaFen.ZALRETRO
         {
             public override NetworkingPlatforms Platform { get { return NetworkingPlatforms.Android; } }
             public override bool IsJoined { get { return PlayGamesPlatform.Instance.IsAuthenticated() && PlayGamesPlatform.Instance.RealTime.IsRoomConnected(); } }
+            // A room has no host, so the participant whose id sorts first takes the host's part in the dice tie-break.
+            public override bool IsHosting { get { return IsJoined && null != _playerID && 0 < _opponentIDs.Count && string.CompareOrdinal(_playerID, _opponentIDs[0]) < 0; } }
             
             static MatchMakerPlatformAndroid __instance = null;
             public static string PlayerID { get { return null != __instance ? __instance._playerID : null; } }
@@ -466,7 +470,8 @@ namespace JaldaFen.ZALRETRO
             }
             ~MatchMakerPlatformAndroid()
             {
-                __instance = null;
+                // A later StartNetwork's platform may already be the instance.
+                if (__instance == this) __instance = null;
             }
 
             public override void Init(ZALRETRODelegate success)
@@ -1099,9 +1104,9 @@ namespace JaldaFen.ZALRETRO
         {
             private const int RETRY_LIMIT = 5;
 
-            private static List<MessagingService> _services;
-            private static Dictionary<Message, int> _receiptRequests;
-            private static List<Message> _recievedMessages;
+            private static List<MessagingService> _services = new List<MessagingService>();
+            private static Dictionary<Message, int> _receiptRequests = new Dictionary<Message, int>();
+            private static List<Message> _recievedMessages = new List<Message>();
             public static void Init(NetworkingPlatforms platform)
             {
                 _services = new List<MessagingService>();

@@ -64,8 +64,8 @@ namespace UnityEngine
 
         private static Object LoadFile(string file, Type type)
         {
-            string key = Path.GetFullPath(file);
-            if (__cache.TryGetValue((key, type), out Object cached) && cached) return cached;
+            var key = (Path.GetFullPath(file), type);
+            if (__cache.TryGetValue(key, out Object cached) && cached) return cached;
             Object asset;
             if (type == typeof(TextAsset))
                 asset = new TextAsset(File.ReadAllText(file));
@@ -80,7 +80,7 @@ namespace UnityEngine
                 asset = (Object)Activator.CreateInstance(type, true);
             asset.name = Path.GetFileNameWithoutExtension(file);
             if (asset is ScriptableObject) EngineLoop.Send(asset, "Awake");
-            __cache[(key, type)] = asset;
+            __cache[key] = asset;
             return asset;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Matrix4x4 (the transform matrices the game builds for gizmos).
+// Stand-in for UnityEngine's Matrix4x4 (the transform matrices the game builds for gizmos, and the AR device's poses).
 using System;
 using N = System.Numerics;
 
@@ -26,5 +26,11 @@ namespace UnityEngine
 
         // Applies b first, then a.
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => new Matrix4x4(b._m * a._m);
+
+        public Vector3 MultiplyPoint3x4(Vector3 point) => From(N.Vector3.Transform(new N.Vector3(point.x, point.y, point.z), _m));
+
+        public Vector3 MultiplyVector(Vector3 vector) => From(N.Vector3.TransformNormal(new N.Vector3(vector.x, vector.y, vector.z), _m));
+
+        static Vector3 From(N.Vector3 v) => new Vector3(v.X, v.Y, v.Z);
     }
 }
