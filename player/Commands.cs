@@ -171,16 +171,28 @@ public class Commands
                            (active != null ? $" active {Side(active)} {active.id}" : ""));
         }
         foreach (Tank t in tanks.Where(t => t.gameObject.activeInHierarchy))
-            _out.WriteLine(string.Format(Inv, "  {0,-4} {1,2} pos ({2:0.00}, {3:0.00}) health {4,3} {5} screen {6}", Side(t), t.id,
-                (float)t.position.x, (float)t.position.z, t.currentHealth, t.dead ? "dead" : "alive", Screen(t)));
+            _out.WriteLine(string.Format(Inv, "  {0,-4} {1,2} pos ({2:0.00}, {3:0.00}) health {4,3} {5} screen {6} power {7} {8:0.00}{9}", Side(t), t.id,
+                (float)t.position.x, (float)t.position.z, t.currentHealth, t.dead ? "dead" : "alive", Screen(t),
+                t.supportPower?.supportType, (float)(t.supportPower?.hits ?? JaldaFen.Fixed.Zero), t.shielded ? " shielded" : ""));
         var obstacles = ObstacleManager.Obstacles.Where(o => o != null && o.gameObject.activeInHierarchy).ToList();
         _out.WriteLine($"  obstacles {obstacles.Count(o => o.hits > 0)} standing" +
                        string.Concat(obstacles.Where(o => o.hits <= 0).Select(o => " " + o.name + ":destroyed")));
+        ShowItems();
         var texts = UnityEngine.Object.FindObjectsOfType<Text>().Select(t => (t.name, t.text))
             .Concat(UnityEngine.Object.FindObjectsOfType<TMP_Text>().Select(t => (t.name, t.text)))
             .Where(t => !string.IsNullOrEmpty(t.text));
         foreach (var (name, text) in texts) _out.WriteLine($"  text {name}: {text}");
         ShowHint();
+    }
+
+    // Support-power items, item drops and their plane, the air drop and its power-ups: type and board position.
+    private void ShowItems()
+    {
+        var items = UnityEngine.Object.FindObjectsOfType<SupportPowerItem>().Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<ItemDrop>())
+            .Concat(UnityEngine.Object.FindObjectsOfType<ItemDropPlane>()).Concat(UnityEngine.Object.FindObjectsOfType<AirDrop>()).Concat(UnityEngine.Object.FindObjectsOfType<PowerUp>());
+        foreach (var group in items.GroupBy(c => c.GetType().Name))
+            _out.WriteLine("  " + group.Key + string.Concat(group.Select(c =>
+                string.Format(Inv, " ({0:0.0}, {1:0.0}, {2:0.0})", c.transform.position.x, c.transform.position.y, c.transform.position.z))));
     }
 
     // Where the board stands on the table, and the AR score screen's markers.

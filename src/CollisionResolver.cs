@@ -654,6 +654,16 @@ public partial class CollisionResolver : MonoBehaviour
                     itemDrop.CollectDrop(tank);
                 }
             }
+
+            // Air-dropped power-ups sit in world space; a tank whose circle covers one collects it.
+            foreach (PowerUp powerUp in PowerUpSpawner.Instance.PowerUps)
+            {
+                Vector3 spot = Game.rootTransform.InverseTransformPoint(powerUp.transform.position);
+                if (Fixed2.Distance(tank.positionXZ, (Fixed2)new Vector2(spot.x, spot.z)) < tank.radius)
+                {
+                    powerUp.CollectPickup(tank);
+                }
+            }
         }
     }
 

@@ -57,6 +57,8 @@ public class HailfireMissile : SupportPowerItem
       _delay -= Game.FixedTickTime;
       if (_delay <= Fixed.Zero) {
         _fireTank.DoFireAnim ();
+        gameObject.SetActive (true);
+        pct.Fire ();
         if (OptionsPanel.EnableSFX) {
           DDAudio.PlayEffect (launchSFX, transform.position);
         }
