@@ -31,17 +31,15 @@ namespace HedgehogTeam.EasyTouch
         public static event GestureHandler On_PinchEnd;
 
         private static bool __enabled = true;
-        private static bool __autoSelect = true;
-        private static LayerMask __pickableLayers3D;
 
         private bool _dragging, _twisting, _pinching;
         private float _angle, _distance;
 
         public static void SetEnabled(bool enable) => __enabled = enable;
 
-        public static void SetEnableAutoSelect(bool enable) => __autoSelect = enable;
+        public static void SetEnableAutoSelect(bool enable) { }
 
-        public static void Set3DPickableLayer(LayerMask mask) => __pickableLayers3D = mask;
+        public static void Set3DPickableLayer(LayerMask mask) { }
 
         public static void AddCamera(Camera cam, bool guiCam)
         {

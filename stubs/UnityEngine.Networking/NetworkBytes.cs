@@ -24,12 +24,6 @@ namespace UnityEngine.Networking
         public void Write(string value) => _writer.Write(value ?? "");
 
         public void Write(byte[] buffer, int count) => _writer.Write(buffer, 0, count);
-
-        public byte[] ToArray()
-        {
-            _writer.Flush();
-            return _stream.ToArray();
-        }
     }
 
     public class NetworkReader
@@ -62,7 +56,6 @@ namespace UnityEngine.Networking
 
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkReader reader;
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()

@@ -44,8 +44,6 @@ namespace UnityEngine.Networking
 
     public static class NetworkServer
     {
-        private static readonly Dictionary<short, NetworkMessageDelegate> __handlers = new Dictionary<short, NetworkMessageDelegate>();
-
         public static bool active { get; private set; }
 
         public static bool Configure(HostTopology topology) => true;
@@ -53,7 +51,7 @@ namespace UnityEngine.Networking
         // No relay or socket is reachable, so listening always fails.
         public static bool Listen(MatchInfo matchInfo, int listenPort) => false;
 
-        public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) => __handlers[msgType] = handler;
+        public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) { }
 
         // With no connections, a send to all reaches nobody.
         public static bool SendByChannelToAll(short msgType, MessageBase msg, int channelId) => active;
@@ -65,19 +63,16 @@ namespace UnityEngine.Networking
         public static void Reset()
         {
             active = false;
-            __handlers.Clear();
         }
     }
 
     public class NetworkClient
     {
-        private readonly Dictionary<short, NetworkMessageDelegate> _handlers = new Dictionary<short, NetworkMessageDelegate>();
-
         public static bool active { get; private set; }
 
         public bool Configure(HostTopology topology) => true;
 
-        public void RegisterHandler(short msgType, NetworkMessageDelegate handler) => _handlers[msgType] = handler;
+        public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { }
 
         // Never connected, so nothing is sent.
         public bool SendByChannel(short msgType, MessageBase msg, int channelId) => false;

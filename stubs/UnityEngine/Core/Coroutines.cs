@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's coroutine types: Coroutine, YieldInstruction, WaitForSeconds, CustomYieldInstruction, WaitWhile, WaitUntil.
+// Stand-in for UnityEngine's coroutine types: Coroutine, YieldInstruction, WaitForSeconds, CustomYieldInstruction, WaitWhile.
 using System;
 using System.Collections;
 
@@ -31,15 +31,6 @@ namespace UnityEngine
         public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
 
         public override bool keepWaiting => _predicate();
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-
-        public override bool keepWaiting => !_predicate();
     }
 
     // A running routine; the engine loop resumes it once per frame when what it yielded is over.

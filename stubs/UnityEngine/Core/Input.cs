@@ -27,7 +27,6 @@ namespace UnityEngine
     {
         private static Touch[] __touches = new Touch[0];
         private static readonly HashSet<KeyCode> __down = new HashSet<KeyCode>(), __up = new HashSet<KeyCode>();
-        private static readonly Dictionary<string, float> __axes = new Dictionary<string, float>();
 
         public static Touch[] touches => (Touch[])__touches.Clone();
 
@@ -37,7 +36,7 @@ namespace UnityEngine
 
         public static bool GetKeyUp(KeyCode key) => __up.Contains(key);
 
-        public static float GetAxis(string axisName) => __axes.TryGetValue(axisName, out float v) ? v : 0f;
+        public static float GetAxis(string axisName) => 0f;
 
         public static Vector3 acceleration { get; set; }
 
@@ -54,9 +53,6 @@ namespace UnityEngine
         /// <summary>Key released during the next frame (cleared after it).</summary>
         public static void SetKeyUp(KeyCode key) => __up.Add(key);
 
-        /// <summary>Axis value that stays until changed.</summary>
-        public static void SetAxis(string axisName, float value) => __axes[axisName] = value;
-
         internal static void EndFrame()
         {
             __touches = new Touch[0];
@@ -67,7 +63,6 @@ namespace UnityEngine
         internal static void ResetAll()
         {
             EndFrame();
-            __axes.Clear();
             acceleration = Vector3.zero;
             gyro.attitude = Quaternion.identity;
             deviceOrientation = DeviceOrientation.Unknown;

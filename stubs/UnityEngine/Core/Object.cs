@@ -60,9 +60,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Cloner.Instantiate(original, null, true, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Cloner.Instantiate(original, parent, true, position, rotation);
-
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 
         public static Object FindObjectOfType(Type type) => FindAll(type).FirstOrDefault();

@@ -10,14 +10,6 @@ namespace UnityEngine
         public float value;
         public float inTangent;
         public float outTangent;
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
-        }
     }
 
     [Serializable]
@@ -25,14 +17,8 @@ namespace UnityEngine
     {
         Keyframe[] _keys;
 
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys;
-        }
-
         public Keyframe[] keys
         {
-            get => (Keyframe[])_keys.Clone();
             set
             {
                 _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();

@@ -14,7 +14,5 @@ namespace UnityEngine
             this.center = center;
             extents = size * 0.5f;
         }
-
-        public Vector3 size => extents * 2f;
     }
 }

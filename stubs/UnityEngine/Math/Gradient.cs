@@ -35,14 +35,6 @@ namespace UnityEngine
         GradientColorKey[] _colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] _alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            _colorKeys = (GradientColorKey[])colorKeys.Clone();
-            _alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
-            Array.Sort(_colorKeys, (a, b) => a.time.CompareTo(b.time));
-            Array.Sort(_alphaKeys, (a, b) => a.time.CompareTo(b.time));
-        }
-
         public Color Evaluate(float time)
         {
             Color c = Color.white;

@@ -20,7 +20,6 @@ namespace UnityEngine
         private bool _useMeshColors = true;
         private bool _collisionEnabled;
         private ParticleSystemCollisionType _collisionType;
-        private Transform[] _planes = new Transform[6];
         private bool _playing = true;
 
         public bool isPlaying => _playing;
@@ -127,7 +126,7 @@ namespace UnityEngine
 
             public ParticleSystemCollisionType type { get => _ps._collisionType; set => _ps._collisionType = value; }
 
-            public void SetPlane(int index, Transform transform) => _ps._planes[index] = transform;
+            public void SetPlane(int index, Transform transform) { }
         }
     }
 }
