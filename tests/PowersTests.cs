@@ -7,31 +7,30 @@ using Xunit;
 
 public class PowersTests : IDisposable
 {
-	private readonly bool _itemDrops = DebugPanel.ITEM_DROPS, _iap = DebugPanel.IAP_PURCHASED;
+	private readonly bool _itemDrops = DebugPanel.ITEM_DROPS;
 	private readonly RulesPanel.ItemChance _chance = RulesPanel.ItemDropChance;
 
 	public void Dispose()
 	{
 		DebugPanel.ITEM_DROPS = _itemDrops;
-		DebugPanel.IAP_PURCHASED = _iap;
 		RulesPanel.ItemDropChance = _chance;
 		RulesPanel.ResetRules();
 	}
 
-	// A hot-seat match in "pick 3": each side presses the grid buttons showing the named powers, then Ready.
+	// A hot-seat match in "pick 3" whose sides hand the named powers to the match as the selector's Ready does.
 	// A seed starts the hot-seat match the way the mode screen does, but with a known seed.
 	private static Play PickThree(string[] blue, string[] red, int seed = 0)
 	{
-		var play = new Play().Run("wait 1", "call DebugPanel.ChangeWeaponsToggle False", "call DebugPanel.ChangeIAPToggle True");
+		var play = new Play().Run("wait 1", "call DebugPanel.ChangeWeaponsToggle False");
 		if (seed == 0) play.Run("call Game.HideModeSelection HotSeat");
 		else play.Game.NewMatch(false, true, seed, false, "Player 2", null);
 		play.Run("wait 5");
-		foreach (var (ui, picks) in new[] { ("TankSelectUI", blue), ("TankSelectUI(Clone)", red) })
+		foreach (string[] picks in new[] { blue, red })
 		{
-			TankButton[] buttons = UnityEngine.Object.FindObjectsOfType<TankSelectUI>().Single(s => s.name == ui).tankGrid.GetComponentsInChildren<TankButton>();
-			foreach (string power in picks)
-				play.Run($"press {ui}/tankGrid/{buttons.First(b => b.supportWeaponText.text == power).name}/button");
-			play.Run($"press {ui}/readyButton CompleteTankSelection", "wait 2");
+			play.Match.SetPlayerSupportPowers(picks.Select(p => SupportPowerManager.GetSupportPowerFromType(
+				(SupportPower.SupportType)Enum.Parse(typeof(SupportPower.SupportType), p))).ToArray());
+			play.Match.SetMatchState(Match.MatchState.TankSelect);
+			play.Run("wait 2");
 		}
 		return play.Run("wait 6");
 	}
@@ -65,11 +64,22 @@ public class PowersTests : IDisposable
 	[Fact]
 	public void BothSidesPickThreeAndTheMatchStartsWithThem()
 	{
-		var play = PickThree(new[] { "Blast", "Laser", "Cannonball" }, new[] { "Repair", "Shield", "Mines" });
+		var play = new Play().Run("wait 1", "call DebugPanel.ChangeWeaponsToggle False", "call Game.HideModeSelection HotSeat", "wait 5");
+		var picked = new System.Collections.Generic.List<string>();
+		foreach (string ui in new[] { "TankSelectUI", "TankSelectUI(Clone)" })
+		{
+			// Without the purchase the grid offers a few powers among empty slots; each side takes the first three powers.
+			TankButton[] buttons = UnityEngine.Object.FindObjectsOfType<TankSelectUI>().Single(s => s.name == ui).tankGrid.GetComponentsInChildren<TankButton>();
+			TankButton[] picks = buttons.Where(b => b.supportWeaponText.text != "None").Concat(buttons).Take(3).ToArray();
+			foreach (TankButton b in picks) play.Run($"press {ui}/tankGrid/{b.name}/button");
+			picked.Add(string.Join(" ", picks.Select(b => b.supportWeaponText.text)));
+			play.Run($"press {ui}/readyButton CompleteTankSelection", "wait 2");
+		}
+		play.Run("wait 6");
 		Assert.Equal(Match.MatchState.PlayerTurn, play.Match.CurrentState);
 		string Powers(Tank[] side) => string.Join(" ", side.Where(t => t.gameObject.activeInHierarchy).OrderBy(t => t.id).Select(t => t.supportPower.supportType));
-		Assert.Equal("Blast Laser Cannonball", Powers(play.Match.playerTanks));
-		Assert.Equal("Repair Shield Mines", Powers(play.Match.enemyTanks));
+		Assert.Equal(picked[0], Powers(play.Match.playerTanks));
+		Assert.Equal(picked[1], Powers(play.Match.enemyTanks));
 	}
 
 	[Fact]

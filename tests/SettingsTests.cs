@@ -127,14 +127,14 @@ public class SettingsTests : IDisposable
 	{
 		var play = new Play().Run("wait 1", "call SettingsScreen.ShowDebugPanel", "call DebugPanel.ChangeMapToggle true", "call DebugPanel.ChangeSeasonToggle true",
 			"call DebugPanel.ChangeMapRegenToggle false", "call DebugPanel.ChangeTurnOrderToggle false", "call DebugPanel.ChangeWeaponsToggle false",
-			"call DebugPanel.ChangeTapWeaponsToggle false", "call DebugPanel.ChangeBumpWeaponsToggle false", "call DebugPanel.ChangeIAPToggle true");
+			"call DebugPanel.ChangeTapWeaponsToggle false", "call DebugPanel.ChangeBumpWeaponsToggle false");
 		DebugPanel debug = Panel(play, s => s.debugPanel).GetComponent<DebugPanel>();
 		Assert.Equal(play.Game.levelAssets[play.Game.RandomMapIndex], play.Game.testLevel);
 		Assert.Equal(play.Game.testLevel.name, debug.MapSub.text);
 		Assert.Equal(Match.Season.Summer, play.Game.testSeason);
 		Assert.Equal("PICK 3", debug.WeaponsSub.text);
 		Assert.False(DebugPanel.REGEN_ENV || DebugPanel.ITEM_DROPS || DebugPanel.TAP_WEAPONS || DebugPanel.BUMP_WEAPONS);
-		Assert.True(DebugPanel.MANUAL_ORDER && DebugPanel.IAP_PURCHASED);
+		Assert.True(DebugPanel.MANUAL_ORDER);
 		Assert.False(debug.TurnOrderToggle.isOn);
 		for (int i = play.Game.RandomMapIndex; i < play.Game.levelAssets.Length; i++) play.Run("call DebugPanel.ChangeMapToggle true");
 		Assert.Null(play.Game.testLevel);
