@@ -982,7 +982,7 @@ public class Match
 			{
 				_tanks[1], _tanks[2], _tanks[3],
 				_tanks[4], _tanks[5], _tanks[6],
-				_tanks[7], _tanks[7],
+				_tanks[7],
 			};
 
 			_playerTankArray = new Tank[]
@@ -1267,8 +1267,8 @@ public class Match
                             // - no _testLevel is set.
                             // - no _firstLevel is set.
                             // - we've not selected a new level.
-                            // - rematching -or- the player has more than one map.
-                            if (previousLevel != _currentLevel && RulesPanel.MapPool.Count != 1)
+                            // - the map pool does not hold exactly one map.
+                            if (previousLevel != _currentLevel || RulesPanel.MapPool.Count == 1)
                                 break;
                         }
 						while (_testLevel == null && _firstLevel == null);

@@ -195,12 +195,17 @@ public class Obstacle : FancyObject
 
 	/// <summary>
 	/// Restores a pooled obstacle; requires InitDestruction to have run, because it reads
-	/// _spawnedParts without a null check.
+	/// _spawnedParts and _spawnedStates without a null check.
 	/// </summary>
 	public void Reset()
 	{
 
 		hits = _originalHits;
+		_shownHits = 0;
+		_sinkDelay = 0f;
+		_sinkTimer = SinkTime;
+		_particleStartTimer = 0.0f;
+		_particleEndTimer = 0.0f;
 
 		for(int i = 0; i < _spawnedParts.GetLength(0); ++i)
 		{
@@ -208,6 +213,7 @@ public class Obstacle : FancyObject
 			{
 				_spawnedParts[i][j].Reset(this);
 			}
+			_spawnedStates[i].gameObject.SetActive(false);
 		}
 
 		if (null != _originalRenderers && 0 < _originalRenderers.Length)
@@ -283,15 +289,15 @@ public class Obstacle : FancyObject
 
 			for(int i = 0; i < buildingStates.Length; ++i)
 			{
-				// These run inside the state loop, so each state replaces the particle instances
-				// made by the one before and only the last set is kept.
-				for(int j = 0; j < _spawnedStartParticles.Length; ++j){
+				// These run inside the state loop but only for the first state, so one set of
+				// particle instances is made however many states there are.
+				for(int j = 0; 0 == i && j < _spawnedStartParticles.Length; ++j){
 					_spawnedStartParticles[j] = Instantiate(start_particles[j]).GetComponent<ParticleSystem>();
 					_spawnedStartParticles[j].transform.SetParent(ObstacleManager.ParticleParent, false);
 					_spawnedStartParticles[j].Stop(true);
 				}
 
-				for(int j = 0; j < _spawnedEndParticles.Length; ++j){
+				for(int j = 0; 0 == i && j < _spawnedEndParticles.Length; ++j){
 					_spawnedEndParticles[j] = Instantiate(end_particles[j]).GetComponent<ParticleSystem>();
 					_spawnedEndParticles[j].transform.SetParent(ObstacleManager.ParticleParent, false);
 					_spawnedEndParticles[j].Stop(true);
@@ -572,9 +578,12 @@ public class Obstacle : FancyObject
 						ParticleSystem.ShapeModule m = s.shape;
 						m.useMeshColors = false;
 						m.meshRenderer = _particleRenderer;
-						// Hides the source mesh so it looks replaced by its particles; this
-						// assumes a ParticleMesh part was found.
-						_particleRenderer.enabled = false;
+						// Hides the source mesh, when a ParticleMesh part was found, so it looks
+						// replaced by its particles.
+						if (null != _particleRenderer)
+						{
+							_particleRenderer.enabled = false;
+						}
 					}
 					
 					ParticleSystem.MainModule main = s.main;
@@ -689,7 +698,7 @@ public class Obstacle : FancyObject
                     // running.
                     if(_sinkTimer >= SinkTime && _shownHits > 0)
                     {
-                        _UpdateVisualDamage(_shownHits);
+                        _UpdateVisualDamage(_shownHits - 1);
                     }
 				}
 			}

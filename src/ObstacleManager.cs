@@ -183,14 +183,13 @@ public class ObstacleManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Pooled fetches return null once the pool is exhausted, so PlaceObstacle would then fail on
-	/// the null obstacle.
+	/// Once a pool is exhausted its spawner instantiates a fresh copy, as with no pool.
 	/// </summary>
 	private Obstacle _GetObstacleFromPool(Randoom random, ObstacleSpawner spawner)
     {
 		if (this._obstaclePools.ContainsKey(spawner))
 		{
-			return _obstaclePools[spawner].GetObstacle(random);
+			return _obstaclePools[spawner].GetObstacle(random) ?? spawner.GetObstacle(random);
 		}
 		else
 		{
@@ -266,7 +265,7 @@ public class ObstacleManager : MonoBehaviour {
 		obstacle.x = i;
 		obstacle.z = o;
 		obstacle.position = position;
-		if (Fixed.Zero <= spawner.randomOffset)
+		if (Fixed.Zero < spawner.randomOffset)
 		{
 			// Maps a 0..99 draw to an offset in [-randomOffset, +randomOffset); e.g. offset 1 and
 			// draw 75 gives (75-50)/(50/1) = 0.5.
@@ -484,10 +483,8 @@ public class ObstacleManager : MonoBehaviour {
 			}
 		}
 		this._obstacles.Clear();
-		// The grid is one row shorter than MapSizeZ; cells in the last map row would throw when
-		// placed.
-		this._obstacleGrid = new List<Obstacle>[Game.MapSizeX, Game.MapSizeZ - 1];
-		for (int j = 0; j < Game.MapSizeZ - 1; j++)
+		this._obstacleGrid = new List<Obstacle>[Game.MapSizeX, Game.MapSizeZ];
+		for (int j = 0; j < Game.MapSizeZ; j++)
 		{
 			for (int i = 0; i < Game.MapSizeX; i++)
 			{

@@ -37,7 +37,7 @@ public class ObstacleSpawner : EnvSpawner
 
 	public Obstacle GetObstacle(int index)
     {
-		return Instantiate(this.performantObstacles.Length > 0 ? this.performantObstacles[0] : this.obstacles[0]);
+		return Instantiate(this.performantObstacles.Length > 0 ? this.performantObstacles[index] : this.obstacles[index]);
 	}
 
     #endregion

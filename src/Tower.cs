@@ -81,8 +81,9 @@ public class Tower : TowerBlock
 
         _blockCount = _MaxNumFloors;
         // Option_1 at or below 0 picks a random height between 1 and _MaxNumFloors. When both
-        // options are positive, the height comes from the range (option_1-1, option_2) and is
-        // capped at _MaxNumFloors. Otherwise it is fixed at option_1-1, with a minimum of 1.
+        // options are positive, the height comes from the range (option_1-1, option_2), with a
+        // minimum of 1, and is capped at _MaxNumFloors. Otherwise it is fixed at option_1-1, with
+        // a minimum of 1.
         if (0 >= option_1)
         {
             _blockCount = random.Next(
@@ -95,7 +96,7 @@ public class Tower : TowerBlock
         {
             _blockCount = Mathf.Min(
                 random.Next(
-                    Mathf.Max(0, option_1 - 1),
+                    Mathf.Max(1, option_1 - 1),
                     option_2,
                     "Tower:Init"
                 ),

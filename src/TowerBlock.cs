@@ -291,7 +291,7 @@ public class TowerBlock : Obstacle
         if (null != _fo)
         {
             _fo.DeleteChunks();
-            Destroy(_fo);
+            Destroy(_fo.gameObject);
             _fo = null;
         }
         if (null != _roofDetails)

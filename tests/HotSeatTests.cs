@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using JaldaFen;
 using UnityEngine;
 using Xunit;
@@ -85,5 +87,38 @@ public class HotSeatTests
 		// Two-unit cells centred on the map: column 0 of 9 is x = -7, row 1 of 12 is z = 9.
 		Assert.Equal(new Fixed(-7), rock.position.x);
 		Assert.Equal(new Fixed(9), rock.position.z);
+	}
+
+	[Fact]
+	public void EveryRowTakesObstaclesPastThePoolAndWithNoOffset()
+	{
+		new Play().Run("wait 1");
+		ObstacleManager.SpawnerList rocks = UnityEngine.Object.FindObjectOfType<ObstacleManager>().ObstaclePrefabs[1];
+		rocks[1].GetSpawner(null).randomOffset = Fixed.Zero;
+		// 22 rocks for a pool of 20, the last one in the map's last row.
+		string row = string.Join(",", Enumerable.Repeat("1_1", 7)) + "\n";
+		ObstacleManager.InitObstacles(CSVReader.SplitCsvGrid(row + row + row + string.Concat(Enumerable.Repeat("\n", 8)) + "1_1\n"), new Randoom(1), 0f);
+		Assert.Equal(22, ObstacleManager.Obstacles.Count);
+		Obstacle last = ObstacleManager.GetObstacleAtGridPos(0, 11);
+		Assert.Equal(new Fixed(-7), last.position.x);
+		Assert.Equal(new Fixed(-11), last.position.z);
+	}
+
+	[Fact]
+	public async Task APoolOfOneMapStartsTheMatchOnIt()
+	{
+		var play = new Play().Run("wait 1");
+		play.Game.firstLevel = null;
+		RulesPanel.MapPool.Add("Level02_Quarry");
+		try
+		{
+			Task start = Task.Run(() => play.Run("call Game.HideModeSelection HotSeat"));
+			Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30))));
+			Assert.Equal("Level02_Quarry", play.Match.CurrentLevel.name);
+		}
+		finally
+		{
+			RulesPanel.MapPool.Clear();
+		}
 	}
 }
