@@ -42,6 +42,19 @@ public class DataRulesTests
 		Assert.False(read.NextInteger(out _));
 	}
 
+	// A looping tween with a loop time stops looping once that time is up, ends after its last
+	// leg, applies setActive and goes away.
+	[Fact]
+	public void LoopingTweenWithALoopTimeEnds()
+	{
+		var play = new Play().Run("frames 1");
+		var go = new GameObject("Tweened");
+		DDTween.TweenScale(go.transform, DDTween.EaseType.Linear, 0.5f, 2f, false, 0f, true, 1.2f);
+		play.Run("wait 3");
+		Assert.False(DDTween.HasActiveTweens(go));
+		Assert.False(go.activeSelf);
+	}
+
 	[Fact]
 	public void CsvGridUnquotesAndBreaksLines()
 	{

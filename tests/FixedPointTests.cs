@@ -221,6 +221,8 @@ namespace Tests
         [InlineData(30f, 45f, 60f, -120f, 10f, 200f)]
         [InlineData(-80f, 300f, 15f, 5f, -45f, 90f)]
         [InlineData(170f, -10f, -250f, 60f, 60f, 60f)]
+        [InlineData(0f, 90f, 0f, 10f, 20f, 30f)]   // a plain quarter turn about up
+        [InlineData(90f, 30f, 20f, 10f, 20f, 30f)] // pitched straight up: gimbal lock
         public void FixedQuatMatchesQuaternion(float x1, float y1, float z1, float x2, float y2, float z2)
         {
             Quaternion ra = Quaternion.Euler(x1, y1, z1), rb = Quaternion.Euler(x2, y2, z2);
@@ -233,6 +235,35 @@ namespace Tests
             Vector3 fv = fa * (Fixed3)v;
             Assert.True((rv - fv).magnitude < 1e-5f, rv + " vs " + fv);
             SameRotation(Quaternion.Euler(ra.eulerAngles), FixedQuat.Euler(fa.eulerAngles));
+        }
+
+        [Fact]
+        public void SwingTwistSplitsOffTheTurnAboutTheAxis()
+        {
+            FixedQuat.SwingTwistDecomposition(FixedQuat.Euler(30, 40, 0), Fixed3.up, out FixedQuat swing, out FixedQuat twist);
+            SameRotation(Quaternion.Euler(0f, 40f, 0f), twist);
+            Near(0, swing.y);
+        }
+
+        [Fact]
+        public void LineAndRayMeetThePlaneWhateverTheDirectionLength()
+        {
+            Fixed3 from = new Fixed3(1, 5, 2), direction = new Fixed3(0, -2, 1);
+            Assert.True(Fixed3.LinePlaneIntersection(from, direction, Fixed3.zero, Fixed3.up, out Fixed3 onLine));
+            Assert.True(Fixed3.RayPlaneIntersection(from, direction, Fixed3.zero, Fixed3.up, out Fixed3 onRay));
+            Assert.Equal(new Fixed3(1, 0, 4.5m), onLine);
+            Assert.Equal(onLine, onRay);
+        }
+
+        // Setting the energy holds the spring at rest there; let go, it swings back toward zero.
+        [Fact]
+        public void SpringLetGoFromADisplacementMovesBackTowardZero()
+        {
+            var spring = new FixedSpring(FixedSpring.MASS_DEFAULT, FixedSpring.SPRINGINESS_DEFAULT, FixedSpring.DAMPING_DEFAULT);
+            spring.energy = new Fixed2(1, 0);
+            spring.kinematic = false;
+            spring.Update();
+            Assert.True(spring.energy.x > Fixed.Zero && spring.energy.x < Fixed.One, spring.energy.ToString());
         }
 
         static void SameRotation(Quaternion expected, FixedQuat actual)

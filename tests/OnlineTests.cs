@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,6 +11,8 @@ using System.Text;
 using System.Threading;
 using JaldaFen;
 using JaldaFen.ZALRETRO;
+using UnityEngine.Networking.Match;
+using UnityEngine.Networking.Types;
 using Xunit;
 
 public class OnlineTests
@@ -179,6 +183,67 @@ public class OnlineTests
 		Message empty = Message.UnSerialize(new Message(ZALRETRO.MessageType.Cancel, null).Serialize());
 		Assert.Equal(ZALRETRO.MessageType.Cancel, empty.type);
 		Assert.Null(empty.content);
+
+		// Messages made at once, as in one frame, are each their own.
+		Message[] made = Enumerable.Range(0, 1000).Select(_ => new Message(ZALRETRO.MessageType.Turn, null)).ToArray();
+		Assert.Equal(made.Length, made.Distinct().Count());
+	}
+
+	// The engine's matchmaker has no service here, so creating a match fails: the caller hears a
+	// cancel and may host again. Stopping the network ends the search that repeats every second.
+	[Fact]
+	public void UnityHostingFailureIsReportedAndStopEndsTheSearch()
+	{
+		var play = new Play().Run("frames 1");
+		ZALRETRO.StartNetwork(ZALRETRO.NetworkingPlatforms.Unity, (platform, success) => { });
+		var received = new List<ZALRETRO.MessageType>();
+		ZALRETRO.AddReceivedMessageDelegate(message => received.Add(message.type));
+		ZALRETRO.StartHosting(null, null, null);
+		ZALRETRO.StartHosting(null, null, null);
+		int searches = 0;
+		ZALRETRO.GetAvailablePeers((success, peers, type) => searches++);
+		play.Run("frames 1");
+		Assert.Equal(new[] { ZALRETRO.MessageType.Cancel, ZALRETRO.MessageType.Cancel }, received);
+
+		ZALRETRO.StopNetwork();
+		play.Run("wait 3");
+		Assert.Equal(1, searches);
+	}
+
+	// Another device's match is offered even when that device has our name, or a name holding the
+	// listing's delimiters; our own is not.
+	[Fact]
+	public void MatchListOffersOtherDevicesWhateverTheirNames()
+	{
+		new Play("Phone").Run("frames 1");
+		ZALRETRO.StartNetwork(ZALRETRO.NetworkingPlatforms.Unity, (platform, success) => { });
+		PeerInfo[] found = null;
+		ZALRETRO.GetAvailablePeers((success, peers, type) => found = peers);
+		var matches = new List<MatchInfoSnapshot> { Listing(1, "Phone", UnityEngine.SystemInfo.deviceUniqueIdentifier), Listing(2, "Phone", "another"), Listing(3, "Tom && Ann || Co", "third") };
+		object unity = ((IList)typeof(ZALRETRO).GetNestedType("MatchMaker", BindingFlags.NonPublic).GetField("_platforms").GetValue(null))[0];
+		unity.GetType().GetMethod("OnMatchList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unity, new object[] { true, "", matches });
+		ZALRETRO.StopNetwork();
+		Assert.Equal(new[] { (NetworkID)2, (NetworkID)3 }, found.Select(peer => ((PeerInfoUnity)peer).networkID));
+	}
+
+	private static MatchInfoSnapshot Listing(int id, string deviceName, string deviceId) => new MatchInfoSnapshot
+	{
+		networkId = (NetworkID)id,
+		name = NetworkUtils.PackMatchRequest("JaldaFenMatch", new List<KeyValuePair<string, long>> { new KeyValuePair<string, long>(deviceName, 1), new KeyValuePair<string, long>(deviceId, 2) })
+	};
+
+	// A scene built after another one started the network makes the messaging helper anew; a
+	// message that arrives then is still delivered.
+	[Fact]
+	public void MessageInANewSceneIsDelivered()
+	{
+		new Play().Run("call Game.HideModeSelection HotSeat", "frames 1");
+		var play = new Play().Run("frames 1");
+		var received = new List<ZALRETRO.MessageType>();
+		ZALRETRO.AddReceivedMessageDelegate(message => received.Add(message.type));
+		ZALRETRO.iOSPluginWrapper._ReceiveCancelled();
+		play.Run("frames 1");
+		Assert.Equal(new[] { ZALRETRO.MessageType.Cancel }, received);
 	}
 
 	[Fact]

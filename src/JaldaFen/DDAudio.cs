@@ -55,8 +55,9 @@ namespace JaldaFen
 				if(!newSource.loop)
 				{
 					// Removes the object after at least one second, e.g. a 0.3 s clip lasts 1 s,
-					// and a 2 s clip with a 0.5 s delay lasts 2.5 s.
-					GameObject.Destroy(tempGO, Mathf.Max(1f, clip.length + delay));
+					// and a 2 s clip with a 0.5 s delay lasts 2.5 s; a pitch of 0.5 plays a clip
+					// for twice its length.
+					GameObject.Destroy(tempGO, Mathf.Max(1f, clip.length / pitch + delay));
 				}
 				return newSource;
 			}

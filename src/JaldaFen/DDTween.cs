@@ -435,10 +435,10 @@ public static partial class DDTween {
 			_originalPosition = positionTarget;
 			_originalScale = scaleTarget;
 			_currentTime = 0.0f;
-			// In unsynced mode each leg schedules the next one; synced mode relies on the wrap
-			// check in Update instead.
-			if (_looping && _syncTime <= 0.0f) {
-				Invoke ("Loop", _time + _delay);
+			// In unsynced mode each leg schedules the next one, or End once looping has been
+			// turned off; synced mode relies on the wrap check in Update instead.
+			if (_syncTime <= 0.0f) {
+				Invoke (_looping ? "Loop" : "End", _time + _delay);
 			}
 		}
 

@@ -258,7 +258,8 @@ namespace JaldaFen
 		}
 
 		/// <summary>
-		/// Returns the angle from this vector to the right (1, 0), where it is counter clockwise.
+		/// Returns the heading of this vector: the angle from up (0, 1), clockwise toward the right
+		/// (1, 0), from 0 to 360 degrees.
 		/// </summary>
 		public static Fixed Angle(Fixed2 a)
 		{
@@ -266,7 +267,8 @@ namespace JaldaFen
 		}
 
 		/// <summary>
-		/// Returns the angle from this vector to the right (1, 0), where it is counter clockwise.
+		/// Returns the heading of this vector: the angle from up (0, 1), clockwise toward the right
+		/// (1, 0), from 0 to 2π radians.
 		/// </summary>
 		public static Fixed AngleRadians(Fixed2 a)
 		{

@@ -360,7 +360,7 @@ namespace JaldaFen
             {
                 Fixed distToPlane = Dot(planePoint - linePoint, planeNormal);
                 Fixed intersectDist = distToPlane / dotProd;
-                intersection = linePoint + (lineDir.normalized * intersectDist);
+                intersection = linePoint + (lineDir * intersectDist);
                 return true;
             }
             intersection = zero;
@@ -376,7 +376,7 @@ namespace JaldaFen
             {
                 Fixed distToPlane = Dot(planePoint - rayPoint, planeNormal);
                 Fixed intersectDist = distToPlane / dotProd;
-                intersection = rayPoint + (rayDir.normalized * intersectDist);
+                intersection = rayPoint + (rayDir * intersectDist);
                 return true;
             }
             intersection = zero;

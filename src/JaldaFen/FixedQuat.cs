@@ -309,12 +309,12 @@ namespace JaldaFen {
 		}
 
 		/// <summary>
-		/// This projects the vector part onto the plane normal to axis. The rotation that remains
-		/// about that plane's normal is what goes into twist.
+		/// This keeps the part of the vector part along axis (what is left after projecting it
+		/// onto the plane normal to axis). The rotation about axis is what goes into twist.
 		/// </summary>
 		public static void SwingTwistDecomposition(FixedQuat q, Fixed3 axis, out FixedQuat swing, out FixedQuat twist) {
 			Fixed3 qvec = new Fixed3(q.x, q.y, q.z);
-			Fixed3 proj = Fixed3.ProjectOnPlane(qvec, axis);
+			Fixed3 proj = qvec - Fixed3.ProjectOnPlane(qvec, axis);
 			twist = new FixedQuat(proj.x, proj.y, proj.z, q.w);
 			twist.Normalize();
 			swing = q * twist.conjugate;
@@ -353,22 +353,23 @@ namespace JaldaFen {
 			//x = rotation about the up
 			//y = rotation about the right/pitch axis
 			//z = rotation about the forward/roll axis
-			Fixed test = Fixed.Two * (_y * _w - _x * _z);
+			// The same term as the asin argument below: the sine of the pitch.
+			Fixed test = Fixed.Two * (_w * _x - _y * _z);
 			// Near the gimbal-lock singularity the general formulas lose precision, so fixed
 			// closed forms are used and roll is set to zero.
 			if (Fixed.Equals(test, Fixed.One, EULER_TEST)) {
 				// See http://www.euclideanspace.com/maths/geometry/rotations/conversions/quaternionToEuler/index.htm
-				// yaw/heading = two * atan2(x,w)
+				// yaw/heading = two * atan2(y,w)
 				// pitch/attitude = pi/2
 				// roll/bank = 0
-				return new Fixed3(Fixed.PiOver2, -Fixed.Two * Fixed.Atan2(_x, _w), Fixed.Zero);
+				return new Fixed3(Fixed.PiOver2, Fixed.Two * Fixed.Atan2(_y, _w), Fixed.Zero);
 			}
 			else if (Fixed.Equals(test, -Fixed.One, EULER_TEST)) {
 				// See http://www.euclideanspace.com/maths/geometry/rotations/conversions/quaternionToEuler/index.htm
-				// yaw/heading = -2 * atan2(x,w)
+				// yaw/heading = two * atan2(y,w)
 				// pitch/attitude = -pi/2
 				// roll/bank = 0
-				return new Fixed3(-Fixed.PiOver2, Fixed.Two * Fixed.Atan2(_x, _w), Fixed.Zero);
+				return new Fixed3(-Fixed.PiOver2, Fixed.Two * Fixed.Atan2(_y, _w), Fixed.Zero);
 			}
 
 			// Components are reordered as (w, z, x, y) so the formulas below follow this file's

@@ -32,7 +32,7 @@ namespace JaldaFen {
 			get { return _energy; }
 			set {
 				_acceleration = Fixed2.zero;
-				_velocity = value;
+				_velocity = Fixed2.zero;
 				_energy = value;
 				// Setting energy makes the spring kinematic, so Update stops moving it until
 				// kinematic is cleared.

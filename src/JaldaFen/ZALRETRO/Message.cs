@@ -11,15 +11,17 @@ namespace JaldaFen.ZALRETRO
 	{
 		public Message(ZALRETRO.MessageType type, byte[] content, int receivedID=0)
 		{
-			// A zero id means a new message, so its id is taken from the clock ticks cut to 32
-			// bits; UnSerialize passes no id, so a read-back message gets a fresh id, not the
-			// sender's.
-			_id = receivedID == 0 ? (int)DateTime.Now.Ticks : receivedID;
+			// A zero id means a new message, so its id is the next of a count that starts at the
+			// clock ticks cut to 32 bits, and no two messages share one; UnSerialize passes no
+			// id, so a read-back message gets a fresh id, not the sender's.
+			_id = receivedID == 0 ? System.Threading.Interlocked.Increment(ref __lastID) : receivedID;
 			_type = type;
 			_content = content;
 			_contentSize = content == null ? 0 : content.Length;
 		}
 
+
+		private static int __lastID = (int)DateTime.Now.Ticks;
 
 		private int _id;
 		public int id

@@ -41,13 +41,21 @@ namespace JaldaFen.ZALRETRO
 				
 				// The first part is the match name, stored as a key with value 0.
 				atts.Add(fullInfo[0], 0);
+				string key = string.Empty;
 				for (int i=1; i<fullInfo.Length; ++i) 
 				{
-					var innerPair = fullInfo[i].Split(new string[] { kPackKeyDelimiter }, System.StringSplitOptions.None);
+					// A key (a device name, which the player chooses) may hold either delimiter: its
+					// value follows the last ||, and a part with no || is the start of the next key.
+					int valueAt = fullInfo[i].LastIndexOf(kPackKeyDelimiter);
+					if (valueAt < 0)
+					{
+						key += fullInfo[i] + kPackAttrDelimiter;
+						continue;
+					}
 					
-					// A part without || or with a non-numeric value throws, and a repeated key
-					// throws on Add.
-					atts.Add(innerPair[0], long.Parse( innerPair[1] ));
+					// A key met again, such as a device named like the match, takes the later value.
+					atts[key + fullInfo[i].Substring(0, valueAt)] = long.Parse( fullInfo[i].Substring(valueAt + kPackKeyDelimiter.Length) );
+					key = string.Empty;
 				}
 			}
 

@@ -55,6 +55,10 @@ namespace JaldaFen.ZALRETRO
 
         public static void StopNetwork()
         {
+            // The repeating player search ends with the network; the next search starts it again.
+            if (null != MatchMaker.searchRoutine)
+                MatchMaker.behaviour.StopCoroutine(MatchMaker.searchRoutine);
+            MatchMaker.searchRoutine = null;
             MatchMaker.StopConnection();
             Messaging.StopMessaging();
         }
@@ -829,11 +833,19 @@ namespace JaldaFen.ZALRETRO
                         }
                         else
                         {
+                            // The listed match has no server behind it, so it is taken down, and
+                            // the caller is told as a failed room setup is (see Android).
+                            UMM.DestroyMatch(hostInfo.networkId, 0, _OnMatchDestroyed);
+                            MessagingBehaviour.Instance.RecievedMessage(new Message(MessageType.Cancel, null, 0));
                         }
                     }
                 }
                 else
                 {
+                    // No match was made: hosting or joining may be tried again, and the caller is
+                    // told as a failed room setup is (see Android).
+                    _SetState(UnityMatchMakingState.Disconnected);
+                    MessagingBehaviour.Instance.RecievedMessage(new Message(MessageType.Cancel, null, 0));
                 }
             }
 
@@ -864,10 +876,11 @@ namespace JaldaFen.ZALRETRO
                             string retailer = uniqueIdentifiers.FirstOrDefault(x => x.Value == 1).Key;
                             string opponent = uniqueIdentifiers.FirstOrDefault(x => x.Value == 2).Key;
 
-                            // no point listing your own server as your are already connnected
+                            // no point listing your own server as your are already connnected; another
+                            // device may carry the same name (such as a default one), so both must match
                             if (networkMatch.networkId != _localID 
-                                && MatchMaker.UniqueIdentifier != retailer 
-                                && deviceUniqueIdentifier != opponent)
+                                && (MatchMaker.UniqueIdentifier != retailer 
+                                || deviceUniqueIdentifier != opponent))
                             {
                                 PeerInfoUnity peerInfo = new PeerInfoUnity();
                                 peerInfo.networkID = networkMatch.networkId;
@@ -1049,6 +1062,8 @@ namespace JaldaFen.ZALRETRO
             private void OnConnected(NetworkMessage msg)
             {
                 _SetState(UnityMatchMakingState.Connected);
+                // The host's connected callback fires when our peer info arrives there.
+                _SendPeerInfoData(NetworkUtils.UnpackPeerInfoData(MatchMaker.UniqueIdentifier, new PeerInfoUnity()));
                 // Reports the opponent chosen in ConnectToPlayer; that value is cleared by
                 // StopConnection, so a callback arriving after a stop passes null.
                 _connectedDelegate(_connectedOpponent);
@@ -1254,7 +1269,7 @@ namespace JaldaFen.ZALRETRO
         private class MessagingBehaviour : MonoBehaviour
         {
             private static MessagingBehaviour _instance;
-            private Queue<Message> _recievedMessages;
+            private Queue<Message> _recievedMessages = new Queue<Message>();
             public static MessagingBehaviour Instance
             {
                 get
@@ -1270,8 +1285,8 @@ namespace JaldaFen.ZALRETRO
 
             public void Init()
             {
-                // Must run before any message arrives; StartNetwork calls it first, and until then
-                // _recievedMessages is null and Enqueue would throw.
+                // StartNetwork calls it first, so messages left from an earlier session are
+                // dropped; a helper made anew (after a scene change) starts with an empty queue.
                 _recievedMessages = new Queue<Message>();
             }
 
