@@ -228,8 +228,9 @@ public class ARTarget : MonoBehaviour
 		{
 			if (0 >= _editorTicks)
 			{
-				// Editor placement always lands on the current world origin with no rotation.
-				hitPos = Game.WorldOrigin;
+				// Editor placement always lands on the current world origin with no rotation, unscaled
+				// like a device hit.
+				hitPos = Game.WorldOrigin / Game.WorldScalar;
 				hitRot = Quaternion.identity;
 				anchorID = "Editor";
 				return true;
@@ -292,6 +293,12 @@ public class ARTarget : MonoBehaviour
 		switch (_state)
 		{
 		case ARTargetState.Inactive:
+			// Leaving a search also stops the scan sound and brings the music back, as placing does.
+			if (_scanSFXSource != null && _scanSFXSource.isPlaying)
+			{
+				_scanSFXSource.Stop();
+			}
+			JaldaFen.DDAudio.SetMusicVolume((!OptionsPanel.EnableMusic) ? 0f : 0.75f);
 			_ScanObject.gameObject.SetActive(false);
 			_EditObject.gameObject.SetActive(false);
 			_EnableEasyTouch(enable: false);

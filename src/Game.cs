@@ -302,8 +302,7 @@ public class Game : MonoBehaviour
 
 		RectTransform settingsButtonRect = game.SettingsButton;
 		float settingsRight = settingsButtonRect.anchoredPosition.x + settingsButtonRect.sizeDelta.x;
-		// The bottom edge is computed from the button's width (sizeDelta.x), not its height.
-		float settingsBottom = -settingsButtonRect.anchoredPosition.y + settingsButtonRect.sizeDelta.x;
+		float settingsBottom = -settingsButtonRect.anchoredPosition.y + settingsButtonRect.sizeDelta.y;
 
 		// Touches inside the rectangle from the top-left corner to the settings button's right and
 		// bottom edges count as outside the safe area.
@@ -318,6 +317,7 @@ public class Game : MonoBehaviour
 
 	private float deltaTime;
 	private float fixedDeltaTime;
+	private bool _escapeInSettings;
 
 	public static float VecAngle(Vector2 p_vector2)
 	{
@@ -761,7 +761,7 @@ public class Game : MonoBehaviour
 	void Update()
 	{
 		//JaldaFen: get back button to work as menu shortcut / prevent accidental quit. currently probably breaks touch focused UI sequences.
-		if (Input.GetKeyUp(KeyCode.Escape) && !SettingsScreen.IsShowing && _currentMatch == null && !_menuOpen)
+		if (Input.GetKeyUp(KeyCode.Escape) && !SettingsScreen.IsShowing && _currentMatch == null && !_menuOpen && (!_escapeInSettings || Input.GetKeyDown(KeyCode.Escape)))
 		{
 			if(_quitDialog == null)
 			{
@@ -773,10 +773,12 @@ public class Game : MonoBehaviour
 
 			_quitDialog.Show();
 		}
-		// KeyDown handles the back key while a match or settings is showing. With the key release
-		// check above, one press never both toggles settings and opens the quit popup.
+		// KeyDown handles the back key while a match or settings is showing. It notes whether the
+		// press found settings open, so with the key release check above one press never both
+		// toggles settings and opens the quit popup.
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
+			_escapeInSettings = SettingsScreen.IsShowing;
 			if(SettingsScreen.IsShowing)
 			{
 				if(SettingsScreen.ShowingSubPanel)

@@ -357,10 +357,9 @@ public class GameCamera : MonoBehaviour
 			_GetMapFitSize(out width, out height);
 		}
 
-		// The wanted centre comes from the stored bounds, so with no live tanks and no reset it
-		// stays at the last box; after a reset with none alive it is built from the max/min
-		// sentinels.
-		_wantedPos						 = new Vector3(_tl.x + ((_br.x - _tl.x) * 0.5f), 0f, _br.z + ((_tl.z - _br.z) * 0.5f));
+		// The wanted centre comes from the stored bounds; with no live tanks it is the map's centre,
+		// as the map fit size above.
+		_wantedPos						 = usingTanks ? new Vector3(_tl.x + ((_br.x - _tl.x) * 0.5f), 0f, _br.z + ((_tl.z - _br.z) * 0.5f)) : _defaultPos;
 	}
 
 	private bool _CalcOptimalDistance(float fitWidth, float fitHeight)

@@ -95,6 +95,7 @@ public class GestureHelper : MonoBehaviour {
 						switch(_animStage) {
 							// Drag has no case -1, so its first frame only moves the stage to 0.
 							case 0:   // Wait to focus (Just begun)
+									handQuad.gameObject.SetActive(true);
 									handQuad.transform.position = Game.Instance.CurrentMatch.ActiveTank.transform.position - Game.rootTransform.forward*0 + Game.rootTransform.up*3;
 									handQuad.material.mainTexture = handSprite.texture;
 									_animTimer = 0.35f;

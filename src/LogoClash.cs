@@ -44,6 +44,7 @@ public partial class LogoClash : MonoBehaviour
 		// Existing tweens and the sway are stopped first; otherwise a replay mid-animation would
 		// fight the running tweens.
 		this._StopSway();
+		base.CancelInvoke("_StartSway");
 		DDTween.DestroyTweens(this.SmashObj);
 		DDTween.DestroyTweens(this.TanksObj);
 		DDTween.DestroyTweens(this.ExclamationObj);

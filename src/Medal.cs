@@ -121,6 +121,7 @@ public class Medal : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		MedalManager.RemoveMedal(this);
+		// At unload the manager may already be gone.
+		if (MedalManager.Instance != null) MedalManager.RemoveMedal(this);
 	}
 }

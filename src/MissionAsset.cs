@@ -31,8 +31,9 @@ public class MissionAsset : ScriptableObject {
 	public string GetInfoString() {
 		if (InfoStrings != null && missionNum - 1 >= 0 && missionNum - 1 < InfoStrings.Length) {
 			// Once the active tank's support power has one or more hits, a Tap mission shows the
-			// fixed follow-up hint instead of its own string.
-			if (Game.Instance.CurrentMatch.ActiveTank.supportPower.hits >= Fixed.One && GetGesture() == GestureHelper.GestureType.Tap) {
+			// fixed follow-up hint instead of its own string. In manual order there may be no
+			// active tank yet.
+			if (Game.Instance.CurrentMatch.ActiveTank != null && Game.Instance.CurrentMatch.ActiveTank.supportPower.hits >= Fixed.One && GetGesture() == GestureHelper.GestureType.Tap) {
 				return "STR_TUTORIAL_05";
 			}
 			return InfoStrings[missionNum - 1];

@@ -94,7 +94,7 @@ public class MultiplayerUI : UIScreen {
 	public void HideFoundPlayerButton() {
 		// Runs only while the button is enabled, mirroring the show guard.
 		if (foundOpponentButton.interactable) {
-			findingOpponentText.text = LocMaster.GetText("STR_UI_MULTIPLAYER_02");
+			findingOpponentText.text = LocMaster.GetText("STR_UI_MULTIPLAYER_01");
 			Color invis = foundOpponentButton.gameObject.GetComponent<Image>().color;
 			invis.a = 0f;
 			DDTween.TweenColor(foundOpponentButton.gameObject.GetComponent<Image>(), DDTween.EaseType.EaseIn, 0.5f, invis, true);

@@ -160,10 +160,10 @@ public partial class PlayerInput : MonoBehaviour
 
                 if (Game.MISSION_MODE)
                 {
-                    if (!lastTouch && Game.Instance.CurrentMatch.allowInput)
+                    if (!lastTouch && Game.Instance.CurrentMatch.allowInput && activeTank != null)
                     {   
-                        // activeTank is used without a null check here, so mission mode relies on
-                        // it being set.
+                        // In manual order no tank is picked until a finger is on one; until then
+                        // no hint shows.
                         if (Game.Instance.CurrentMatch.turnCount <= 1 || activeTank.supportPower.hits >= Fixed.One)
                         {
                             this.GestureHelper.ShowHelper(activeTank.supportPower.hits >= Fixed.One ? GestureHelper.GestureType.Tap : (inputActive ? (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Aim ? GestureHelper.GestureType.Drag : (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Drag ? GestureHelper.GestureType.Aim : GestureHelper.GestureType.Aim)) : (Game.Instance.CurrentMatch.MissionGesture == GestureHelper.GestureType.Drag ? GestureHelper.GestureType.Drag : GestureHelper.GestureType.Aim)));
@@ -184,6 +184,10 @@ public partial class PlayerInput : MonoBehaviour
                     // Facing is the camera's horizontal forward angle relative to the arena's
                     // forward, sent with the input.
                     Fixed facingAngle = (Fixed)(Game.VecAngle(new Vector2(worldForce.x, worldForce.z)) - Game.VecAngle(new Vector2(rootForward.x, rootForward.z)));
+                    // In manual order with no tank held, the side's active tank, or else its first
+                    // living one, spends the turn.
+                    if (activeTank == null)
+                        activeTank = m.ActiveTank ?? System.Array.Find(m.playerTurn ? m.playerTanks : m.enemyTanks, t => !t.dead);
                     activeTank.power = Fixed.Zero;
                     m.SendInput(activeTank, Fixed2.zero, facingAngle);
                     activeTank.selectionCircle.enabled = false;
@@ -253,7 +257,7 @@ public partial class PlayerInput : MonoBehaviour
                                     // Casts the touch onto the arena floor to find the tapped
                                     // world point; dist is the distance along the ray.
                                     plane.Raycast(ray, out dist);
-                                    var pos = Game.Instance.WorldCamera.ScreenToWorldPoint(new Vector3(_endPos.x, _endPos.y, dist));
+                                    var pos = ray.GetPoint(dist);
                                     var diffVec = Game.rootTransform.InverseTransformPoint(pos);
                                     // The tap direction is measured from the tank in arena-local
                                     // XZ.

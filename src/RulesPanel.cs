@@ -166,9 +166,9 @@ public class RulesPanel : MonoBehaviour
             _Demolition = Int32.Parse(parameters[19]) == 1 ? true : false;
             _RAND_ENV = Int32.Parse(parameters[20]) == 1 ? true : false;
 
-            // Every column from 21 onward is a map name. These are added to the shared static
-            // MapPool, which is never cleared here, so applying weekly rules twice adds the same
-            // names twice.
+            // Every column from 21 onward is a map name. They replace the shared static MapPool,
+            // so applying weekly rules twice keeps one copy of each.
+            RulesPanel.MapPool.Clear();
             for (int i = 21; i < parameters.Count; i++)
                 RulesPanel.MapPool.Add(parameters[i]);
         }

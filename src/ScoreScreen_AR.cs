@@ -16,6 +16,8 @@ public class ScoreScreen_AR : AR_Screen {
 	public override void ResetScreen () {
 		_blueWinCount = 0;
 		_redWinCount = 0;
+		for(int i = 0; i < blueWins.Length; i++) blueWins[i].enabled = false;
+		for(int i = 0; i < redWins.Length; i++) redWins[i].enabled = false;
 	}
 
 	public override void Init () {

@@ -22,8 +22,9 @@ public partial class SwayRotate : MonoBehaviour {
 	private void Awake () {
 		_originalEuler = transform.localEulerAngles;
 
-		// One random start time for all three axes, so separate objects sway out of step.
-		float timez = Random.Range(0,1000);
+		// One random start time for all three axes, so separate objects sway out of step; none
+		// with randomTime off.
+		float timez = randomTime ? Random.Range(0,1000) : 0;
 
 		xOffset += timez;
 		yOffset += timez;

@@ -192,8 +192,10 @@ public partial class TankSelectUI : UIScreen
 		{
 			if (tankButtons[i].locked != _blockedTanks[i])
 			{
-				tankButtons[i].locked	= _blockedTanks[i];
-				DeselectTank(tankButtons[i], i);
+				if (_blockedTanks[i]) LockTank(tankButtons[i]);
+				else UnlockTank(tankButtons[i]);
+				int slot	= System.Array.IndexOf(selectedTanks, tankButtons[i]);
+				if (slot >= 0) DeselectTank(tankButtons[i], slot);
 			}
 		}
 
@@ -297,10 +299,10 @@ public partial class TankSelectUI : UIScreen
 					switch ( i )
 					{
 						case 0:
-							Game.Instance.CurrentMatch.SetTankPreviewSupportPower(i + invertOffset, tankPreview1.supportIconUI.supportPower);
+							Game.Instance.CurrentMatch.SetTankPreviewSupportPower(i + invertOffset, selectedTanks[i + 1].supportIconUI.supportPower);
 							break;
 						case 1:
-							Game.Instance.CurrentMatch.SetTankPreviewSupportPower(i + invertOffset, tankPreview2.supportIconUI.supportPower);
+							Game.Instance.CurrentMatch.SetTankPreviewSupportPower(i + invertOffset, selectedTanks[i + 1].supportIconUI.supportPower);
 							break;
 					}
 				}

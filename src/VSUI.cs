@@ -46,7 +46,7 @@ public partial class VSUI : UIScreen
 
 	public override void ShowScreen()
 	{
-		this.youLabels[0].text = this.youLabels[1].text = LocMaster.GetText("STR_GAME_01");
+		this.youLabels[0].text = this.youLabels[1].text = LocMaster.GetText("STR_GAME_02");
 		this.rulesIcon.gameObject.SetActive(RulesPanel.HaveRulesChanged());
 		this.rulesText.text = LocMaster.GetText("STR_GAME_01").Replace("<n>", RulesPanel.FirstToAmount.ToString());
 		// Exactly one "you" label is shown; the inverted flag moves the local player from the blue

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.XR.iOS;
 using Xunit;
@@ -102,6 +103,17 @@ public class ARTests
 	}
 
 	[Fact]
+	public void LeavingTheSearchStopsTheScanSoundAndBringsTheMusicBack()
+	{
+		Run("wait 2");
+		AudioSource scan = Object.FindObjectsOfType<AudioSource>().Single(a => a.name.StartsWith("TempAudio") && a.loop);
+		Assert.True(scan.isPlaying);
+		Run("call Game.ChooseAROrigin", "wait 3");
+		Assert.False(scan.isPlaying);
+		Assert.True(Object.FindObjectsOfType<AudioSource>().Single(a => a.name.StartsWith("MusicAudio")).volume > 0.5f);
+	}
+
+	[Fact]
 	public void OnAFirstStartConfirmingGoesToTheFirstMission()
 	{
 		var first = new ARTests(true).Run("look 40", "frames 2", "call Game.ChooseAROrigin");
@@ -166,5 +178,8 @@ public class ARTests
 		Assert.Equal("Victory!", screens.victoryScreen.Text.text);
 		Assert.Equal(_game.playerColor, screens.victoryScreen.Background.material.color);
 		Assert.True(screens.scoreScreen.blueWins[1].enabled);
+		// The next match starts the markers over.
+		Run("call Game.QuitMatch", "wait 2", "call Game.HideModeSelection HotSeat", "wait 3");
+		Assert.DoesNotContain(screens.scoreScreen.blueWins, r => r.enabled);
 	}
 }

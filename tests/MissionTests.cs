@@ -126,6 +126,12 @@ public class MissionTests
 		hints.ShowHelper(GestureHelper.GestureType.Drag);
 		Assert.Contains("hint Drag", Shown(play));
 		Assert.Equal(0, Attempts(GestureHelper.GestureType.Drag));
+		// The hand shows from its first step above the tank, after the hide.
+		Vector3 above = play.Match.ActiveTank.transform.position + Game.rootTransform.up * 3;
+		int shownAbove = 0;
+		for (int i = 0; i < 120; i++, EngineLoop.Step())
+			if ((hints.handQuad.transform.position - above).sqrMagnitude < 1e-6f && hints.handQuad.gameObject.activeSelf) shownAbove++;
+		Assert.True(shownAbove > 30);
 
 		play = new Play().Run("wait 1", "call Game.ShowMissionScreen", "wait 8");
 		hints = Object.FindObjectOfType<GestureHelper>();

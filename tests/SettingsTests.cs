@@ -90,6 +90,10 @@ public class SettingsTests : IDisposable
 		var play = new Play().Run("wait 1", "call SettingsScreen.ShowRulesPanel", "call RulesPanel.WeeklyRulesToggle true");
 		RulesPanel rules = play.Game.rulesPanel;
 		Assert.All(rules.WeeklyToggles, t => Assert.True(t.isOn));
+		// Turning them off and on again keeps one copy of the week's maps.
+		List<string> pool = new List<string>(RulesPanel.MapPool);
+		play.Run("call RulesPanel.WeeklyRulesToggle false", "call RulesPanel.WeeklyRulesToggle true");
+		Assert.Equal(pool, RulesPanel.MapPool);
 		play.Run("call RulesPanel.WeeklyRulesToggle false", "call RulesPanel.ChangeTanksToggle true", "call RulesPanel.ChangeFirstToToggle true",
 			"call RulesPanel.ChangeDamageToggle true", "call RulesPanel.ChangeNukeToggle false", "call RulesPanel.ChangeFriendlyFireToggle true");
 		Assert.All(rules.WeeklyToggles, t => Assert.False(t.isOn));
@@ -120,6 +124,30 @@ public class SettingsTests : IDisposable
 		play.Run($"drag {at.x:0} {at.y:0} {at.x:0} {at.y + 150:0}", "wait 6");
 		Assert.True(picked.position.z < z);
 		Assert.Equal(others, Play.Positions(play.Match).Replace("6:" + picked.position.x.RawValue + "," + picked.position.z.RawValue, ""));
+	}
+
+	[Fact]
+	public void InManualOrderANukeSpendsItsTurnsAndAMissionWaitsForATouch()
+	{
+		// A tap on a charged tank fires its nuke; that turn and blue's next one pass by themselves until it falls.
+		var play = new Play().Run("wait 1", "call DebugPanel.ChangeTurnOrderToggle false", "call Game.HideModeSelection HotSeat", "wait 8");
+		Tank tank = play.Match.playerTanks.First(t => t.gameObject.activeInHierarchy);
+		tank.SetSupportPower(SupportPowerManager.GetSupportPowerFromType(SupportPower.SupportType.Nuke));
+		tank.supportPower.hits = Fixed.One;
+		Vector3 at = play.Game.WorldCamera.WorldToScreenPoint(tank.transform.position);
+		play.Run($"tap {at.x:0} {at.y + 20:0}", "wait 10");
+		Assert.Equal(Match.MatchState.EnemyTurn, play.Match.CurrentState);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<NukeIndicator>());
+		at = play.Game.WorldCamera.WorldToScreenPoint(play.Match.enemyTanks.First(t => t.gameObject.activeInHierarchy).transform.position);
+		play.Run($"drag {at.x:0} {at.y:0} {at.x:0} {at.y + 150:0}", "wait 20");
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<NukeIndicator>());
+		Assert.Equal(Match.MatchState.EnemyTurn, play.Match.CurrentState);
+
+		play = new Play().Run("wait 1", "call DebugPanel.ChangeTurnOrderToggle false", "call MissionScreen.StartMission 1", "wait 8");
+		Assert.Equal(Match.MatchState.PlayerTurn, play.Match.CurrentState);
+		at = play.Game.WorldCamera.WorldToScreenPoint(play.Match.playerTanks.First(t => t.gameObject.activeInHierarchy).transform.position);
+		play.Run($"drag {at.x:0} {at.y:0} {at.x:0} {at.y - 150:0}", "wait 7");
+		Assert.Equal(2, play.Match.turnCount);
 	}
 
 	[Fact]
