@@ -88,8 +88,8 @@ public class Cannonball : SupportPowerItem
             Fixed2 normal2 = new Fixed2 (normal.x, normal.z).normalized;
             position = closestPoint;
           
-            Fixed2 newDirection = Fixed2.Reflect (step.xz, normal2);
-            step = new Fixed3 (newDirection.x, _directionY, newDirection.y);
+            _direction = Fixed2.Reflect (_direction, normal2);
+            step = new Fixed3 (_direction.x, _directionY, _direction.y) * _currentSpeed * Game.FixedTickTime;
           }
         }
       }

@@ -170,9 +170,7 @@ public partial class CollisionResolver : MonoBehaviour
                         Gizmos.matrix = Matrix4x4.identity;
                         Gizmos.DrawRay(this.objectPos + (this.objectDir * maxD), this.objectDir);
                         Gizmos.color = Color.green;
-                        // The adjusted box reuses the current position's matrix, not the adjusted
-                        // position.
-                        Gizmos.matrix = p_m;
+                        Gizmos.matrix = Matrix4x4.Translate(this.adjustedPos) * Matrix4x4.Rotate(this.objectRot);
                         Gizmos.DrawWireCube(Vector3.zero, this.objectExtents * 2f);
                         Gizmos.matrix = Matrix4x4.identity;
                         Gizmos.DrawRay(this.adjustedPos + (this.adjustedDir * maxD), this.adjustedDir);
@@ -372,8 +370,9 @@ public partial class CollisionResolver : MonoBehaviour
     #region Collision Methods
     private jFizCollision _ResolveCollisions(Fixed3 spherePos, Fixed sphereRadius, Fixed3 sphereVelocity)
     {
-        // Returns the first entry, or null when nothing was found, which means no collision this
+        // Returns the nearest entry, or null when nothing was found, which means no collision this
         // step.
+        _collisions.Sort();
         jFizCollision nearest = 0 < _collisions.Count ? _collisions[0] : null;
 
         return nearest;

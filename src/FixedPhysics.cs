@@ -162,6 +162,7 @@ public class FixedPhysics {
 		Fixed turnAmount = cubeRot.eulerAngles.y;
 		if (Fixed.Zero != turnAmount) {
 			spherePos = cubePos + Fixed3.RotateXZ(sphereRelPos, turnAmount);
+			sphereVelocity = Fixed3.RotateXZ(sphereVelocity, turnAmount);
 		}
 		// The box becomes a rectangle in XZ. Index 1 of Fixed2 holds z.
 		Fixed2 rectMin = new Fixed2((cubePos.x - cubeExtents[0]), (cubePos.z - cubeExtents[2]));
@@ -310,19 +311,19 @@ public class FixedPhysics {
 		// The order must match AABBSide minus one (Left, Right, Top, Bottom), because line 293
 		// maps the index straight to a side.
 		Fixed3[] normals = new Fixed3[] {
-			Fixed3.back, Fixed3.forward, Fixed3.right, Fixed3.left
+			Fixed3.right, Fixed3.left, Fixed3.back, Fixed3.forward
 		};
 
 		Fixed3[] hitPos = new Fixed3[4];
 		bool[] intersect = new bool[4];
 		intersect[0] = Fixed3.RayPlaneIntersection(
-			pos, invDir, new Fixed3(aabbMax[0], pos.y, aabbMax[1]), normals[0], out hitPos[0]);
+			pos, invDir, new Fixed3(aabbMin[0], pos.y, aabbMin[1]), normals[0], out hitPos[0]);
 		intersect[1] = Fixed3.RayPlaneIntersection(
-				pos, invDir, new Fixed3(aabbMin[0], pos.y, aabbMin[1]), normals[1], out hitPos[1]);
+				pos, invDir, new Fixed3(aabbMax[0], pos.y, aabbMax[1]), normals[1], out hitPos[1]);
 		intersect[2] = Fixed3.RayPlaneIntersection(
-				pos, invDir, new Fixed3(aabbMin[0], pos.y, aabbMin[1]), normals[2], out hitPos[2]);
+				pos, invDir, new Fixed3(aabbMax[0], pos.y, aabbMax[1]), normals[2], out hitPos[2]);
 		intersect[3] = Fixed3.RayPlaneIntersection(
-				pos, invDir, new Fixed3(aabbMax[0], pos.y, aabbMax[1]), normals[3], out hitPos[3]);
+				pos, invDir, new Fixed3(aabbMin[0], pos.y, aabbMin[1]), normals[3], out hitPos[3]);
 
 		Fixed minDistance = Fixed.MaxValue;
 		int closestIndex = 0;

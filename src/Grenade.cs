@@ -53,7 +53,7 @@ public class Grenade : SupportPowerItem
   {
     base.AllocateResources (reference);
     if (null == _vfx && null != _FloorHitVFX) {
-      _vfx = GameObject.Instantiate (_FloorHitVFX, Vector3.zero, Quaternion.Euler (0, UnityEngine.Random.value * Mathf.PI * 2, 0)) as ParticleSystem;
+      _vfx = GameObject.Instantiate (_FloorHitVFX, Vector3.zero, Quaternion.Euler (0, UnityEngine.Random.value * 360f, 0)) as ParticleSystem;
       _vfx.transform.SetParent (Game.rootTransform, false);
       _vfx.transform.localPosition = Vector3.zero;
       _vfx.Stop ();
@@ -157,8 +157,9 @@ public class Grenade : SupportPowerItem
       forward = new Fixed3 (_direction.x, Fixed.Zero, _direction.z).normalized;
       rotation *= FixedQuat.Euler (new Fixed3 (_rollRot, Fixed.Zero, Fixed.Zero));
 
-      // Ground contact is at height 0.25. Running out of lifetime is treated as contact too.
-      if (Fixed.Zero >= position.y - 0.25M || _maxTimer <= Fixed.Zero) {
+      // Ground contact is at height 0.25 while falling. Running out of lifetime is treated as
+      // contact too.
+      if ((Fixed.Zero >= position.y - 0.25M && Fixed.Zero >= _direction.y) || _maxTimer <= Fixed.Zero) {
         // The clink only plays for impacts with vertical speed above 1.
         if (Mathf.Abs ((float)_direction.y) > 1f && OptionsPanel.EnableSFX) {
           DDAudio.PlayEffect (_FloorClinkSFX, Game.AdjustAudioPosition(this.transform.position), 0.5f);

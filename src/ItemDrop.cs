@@ -185,7 +185,7 @@ public class ItemDrop : FancyObject
 		
 		CrateChuteRoot.SetActive(true) ;
 		
-		if (OptionsPanel.EnableSFX) DDAudio.PlayEffect(DropSFX, Game.AdjustAudioPosition(CrateChuteRoot.transform.localPosition)) ;
+		if (OptionsPanel.EnableSFX) DDAudio.PlayEffect(DropSFX, Game.AdjustAudioPosition(CrateChuteRoot.transform.position)) ;
 		
 		_dropping = true ;
 	}

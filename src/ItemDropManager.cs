@@ -187,9 +187,8 @@ public class ItemDropManager : MonoBehaviour
 				}
 			}
 			
-			// The upper bound is Count-1, so the last valid cell is never picked; an empty list
-			// would throw here.
-			spawnPos = validSpawns[random.Next(validSpawns.Count-1, "ItemDropManager:_SpawnItemDrop")];
+			// An empty list would throw here.
+			spawnPos = validSpawns[random.Next(validSpawns.Count, "ItemDropManager:_SpawnItemDrop")];
 		}
         
 		// Recorded so the next spawn avoids this same point.

@@ -86,7 +86,7 @@ public partial class ItemDropPart : FancyObject
 
     private void Update()
     {
-        if (_fireDelay > 0f)
+        if (_fired && body.isKinematic)
         {
             _fireDelay -= Time.deltaTime ;
 
@@ -107,7 +107,7 @@ public partial class ItemDropPart : FancyObject
 
                 // The fade starts FADE_TIME before destruction, so the chunk fades out over its
                 // last 0.25 s.
-                _fadeTimer = chunkLifeTime - FADE_TIME ;
+                _fadeTimer = chunkLifeTime ;
                 _fadePart = true ;
                     
                 Destroy( gameObject, chunkLifeTime ) ;

@@ -41,7 +41,7 @@ public class Mortar : SupportPowerItem
 		{
 			// The effect is spawned once per item with a random yaw so repeated blasts don't look
 			// identical, then parked inactive until a landing.
-			_vfx = GameObject.Instantiate<ParticleSystem>( _FloorHitVFX, Vector3.zero, Quaternion.Euler( 0, Mathf.PI * 2 * Random.value, 0 ) );
+			_vfx = GameObject.Instantiate<ParticleSystem>( _FloorHitVFX, Vector3.zero, Quaternion.Euler( 0, 360.0f * Random.value, 0 ) );
 			_vfx.transform.SetParent( Game.rootTransform, false );
 			_vfx.transform.localPosition = Vector3.zero;
 			_vfx.Stop();

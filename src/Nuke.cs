@@ -51,7 +51,7 @@ public class Nuke : SupportPowerItem
 
 		if ( null == _vfx && null != _FloorHitVFX )
 		{
-			_vfx = GameObject.Instantiate<ParticleSystem>( _FloorHitVFX, Vector3.zero, Quaternion.Euler( 0, Mathf.PI * 2 * Random.value, 0 ) );
+			_vfx = GameObject.Instantiate<ParticleSystem>( _FloorHitVFX, Vector3.zero, Quaternion.Euler( 0, 360.0f * Random.value, 0 ) );
 			_vfx.transform.SetParent( Game.rootTransform, false );
 			_vfx.transform.localPosition = Vector3.zero;
 			_vfx.Stop();
@@ -142,8 +142,8 @@ public class Nuke : SupportPowerItem
 				_targetPosition += t.position;
 			}
 		}
-		// Average of the living targets' positions; with no living targets this divides by zero.
-		_targetPosition /= targets;
+		// Average of the living targets' positions; with no living targets it stays at the centre.
+		if (targets > 0) _targetPosition /= targets;
 
 		_blastIndicator.transform.localPosition = new Vector3((float) _targetPosition.x, 0.05f, (float) _targetPosition.z);
 		_blastIndicator.SetColor(_tank.colour);

@@ -175,7 +175,7 @@ public partial class ParticleCollisionTest : FixedObject
 								{
 									_supportPower.ParticleHit( obs, direction );
 								}
-								else if ( !_hits.ContainsKey( obs ) )
+								if ( !_hits.ContainsKey( obs ) )
 								{
 									_hits.Add( obs, 1 );
 								}
@@ -193,7 +193,7 @@ public partial class ParticleCollisionTest : FixedObject
 							{
 								_supportPower.ParticleHit( obs, direction );
 							}
-							else if ( !_hits.ContainsKey( obs ) )
+							if ( !_hits.ContainsKey( obs ) )
 							{
 								_hits.Add( obs, 1 );
 							}
@@ -318,7 +318,8 @@ public partial class ParticleCollisionTest : FixedObject
 
     private void OnDestroy()
     {
-        // Remove the particle if it has been removed from the scene hierarchy.
-        this.Deactivate();
+        // Remove the particle if it has been removed from the scene hierarchy; one already
+        // deactivated has reported its death.
+        if ( gameObject.activeSelf ) this.Deactivate();
     }
 }

@@ -470,7 +470,7 @@ public class SupportPower : ScriptableObject
 				ParticleCollisionTest explosion = _NewParticleCollisionTest( this, item.position, Fixed2.zero, dumbMine.explosionParticleCollisionTest );
 				explosion.explosion = true;
 				explosion.Fire();
-				GameObject.Destroy( explosion, 1.0f );
+				GameObject.Destroy( explosion.gameObject, 1.0f );
 
 				StartParticles( particle.position, Vector2.zero );
 				PlayHitSFX( particle.transform.position );
@@ -510,7 +510,7 @@ public class SupportPower : ScriptableObject
 					ParticleCollisionTest explosion = _NewParticleCollisionTest( this, item.position, Fixed2.zero, dumbMine.explosionParticleCollisionTest );
 					explosion.explosion = true;
 					explosion.Fire();
-					GameObject.Destroy( explosion, 1.0f );
+					GameObject.Destroy( explosion.gameObject, 1.0f );
 				}
 
 				// Cannonballs and mortars are left to their own lifetime, and missiles are stopped

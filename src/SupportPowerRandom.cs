@@ -60,6 +60,12 @@ public class SupportPowerRandom : SupportPower
 		// Only a full reset drops the picked power; otherwise it is kept.
 		if (resetHits && _currentPower != null)
 		{
+			if (_rollMusicSource != null)
+			{
+				_rollMusicSource.Stop();
+				Destroy(_rollMusicSource.gameObject);
+			}
+			_rolling = false;
 			ResetCurrent();
 			_currentPower.ReleaseResources();
 			Destroy(_currentPower);

@@ -215,7 +215,7 @@ public class Tank : FancyObject
     /// Damage is scaled by the rules percentage. For example, 25 damage at modifier 100 gives 25,
     /// and at modifier 50 gives 12.5.
     /// </summary>
-    public Fixed currentDamage { get { return (Fixed)damage * ((Fixed)RulesPanel.DamageModifier / 100) * (Fixed)(_powerUp ? 0.1 : 1d); } }
+    public Fixed currentDamage { get { return (Fixed)damage * ((Fixed)RulesPanel.DamageModifier / 100) * (Fixed)(_powerUp ? 2d : 1d); } }
     public bool shielded { get { return _shielded; } }
     private bool _powerUp { get { return tankPowerUp.activated; } }
 
@@ -1130,7 +1130,8 @@ public class Tank : FancyObject
                     if (playerOwned == Game.Instance.CurrentMatch.invertAllTheThings)
                         MedalManager.NewMedal(Medal.MedalType.Pancake);
 
-                    JaldaFen.DDAudio.PlayEffect(this.flattenSFX, Game.AdjustAudioPosition(position));
+                    if (OptionsPanel.EnableSFX)
+                        JaldaFen.DDAudio.PlayEffect(this.flattenSFX, Game.AdjustAudioPosition(position));
                     DestroyTank(obstacle.transform);
                 }
             }
@@ -1204,7 +1205,7 @@ public class Tank : FancyObject
 
             if (OptionsPanel.EnableSFX)
             {
-                JaldaFen.DDAudio.PlayEffect(troopHideSFX, Game.AdjustAudioPosition(transform.position), 0.5f, 0.8f);
+                JaldaFen.DDAudio.PlayEffect(troopShowSFX, Game.AdjustAudioPosition(transform.position), 0.5f, 0.8f);
             }
         }
     }

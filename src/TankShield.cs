@@ -27,6 +27,7 @@ public class TankShield : MonoBehaviour {
 	public void ActivateShield(bool animated = true) {
 		_activated = true;
 		_deativating = false;
+		_delay = Fixed.Zero;
 		shieldRenderer.enabled = true;
 		shieldCollider.enabled = true;
 		if (animated) {

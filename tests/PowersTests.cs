@@ -116,6 +116,29 @@ public class PowersTests : IDisposable
 	}
 
 	[Fact]
+	public void NukeFiredWithNoEnemyLeftMarksTheCentre()
+	{
+		var play = PickThree(new[] { "Nuke", "Blast", "Mines" }, new[] { "Blast", "Laser", "Mines" });
+		Tank target = play.Match.enemyTanks.First(t => t.gameObject.activeInHierarchy);
+		foreach (Tank t in play.Match.enemyTanks) t.dead = true;
+		Fire(play, target, seconds: 1f);
+		Assert.Equal(new Vector3(0f, 0.05f, 0f), UnityEngine.Object.FindObjectOfType<NukeIndicator>().transform.localPosition);
+	}
+
+	[Fact]
+	public void ShieldRaisedAgainWhileDroppingStaysUp()
+	{
+		var play = PickThree(new[] { "Shield", "Blast", "Mines" }, new[] { "Blast", "Laser", "Mines" });
+		Tank tank = play.Match.ActiveTank;
+		Fire(play, seconds: 1f);
+		Assert.True(tank.shielded);
+		tank.DeactivateShield(); // a hit: the shield drops two seconds later
+		tank.ActivateShield();
+		play.Run("wait 3");
+		Assert.True(tank.shielded);
+	}
+
+	[Fact]
 	public void PowerUpScalesTheTanksDamageAndLeavesTheTurnToDrive()
 	{
 		var play = PickThree(new[] { "PowerUp", "Blast", "Mines" }, new[] { "Blast", "Laser", "Mines" });
@@ -125,6 +148,36 @@ public class PowersTests : IDisposable
 		Assert.True(active.tankPowerUp.activated);
 		Assert.NotEqual(normal, active.currentDamage);
 		Assert.Equal(Match.MatchState.PlayerTurn, play.Match.CurrentState);
+		// Driven into an enemy, the powered-up tank deals at least double its normal damage.
+		Tank target = play.Launch();
+		Assert.True(target.currentHealth <= 100 - 2 * (int)normal);
+	}
+
+	[Fact]
+	public void CannonballBouncesOffRocksAndRollsAway()
+	{
+		var play = PickThree(new[] { "Cannonball", "Blast", "Laser" }, new[] { "Blast", "Laser", "Mines" });
+		Tank active = play.Match.ActiveTank;
+		Obstacle rock = ObstacleManager.Obstacles.Where(o => o.hits > 0 && o.obstacleType == Obstacle.ObstacleType.Rocks)
+			.OrderBy(o => ((Vector3)o.position - (Vector3)active.position).sqrMagnitude).First();
+		active.SetPosition(rock.position - new Fixed3(rock.radius + active.radius + Fixed.One, Fixed.Zero, Fixed.Zero), true);
+		active.supportPower.hits = Fixed.One;
+		Vector2 at = play.Game.WorldCamera.WorldToScreenPoint(rock.transform.position);
+		play.Run($"tap {at.x:0} {at.y:0}", "wait 0.3");
+		Assert.True(UnityEngine.Object.FindObjectOfType<Cannonball>().position.x < active.position.x);
+	}
+
+	[Fact]
+	public void BlastTakesOneHitFromAnObstacleInReach()
+	{
+		var play = PickThree(new[] { "Blast", "Laser", "Mines" }, new[] { "Blast", "Laser", "Mines" });
+		Tank active = play.Match.ActiveTank;
+		Obstacle rock = ObstacleManager.Obstacles.Where(o => o.obstacleType == Obstacle.ObstacleType.Rocks)
+			.OrderBy(o => ((Vector3)o.position - (Vector3)active.position).sqrMagnitude).First();
+		rock.hits = 3;
+		active.SetPosition(rock.position - new Fixed3(rock.radius + active.radius + Fixed.One, Fixed.Zero, Fixed.Zero), true);
+		Fire(play, seconds: 3f);
+		Assert.Equal(2, rock.hits);
 	}
 
 	[Fact]
@@ -173,6 +226,23 @@ public class PowersTests : IDisposable
 	}
 
 	[Fact]
+	public void FullResetDuringARollEndsItAndStopsItsMusic()
+	{
+		var play = PickThree(new[] { "Random", "Blast", "Laser" }, new[] { "Blast", "Laser", "Cannonball" }, seed: 6);
+		Tank tank = play.Match.ActiveTank;
+		var random = (SupportPowerRandom)tank.supportPower;
+		random.rollMusic = Resources.Load<JaldaFen.SFXGroup>("SFX/Blank");
+		AudioSource[] Music() => UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(s => s.loop && s.name.StartsWith("TempAudio")).ToArray();
+		Fire(play, seconds: 0.1f);
+		Assert.True(random.rolling);
+		Assert.Single(Music());
+		tank.Reset(true, true);
+		play.Run("wait 0.1");
+		Assert.False(random.rolling);
+		Assert.Empty(Music());
+	}
+
+	[Fact]
 	public void ItemDropFallsAtASpawnCellAfterTheThirdTurnAndArmsTheTankThatReachesIt()
 	{
 		DebugPanel.ITEM_DROPS = true;
@@ -193,6 +263,20 @@ public class PowersTests : IDisposable
 		Tank armed = play.Match.tanks.Single(t => t.supportPower.hits >= Fixed.One);
 		string expected = drop.spawnPos.x < 0 ? "03_Missiles" : "06_Repair";
 		Assert.Equal(Resources.Load<SupportPower>("SupportPowers/" + expected).icon, armed.supportPower.icon);
+	}
+
+	// A collected crate bursts into chunks, each fired after a random delay of up to 0.1 s, which may be zero.
+	[Fact]
+	public void CrateChunkFiredWithNoDelayFliesOffAndGoes()
+	{
+		var play = new Play().Run("wait 1");
+		var chunk = new GameObject("Chunk").AddComponent<MeshRenderer>().gameObject.AddComponent<ItemDropPart>();
+		chunk.InitRigidbody(ItemDropPart.BodyType.Box, 0.1f, 0.2f);
+		chunk.Fire(Vector3.zero, 2f, 0f, 0f);
+		play.Run("frames 1");
+		Assert.False(chunk.body.isKinematic);
+		play.Run("wait 2");
+		Assert.True(chunk == null);
 	}
 
 	[Fact]
