@@ -423,9 +423,9 @@ public partial class CollisionResolver : MonoBehaviour
                             Ob, fixedObject.radius,
                             out Fixed3 detection, out Fixed3 reflectionNormal))
                     {
-                        // Distance is the squared distance from the contact position to the other
-                        // object's centre, not a true length. Only comparisons are made with it.
-                        return new jFizCollision(fixedObject, objectType, false, (detection - Ob).sqrMagnitude, reflectionNormal, detection);
+                        // Distance is the squared distance from the start of the step to the contact
+                        // position, not a true length. Only comparisons are made with it.
+                        return new jFizCollision(fixedObject, objectType, false, (detection - Oa).sqrMagnitude, reflectionNormal, detection);
                     }
                 }
                 break;
@@ -436,7 +436,7 @@ public partial class CollisionResolver : MonoBehaviour
                             fixedObject.position, fixedObject.radius,
                             out Fixed3 detection, out Fixed3 reflectionNormal))
                     {
-                        return new jFizCollision(fixedObject, objectType, false, (detection - fixedObject.position).sqrMagnitude, reflectionNormal, detection);
+                        return new jFizCollision(fixedObject, objectType, false, (detection - spherePos).sqrMagnitude, reflectionNormal, detection);
                     }
                 }
                 break;

@@ -22,21 +22,21 @@ public class CollisionTests
 		Assert.InRange((float)normal.z, -0.51f, -0.49f);
 	}
 
-	// A tank that in one step touches one tank and already overlaps another nearer one bounces off the nearer one.
+	// A fast tank that in one step reaches a building and, further on, a tank bounces off the building it reaches first.
 	[Fact]
 	public void MovingTankResolvesTheNearestOfTwoContacts()
 	{
 		var play = new Play().Run("wait 1", "call Game.HideModeSelection HotSeat", "wait 8");
 		Tank mover = play.Match.ActiveTank;
-		Tank[] red = play.Match.enemyTanks.Where(t => t.gameObject.activeInHierarchy).OrderBy(t => t.id).ToArray();
-		Tank far = red[0], near = red[1];
-		Fixed r = mover.radius, step = new Fixed(1);
-		Fixed3 from = new Fixed3(Fixed.Zero, Fixed.Zero, new Fixed(-4));
+		Tank far = play.Match.enemyTanks.First(t => t.gameObject.activeInHierarchy);
+		Obstacle near = ObstacleManager.Obstacles.First(o => o.obstacleType == Obstacle.ObstacleType.Building && o.GetType() == typeof(Obstacle));
+		Fixed3 from = new Fixed3(-7, 0, -7), ahead = new Fixed3(0, 0, 1);
 		mover.SetPosition(from, true);
-		near.SetPosition(from + new Fixed3(Fixed.Zero, Fixed.Zero, r), true);
-		far.SetPosition(from + new Fixed3(Fixed.Zero, Fixed.Zero, r * 2 + step * Fixed.Half), true);
-		mover.SetPosition(from + new Fixed3(Fixed.Zero, Fixed.Zero, step));
-		mover.SetDirection(new Fixed2(Fixed.Zero, new Fixed(5)));
+		near.SetPosition(from + ahead * (mover.radius + near.radius + (Fixed)0.3m));
+		far.SetPosition(from + ahead * (mover.radius + far.radius + (Fixed)1.5m), true);
+		// This step's move: two units along +z.
+		mover.SetPosition(from + ahead * 2);
+		mover.SetDirection(new Fixed2(Fixed.Zero, new Fixed(60)));
 		CollisionResolver.Resolve(play.Match.tanks, play.Match.random, 0);
 		Assert.Contains(near, mover.interactions);
 		Assert.DoesNotContain(far, mover.interactions);

@@ -68,9 +68,10 @@ public class PowersTests : IDisposable
 		var picked = new System.Collections.Generic.List<string>();
 		foreach (string ui in new[] { "TankSelectUI", "TankSelectUI(Clone)" })
 		{
-			// Without the purchase the grid offers a few powers among empty slots; each side takes the first three powers.
+			// Without the purchase the grid offers a few powers among empty slots (a drawn power may be empty too); each
+			// side takes the first three powers, then empty slots.
 			TankButton[] buttons = UnityEngine.Object.FindObjectsOfType<TankSelectUI>().Single(s => s.name == ui).tankGrid.GetComponentsInChildren<TankButton>();
-			TankButton[] picks = buttons.Where(b => b.supportWeaponText.text != "None").Concat(buttons).Take(3).ToArray();
+			TankButton[] picks = buttons.Where(b => b.supportWeaponText.text != "None").Concat(buttons.Where(b => b.supportWeaponText.text == "None")).Take(3).ToArray();
 			foreach (TankButton b in picks) play.Run($"press {ui}/tankGrid/{b.name}/button");
 			picked.Add(string.Join(" ", picks.Select(b => b.supportWeaponText.text)));
 			play.Run($"press {ui}/readyButton CompleteTankSelection", "wait 2");
@@ -181,6 +182,23 @@ public class PowersTests : IDisposable
 	}
 
 	[Fact]
+	public void GrenadesBounceOnTheGroundUntilTheirFuseRunsOut()
+	{
+		var play = PickThree(new[] { "Grenades", "Blast", "Laser" }, new[] { "Blast", "Laser", "Mines" }, seed: 5);
+		Fire(play, seconds: 0.1f);
+		Grenade[] grenades = Game.rootTransform.GetComponentsInChildren<Grenade>(true);
+		var airborne = new int[grenades.Length];
+		for (int i = 0; i < 200; i++)
+		{
+			for (int g = 0; g < grenades.Length; g++) if (grenades[g].gameObject.activeSelf) airborne[g]++;
+			play.Run("frames 1");
+		}
+		// Each grenade is out for its three-second fuse: 90 ticks, about 108 frames.
+		Assert.Equal(6, grenades.Length);
+		Assert.All(airborne, frames => Assert.InRange(frames, 100, 110));
+	}
+
+	[Fact]
 	public void RepairHealsTheTeamInReachAndMinesWaitBesideTheTankForAnEnemy()
 	{
 		var play = PickThree(new[] { "Repair", "Blast", "Laser" }, new[] { "Mines", "Laser", "Cannonball" });
@@ -212,6 +230,8 @@ public class PowersTests : IDisposable
 		var play = PickThree(new[] { "Random", "Blast", "Laser" }, new[] { "Blast", "Laser", "Cannonball" }, seed: 6);
 		SupportPower random = play.Match.ActiveTank.supportPower;
 		Sprite randomIcon = random.icon, cannonball = Resources.Load<SupportPower>("SupportPowers/02_Cannonball").icon;
+		// Two steps below the nearest red tank, with no rock between for the ball to bounce off.
+		play.Match.ActiveTank.SetPosition(new Fixed3(-3, 0, 7), true);
 		Fire(play, seconds: 0.1f);
 		Assert.True(random.rolling);
 		var shown = new System.Collections.Generic.List<Sprite>();
