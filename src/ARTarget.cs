@@ -1,5 +1,4 @@
 using HedgehogTeam.EasyTouch;
-using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.XR.iOS;
@@ -94,7 +93,7 @@ public class ARTarget : MonoBehaviour
 	{
 		// The thin collider spans the map plus one cell on each axis, at 2 units per cell.
 		// MapSizeX 9 gives a width of 20.
-		_EditObject.size = new Vector3((float)(Game.MapSizeX + 1) * 2f, 0.1f, (float)(Game.MapSizeZ + 1) * 2f);
+		_EditObject.size = new Vector3((Game.MapSizeX + 1) * 2f, 0.1f, (Game.MapSizeZ + 1) * 2f);
 		Game.Instance.hintText.text = LocMaster.GetText(_hintStringIdentifiers[0]);
 		_hintTimer = _HintDelay;
 	}
@@ -156,8 +155,8 @@ public class ARTarget : MonoBehaviour
 			_DoHintText();
 			// While searching, the hit test is made at the screen centre every frame, and the
 			// first hit places the board.
-			Vector2 vector = new Vector3(Screen.width / 2, Screen.height / 2, 0f);
-			_DoTouchInput(vector, reposition: true);
+			Vector2 screenCentre = new Vector3(Screen.width / 2, Screen.height / 2, 0f);
+			_DoTouchInput(screenCentre, reposition: true);
 		}
 	}
 
@@ -176,17 +175,17 @@ public class ARTarget : MonoBehaviour
 			}
 			_ellipsesTimer = _ElipsesTimer;
 		}
-		int num;
-		for (num = 0; num < _ellipsesIndex; num++)
+		int dots;
+		for (dots = 0; dots < _ellipsesIndex; dots++)
 		{
 			text += ".";
 		}
 		// The remaining dots are drawn fully transparent so the label keeps its width. With count
 		// 3 and index 1 the suffix is "." followed by ".." in clear colour.
-		if (num < _ElipsesCount)
+		if (dots < _ElipsesCount)
 		{
 			text += "<color=#FFFFFF00>";
-			for (; num < _ElipsesCount; num++)
+			for (; dots < _ElipsesCount; dots++)
 			{
 				text += ".";
 			}
@@ -239,14 +238,14 @@ public class ARTarget : MonoBehaviour
 		else if (_DoHitTest(cam))
 		{
 			// The hit point is converted to viewport coordinates (0..1) for the hit test.
-			Vector3 vector = cam.ScreenToViewportPoint(screenPos);
+			Vector3 viewportPos = cam.ScreenToViewportPoint(screenPos);
 			ARPoint point = new ARPoint
 			{
-				x = vector.x,
-				y = vector.y
+				x = viewportPos.x,
+				y = viewportPos.y
 			};
-			ARHitTestResultType[] array = new ARHitTestResultType[1] { ARHitTestResultType.ARHitTestResultTypeExistingPlane };
-			foreach (ARHitTestResultType hitTest in array)
+			ARHitTestResultType[] hitTestTypes = new ARHitTestResultType[1] { ARHitTestResultType.ARHitTestResultTypeExistingPlane };
+			foreach (ARHitTestResultType hitTest in hitTestTypes)
 			{
 				if (_AndroidARHitTest(point, hitTest, out hitPos, out hitRot, out anchorID))
 				{
@@ -266,10 +265,10 @@ public class ARTarget : MonoBehaviour
 		System.Collections.Generic.List<ARHitTestResult> list = ar.HitTest(point, hitTest);
 		if (0 < list.Count)
 		{
-			ARHitTestResult aRHitTestResult = list[0];
-			hitPos = UnityARMatrixOps.GetPosition(aRHitTestResult.worldTransform) * Game.WorldScalar;
-			hitRot = UnityARMatrixOps.GetRotation(aRHitTestResult.worldTransform);
-			anchorID = aRHitTestResult.anchorIdentifier;
+			ARHitTestResult hitResult = list[0];
+			hitPos = UnityARMatrixOps.GetPosition(hitResult.worldTransform) * Game.WorldScalar;
+			hitRot = UnityARMatrixOps.GetRotation(hitResult.worldTransform);
+			anchorID = hitResult.anchorIdentifier;
 			return true;
 		}
 		hitPos = Vector3.zero;
@@ -440,26 +439,26 @@ public class ARTarget : MonoBehaviour
 	{
 		// Any device not reporting "iPad" counts as a handset. Handsets in landscape use half the
 		// size.
-		bool flag = !SystemInfo.deviceModel.Contains("iPad");
-		bool flag2 = Screen.width < Screen.height;
-		float num = (flag ? _BlueprintSizeHandset : _BlueprintSizeTablet);
-		if (flag && !flag2)
+		bool isHandset = !SystemInfo.deviceModel.Contains("iPad");
+		bool isPortrait = Screen.width < Screen.height;
+		float blueprintSize = (isHandset ? _BlueprintSizeHandset : _BlueprintSizeTablet);
+		if (isHandset && !isPortrait)
 		{
-			num *= 0.5f;
+			blueprintSize *= 0.5f;
 		}
 		float magnitude = (arCam.transform.position - hitPos).magnitude;
 		// This is the visible frustum height at the hit distance, 2·tan(fov/2)·d. A 60° fov at 1 m
 		// gives about 1.155 m.
-		float num2 = 2f * Mathf.Tan(0.5f * arCam.fieldOfView * ((float)Math.PI / 180f)) * magnitude;
-		num2 *= num;
-		float num3 = num2 * arCam.aspect;
+		float visibleHeight = 2f * Mathf.Tan(0.5f * arCam.fieldOfView * Mathf.Deg2Rad) * magnitude;
+		visibleHeight *= blueprintSize;
+		float visibleWidth = visibleHeight * arCam.aspect;
 		float width = _Blueprint.GetWidth();
 		float height = _Blueprint.GetHeight();
 		// Portrait fits the blueprint width to the visible width; landscape fits its height. A
 		// blueprint 2 wide with height 1.155 and aspect 0.5 gives a scale of 2 / 0.577 ≈ 3.46.
-		float num4 = (flag2 ? (width / num3) : (height / num2));
-		_SetScale(num4);
-		_SetPos(hitPos * num4);
+		float scale = (isPortrait ? (width / visibleWidth) : (height / visibleHeight));
+		_SetScale(scale);
+		_SetPos(hitPos * scale);
 	}
 
 	private void _TouchHandler(Gesture gesture)
@@ -509,11 +508,11 @@ public class ARTarget : MonoBehaviour
 	{
 		if (_state == ARTargetState.Placed)
 		{
-			Quaternion quaternion = base.transform.rotation;
+			Quaternion rotation = base.transform.rotation;
 			// Turns about the board's own up axis against the twist direction.
-			quaternion *= Quaternion.Euler(0f, 0f - gesture.twistAngle, 0f);
-			base.transform.rotation = quaternion;
-			Game.SetWorldOrientation(quaternion);
+			rotation *= Quaternion.Euler(0f, -gesture.twistAngle, 0f);
+			base.transform.rotation = rotation;
+			Game.SetWorldOrientation(rotation);
 		}
 	}
 
@@ -529,8 +528,8 @@ public class ARTarget : MonoBehaviour
 			Vector2 touchPos = worldCamera.WorldToScreenPoint(base.transform.position);
 			// Example factor: a deltaPinch of 10 at 16 ms gives 0.984. The board is then
 			// re-hit-tested at its own screen point to stay on the surface.
-			float num = 1f - gesture.deltaPinch * Time.deltaTime * 0.1f;
-			_SetScale(Game.WorldScalar * num);
+			float scaleFactor = 1f - gesture.deltaPinch * Time.deltaTime * 0.1f;
+			_SetScale(Game.WorldScalar * scaleFactor);
 			_DoTouchInput(touchPos, reposition: true);
 		}
 	}
