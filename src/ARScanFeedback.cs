@@ -42,16 +42,16 @@ public class ARScanFeedback : ARScan
 	private void Start()
 	{
 		Rect rect = _PathSprite.rect;
-		float num = rect.width * 0.5f;
-		float num2 = rect.height * 0.5f;
+		float halfWidth = rect.width * 0.5f;
+		float halfHeight = rect.height * 0.5f;
 		// Corners in order: bottom-right, top-right, top-left, bottom-left. For a 200x100 rect
 		// these are (100,-50), (100,50), (-100,50), (-100,-50).
 		_pathVectors = new Vector2[4]
 		{
-			new Vector2(num, 0f - num2),
-			new Vector2(num, num2),
-			new Vector2(0f - num, num2),
-			new Vector2(0f - num, 0f - num2)
+			new Vector2(halfWidth, -halfHeight),
+			new Vector2(halfWidth, halfHeight),
+			new Vector2(-halfWidth, halfHeight),
+			new Vector2(-halfWidth, -halfHeight)
 		};
 		_pathDeviceVectors = new Vector3[4]
 		{
@@ -86,28 +86,28 @@ public class ARScanFeedback : ARScan
 		{
 			// The negative delta walks the corners backwards. At 1.5 edges per second, one lap
 			// takes about 2.7 s.
-			_AddPosDelta((0f - Time.deltaTime) * 1.5f);
+			_AddPosDelta(-Time.deltaTime * 1.5f);
 			_UpdateDeviceSprite();
 		}
 	}
 
 	private void _UpdatePosDelta()
 	{
-		Vector3 devicePos = _devicePos;
+		Vector3 lastDevicePos = _devicePos;
 		_devicePos = _device.position;
-		Vector3 vector = Quaternion.Inverse(_device.rotation) * (_devicePos - devicePos);
-		float magnitude = vector.magnitude;
-		vector.Normalize();
+		Vector3 localMove = Quaternion.Inverse(_device.rotation) * (_devicePos - lastDevicePos);
+		float magnitude = localMove.magnitude;
+		localMove.Normalize();
 		if (0.01f < magnitude)
 		{
-			float num = Vector3.Dot(vector, _pathDeviceVectors[(int)_path]);
-			if (0.5f < num)
+			float alongPath = Vector3.Dot(localMove, _pathDeviceVectors[(int)_path]);
+			if (0.5f < alongPath)
 			{
 				_AddPosDelta(magnitude * 0.3f);
 			}
-			else if (-0.5f > num)
+			else if (-0.5f > alongPath)
 			{
-				_AddPosDelta((0f - magnitude) * 0.3f);
+				_AddPosDelta(-magnitude * 0.3f);
 			}
 		}
 	}

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -54,24 +53,24 @@ public class ARScanUpDownLeftRight : ARScan
 		Rect rect = _DeviceSpritePortrait.rect;
 		// Offsets are multiples of the sprite size. A 100-wide sprite with _LeftRightDelta 3
 		// swings to ±300.
-		float num = rect.width * _LeftRightDelta;
-		float num2 = rect.height * _UpDownDelta;
+		float swingX = rect.width * _LeftRightDelta;
+		float swingY = rect.height * _UpDownDelta;
 		_pathVectorsPortrait = new Vector2[4]
 		{
-			new Vector2(0f - num, 0f),
-			new Vector2(num, 0f),
-			new Vector2(0f, num2),
-			new Vector2(0f, 0f - num2)
+			new Vector2(-swingX, 0f),
+			new Vector2(swingX, 0f),
+			new Vector2(0f, swingY),
+			new Vector2(0f, -swingY)
 		};
 		rect = _DeviceSpriteLandscape.rect;
-		num = rect.width * _LeftRightDelta;
-		num2 = rect.height * _UpDownDelta;
+		swingX = rect.width * _LeftRightDelta;
+		swingY = rect.height * _UpDownDelta;
 		_pathVectorsLandscape = new Vector2[4]
 		{
-			new Vector2(0f - num, 0f),
-			new Vector2(num, 0f),
-			new Vector2(0f, num2),
-			new Vector2(0f, 0f - num2)
+			new Vector2(-swingX, 0f),
+			new Vector2(swingX, 0f),
+			new Vector2(0f, swingY),
+			new Vector2(0f, -swingY)
 		};
 	}
 
@@ -93,31 +92,31 @@ public class ARScanUpDownLeftRight : ARScan
 		// Forced every frame, so the sprite matching the current orientation is always the visible
 		// one.
 		_UpdateDeviceSpriteForOrientation(force: true);
-		Vector2[] array = ((!_isPortrait) ? _pathVectorsLandscape : _pathVectorsPortrait);
+		Vector2[] pathVectors = ((!_isPortrait) ? _pathVectorsLandscape : _pathVectorsPortrait);
 		_pathTimer -= Time.deltaTime;
 		// The phase runs from 1 down to 0 over _AnimSpeed seconds. Its sine goes 0→1→0, giving one
 		// out-and-back swing per direction.
-		float num = Mathf.Clamp01(_pathTimer / _AnimSpeed);
-		float num2 = Mathf.Sin(num * (float)Math.PI);
-		Vector2 vector = array[(int)_path] * num2;
-		float num3 = 0f;
+		float phase = Mathf.Clamp01(_pathTimer / _AnimSpeed);
+		float swing = Mathf.Sin(phase * Mathf.PI);
+		Vector2 offset = pathVectors[(int)_path] * swing;
+		float blendTime = 0f;
 		// In the last _CenterBlendDelta of Right or Down, the next direction (Up, or Left after
 		// wrapping) is blended in, so the sprite does not stop at the centre.
-		if (_CenterBlendDelta >= num && (_path == DevicePath.Right || _path == DevicePath.Down))
+		if (_CenterBlendDelta >= phase && (_path == DevicePath.Right || _path == DevicePath.Down))
 		{
-			float num4 = Mathf.Sin((_CenterBlendDelta - num) / _AnimSpeed * (float)Math.PI);
-			vector += array[((int)_path + 1) % _PATH_COUNT] * num4;
-			num3 = _AnimSpeed * _CenterBlendDelta;
+			float blend = Mathf.Sin((_CenterBlendDelta - phase) / _AnimSpeed * Mathf.PI);
+			offset += pathVectors[((int)_path + 1) % _PATH_COUNT] * blend;
+			blendTime = _AnimSpeed * _CenterBlendDelta;
 		}
-		_DeviceSpritePortrait.anchoredPosition = vector;
-		_DeviceSpriteLandscape.anchoredPosition = vector;
+		_DeviceSpritePortrait.anchoredPosition = offset;
+		_DeviceSpriteLandscape.anchoredPosition = offset;
 		if (0f >= _pathTimer)
 		{
 			_path = (DevicePath)(((int)_path + 1) % _PATH_COUNT);
 			// The next swing starts shortened by the blended time. With _AnimSpeed 1 and blend
 			// 0.1, Up starts at 0.9, whose sine (about 0.31) matches the blend term at the end of
 			// Right.
-			_pathTimer = _AnimSpeed - num3;
+			_pathTimer = _AnimSpeed - blendTime;
 		}
 	}
 
@@ -135,10 +134,10 @@ public class ARScanUpDownLeftRight : ARScan
 
 	private void _UpdateDeviceSpriteForOrientation(bool force)
 	{
-		bool flag = Screen.width < Screen.height;
-		if (flag != _isPortrait || force)
+		bool isPortrait = Screen.width < Screen.height;
+		if (isPortrait != _isPortrait || force)
 		{
-			_isPortrait = flag;
+			_isPortrait = isPortrait;
 			_DeviceSpritePortrait.gameObject.SetActive(_isPortrait);
 			_DeviceSpriteLandscape.gameObject.SetActive(!_isPortrait);
 		}
