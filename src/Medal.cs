@@ -70,15 +70,14 @@ public class Medal : MonoBehaviour
 	{
 		// Only the front medal of the queue, slot 0, is shown; the others wait dimmed to half
 		// alpha.
-		bool flag = position > 0;
-		if (flag)
+		if (position > 0)
 		{
-			float num = 0.25f;
+			float tweenTime = 0.25f;
 			// Waiting medals line up leftwards at 0.75 scale; with a width of 200, slot 1 sits at
 			// -(82.5 + 75) = -157.5.
-			Vector2 endValue = new Vector2(-(float)position * this.MedalTransform.sizeDelta.x * 0.5f * 1.1f * 0.75f - this.MedalTransform.sizeDelta.x / 2f * 0.75f, 0f);
-			DDTween.TweenPosition(this.MedalTransform, DDTween.EaseType.EaseIn, num, endValue, true, 0f, false, -1f, false);
-			DDTween.TweenColor(this.MedalImage, DDTween.EaseType.EaseIn, num, new Color(1f, 1f, 1f, 0.5f), true, 0f, false, -1f, false);
+			Vector2 endValue = new Vector2(-position * this.MedalTransform.sizeDelta.x * 0.5f * 1.1f * 0.75f - this.MedalTransform.sizeDelta.x / 2f * 0.75f, 0f);
+			DDTween.TweenPosition(this.MedalTransform, DDTween.EaseType.EaseIn, tweenTime, endValue, true, 0f, false, -1f, false);
+			DDTween.TweenColor(this.MedalImage, DDTween.EaseType.EaseIn, tweenTime, new Color(1f, 1f, 1f, 0.5f), true, 0f, false, -1f, false);
 		}
 		else
 		{
@@ -88,35 +87,35 @@ public class Medal : MonoBehaviour
 
 	public void ShowMedal(float duration)
 	{
-		float num = 0.25f;
+		float tweenTime = 0.25f;
 		this.MedalTransform.rotation = Quaternion.identity;
-		DDTween.TweenScale(this.MedalTransform, DDTween.EaseType.EaseInBack, num / 2f, Vector2.one, true, 0f, false, -1f, false);
-		DDTween.TweenRotation(this.MedalTransform, DDTween.EaseType.EaseInBack, num / 2f, Quaternion.Euler(-25f, -25f, -25f), true, 0f, false, -1f, false);
+		DDTween.TweenScale(this.MedalTransform, DDTween.EaseType.EaseInBack, tweenTime / 2f, Vector2.one, true, 0f, false, -1f, false);
+		DDTween.TweenRotation(this.MedalTransform, DDTween.EaseType.EaseInBack, tweenTime / 2f, Quaternion.Euler(-25f, -25f, -25f), true, 0f, false, -1f, false);
 		// Second rotation begins after the first ends, giving a quick tilt then snap back.
-		DDTween.TweenRotation(this.MedalTransform, DDTween.EaseType.EaseInBack, num / 2f, Quaternion.identity, true, num / 2f, false, -1f, false);
-		DDTween.TweenPosition(this.MedalTransform, DDTween.EaseType.EaseIn, num, Vector2.zero, true, 0f, false, -1f, false);
-		DDTween.TweenColor(this.MedalImage, DDTween.EaseType.EaseIn, num, Color.white, true, 0f, false, -1f, false);
+		DDTween.TweenRotation(this.MedalTransform, DDTween.EaseType.EaseInBack, tweenTime / 2f, Quaternion.identity, true, tweenTime / 2f, false, -1f, false);
+		DDTween.TweenPosition(this.MedalTransform, DDTween.EaseType.EaseIn, tweenTime, Vector2.zero, true, 0f, false, -1f, false);
+		DDTween.TweenColor(this.MedalImage, DDTween.EaseType.EaseIn, tweenTime, Color.white, true, 0f, false, -1f, false);
 		this.MedalTitle.rectTransform.anchoredPosition = new Vector2(-50f, 0f);
-		DDTween.TweenColor(this.MedalTitle, DDTween.EaseType.EaseIn, num, Color.white, true, num, false, -1f, false);
-		DDTween.TweenPosition(this.MedalTitle.rectTransform, DDTween.EaseType.EaseIn, num, Vector2.zero, true, num, false, -1f, false);
+		DDTween.TweenColor(this.MedalTitle, DDTween.EaseType.EaseIn, tweenTime, Color.white, true, tweenTime, false, -1f, false);
+		DDTween.TweenPosition(this.MedalTitle.rectTransform, DDTween.EaseType.EaseIn, tweenTime, Vector2.zero, true, tweenTime, false, -1f, false);
 		if (OptionsPanel.EnableSFX)
 		{
-			DDAudio.PlayEffect(this.medalSFX, Vector3.zero, 1f, 1f, num / 2f, false);
+			DDAudio.PlayEffect(this.medalSFX, Vector3.zero, 1f, 1f, tweenTime / 2f, false);
 		}
 		// Stays on screen for the given duration after its 0.25 second entrance.
-		this.HideMedal(num + duration);
+		this.HideMedal(tweenTime + duration);
 	}
 
 	public void HideMedal(float delay)
 	{
-		float num = 0.25f;
-		DDTween.TweenRotation(this.MedalTransform, DDTween.EaseType.EaseInBack, num, Quaternion.Euler(-10f, -10f, -25f), false, delay, false, -1f, false);
-		DDTween.TweenPosition(this.MedalTransform, DDTween.EaseType.EaseIn, num, new Vector2(this._displayArea.sizeDelta.x / 2f + this.MedalTransform.sizeDelta.x / 2f, 0f), false, delay, false, -1f, false);
-		DDTween.TweenColor(this.MedalImage, DDTween.EaseType.EaseOut, num, new Color(1f, 1f, 1f, 0f), false, delay, false, -1f, false);
-		DDTween.TweenColor(this.MedalTitle, DDTween.EaseType.EaseOut, num, new Color(1f, 1f, 1f, 0f), false, delay, false, -1f, false);
+		float tweenTime = 0.25f;
+		DDTween.TweenRotation(this.MedalTransform, DDTween.EaseType.EaseInBack, tweenTime, Quaternion.Euler(-10f, -10f, -25f), false, delay, false, -1f, false);
+		DDTween.TweenPosition(this.MedalTransform, DDTween.EaseType.EaseIn, tweenTime, new Vector2(this._displayArea.sizeDelta.x / 2f + this.MedalTransform.sizeDelta.x / 2f, 0f), false, delay, false, -1f, false);
+		DDTween.TweenColor(this.MedalImage, DDTween.EaseType.EaseOut, tweenTime, new Color(1f, 1f, 1f, 0f), false, delay, false, -1f, false);
+		DDTween.TweenColor(this.MedalTitle, DDTween.EaseType.EaseOut, tweenTime, new Color(1f, 1f, 1f, 0f), false, delay, false, -1f, false);
 		// Destroyed once the exit tween ends, which triggers the queue reshuffle through
 		// OnDestroy.
-		UnityEngine.Object.Destroy(base.gameObject, num + delay);
+		UnityEngine.Object.Destroy(base.gameObject, tweenTime + delay);
 	}
 
 	private void OnDestroy()

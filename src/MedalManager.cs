@@ -20,8 +20,7 @@ public class MedalManager : MonoBehaviour
 	{
 		get
 		{
-			bool flag = MedalManager._Instance == null;
-			if (flag)
+			if (MedalManager._Instance == null)
 			{
 				MedalManager._Instance = UnityEngine.Object.FindObjectOfType<MedalManager>();
 			}
@@ -37,8 +36,7 @@ public class MedalManager : MonoBehaviour
 	public static void NewMedal(Medal.MedalType medalType)
 	{
 		// Mission mode neither shows nor counts awards.
-		bool mISSION_MODE = Game.MISSION_MODE;
-		if (!mISSION_MODE)
+		if (!Game.MISSION_MODE)
 		{
 			MedalManager.Instance._NewMedal(medalType);
 		}
@@ -65,8 +63,7 @@ public class MedalManager : MonoBehaviour
 
 	private void _RemoveMedal(Medal medal)
 	{
-		bool flag = this._activeMedals.Contains(medal);
-		if (flag)
+		if (this._activeMedals.Contains(medal))
 		{
 			this._activeMedals.Remove(medal);
 		}

@@ -31,8 +31,7 @@ public class MedalScreen : MonoBehaviour
 	public void ShowScreen()
 	{
 		UIFeedback.SFX(true);
-		bool flag = this._medalUIObjects == null;
-		if (flag)
+		if (this._medalUIObjects == null)
 		{
 			// Eighteen matches MedalType.COUNT; the slots are built once and reused on later
 			// opens.
@@ -44,34 +43,33 @@ public class MedalScreen : MonoBehaviour
 				this._medalUIObjects[i].transform.SetParent(this.MedalGrid, false);
 			}
 		}
-		int num = 0;
-		int num2 = 0;
+		int total = 0;
+		int collected = 0;
 		for (int j = 0; j < 18; j++)
 		{
 			// Reads the same enum-name keys that MedalManager writes.
-			int @int = PlayerPrefs.GetInt(((Medal.MedalType)j).ToString(), 0);
-			this._medalUIObjects[j].SetCount(@int);
-			num += @int;
-			bool flag2 = @int > 0;
-			if (flag2)
+			int count = PlayerPrefs.GetInt(((Medal.MedalType)j).ToString(), 0);
+			this._medalUIObjects[j].SetCount(count);
+			total += count;
+			if (count > 0)
 			{
-				num2++;
+				collected++;
 			}
 		}
 		this.comingSoonText.text = LocMaster.GetText("STR_COMINGSOON_01");
 		this.comingSoonText2.text = LocMaster.GetText("STR_COMINGSOON_02");
 		this.comingSoonText3.text = LocMaster.GetText("STR_COMINGSOON_03");
 		this.titleText.text = LocMaster.GetText("STR_MEDAL_UI_01");
-		this.totalText.text = LocMaster.GetText("STR_MEDAL_UI_02").Replace("<n>", num.ToString());
-		// num is the total of all awards earned, num2 the number of distinct types with at least
-		// one.
-		this.collectedText.text = LocMaster.GetText("STR_MEDAL_UI_03").Replace("<n>", num2.ToString()).Replace("<nn>", 18.ToString());
+		this.totalText.text = LocMaster.GetText("STR_MEDAL_UI_02").Replace("<n>", total.ToString());
+		// total is the count of all awards earned, collected the number of distinct types with at
+		// least one.
+		this.collectedText.text = LocMaster.GetText("STR_MEDAL_UI_03").Replace("<n>", collected.ToString()).Replace("<nn>", 18.ToString());
 		this.SettingsButton.SetActive(false);
 		Game.Instance.ModeList.gameObject.SetActive(false);
 		Game.Instance.WeeklyRules.gameObject.SetActive(false);
 		base.gameObject.SetActive(true);
 		// The panel starts one screen height up and drops into place.
-		this.rectTransform().anchoredPosition = new Vector2(0f, (float)Screen.height);
+		this.rectTransform().anchoredPosition = new Vector2(0f, Screen.height);
 		DDTween.TweenPosition(this.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, Vector2.zero, true, 0f, false, -1f, false);
 		Game.MenuIsOpen = true;
 	}
@@ -81,7 +79,7 @@ public class MedalScreen : MonoBehaviour
 		UIFeedback.SFX(false);
 		this.SettingsButton.SetActive(true);
 		this.rectTransform().anchoredPosition = Vector2.zero;
-		DDTween.TweenPosition(this.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, new Vector2(0f, (float)Screen.height), false, 0f, false, -1f, false);
+		DDTween.TweenPosition(this.rectTransform(), DDTween.EaseType.EaseInBack, 0.5f, new Vector2(0f, Screen.height), false, 0f, false, -1f, false);
 		Game.MenuIsOpen = false;
 	}
 
@@ -94,8 +92,7 @@ public class MedalScreen : MonoBehaviour
 	private void Update()
 	{
 		// Escape works whenever this object is active, including during the hide tween.
-		bool keyDown = Input.GetKeyDown(KeyCode.Escape);
-		if (keyDown)
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			this.BackToModeScreen();
 		}

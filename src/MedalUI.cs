@@ -20,6 +20,6 @@ public class MedalUI : MonoBehaviour
 	{
 		this.medalCountText.text = amount.ToString();
 		this.medalCountText.gameObject.SetActive(amount > 0);
-		this.medalImage.material.SetFloat("_Silhoutte", (float)((amount <= 0) ? 1 : 0));
+		this.medalImage.material.SetFloat("_Silhoutte", (amount <= 0) ? 1f : 0f);
 	}
 }
