@@ -47,8 +47,7 @@ public class InternalAlert : MonoBehaviour
 	{
 		get
 		{
-			bool flag = InternalAlert._Instance == null;
-			if (flag)
+			if (InternalAlert._Instance == null)
 			{
 				// Looked up lazily and cached; if no instance exists in the scene this stays null
 				// and every static call below throws.
