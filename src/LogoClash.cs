@@ -58,9 +58,9 @@ public partial class LogoClash : MonoBehaviour
 		this.ExclamationObj.transform.localRotation = this._origExclamatonRot;
 		// The tween targets are world points, so the stored local positions are converted through
 		// this transform.
-		DDTween.TweenPosition(this.SmashObj.transform, DDTween.EaseType.EaseInShudder, 1.35f, base.transform.TransformPoint(this._origSmashPos), true, 0f, false, -1f, false);
-		DDTween.TweenPosition(this.TanksObj.transform, DDTween.EaseType.EaseInShudder, 1.35f, base.transform.TransformPoint(this._origTanksPos), true, 0f, false, -1f, false);
-		DDTween.TweenPosition(this.ExclamationObj.transform, DDTween.EaseType.EaseInShudder, 1.35f, base.transform.TransformPoint(this._origExclamationPos), true, 0f, false, -1f, false);
+		DDTween.TweenPosition(this.SmashObj.transform, ANIM_EASE_TYPE, ANIM_TIME, base.transform.TransformPoint(this._origSmashPos), true, 0f, false, -1f, false);
+		DDTween.TweenPosition(this.TanksObj.transform, ANIM_EASE_TYPE, ANIM_TIME, base.transform.TransformPoint(this._origTanksPos), true, 0f, false, -1f, false);
+		DDTween.TweenPosition(this.ExclamationObj.transform, ANIM_EASE_TYPE, ANIM_TIME, base.transform.TransformPoint(this._origExclamationPos), true, 0f, false, -1f, false);
 		if (OptionsPanel.EnableSFX)
 		{
 			DDAudio.PlayEffect(this.ClashSFX, Vector3.zero, 1f, 1f, 0.4725f, false);
