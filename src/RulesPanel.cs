@@ -260,12 +260,12 @@ public class RulesPanel : MonoBehaviour
         TimeSpan elapsedTime = utcNow.Subtract(weekStart);
         // Days left counts only the full days after today. Example: 10 elapsed days gives 7 - 3 -
         // 1 = 3.
-        int elapsedDays = 7 - elapsedTime.Days % 7 - 1;
+        int remainingDays = 7 - elapsedTime.Days % 7 - 1;
         // Hours left in the current UTC day are 24 - Hour, so the minimum is 1 and the maximum is
         // 24. Adding this to the full days gives the time until the next week rolls over.
-        int elapsedHours = 24 - utcNow.Hour;
+        int remainingHours = 24 - utcNow.Hour;
 
-        return new TimeSpan(elapsedDays, elapsedHours, 0, 0);
+        return new TimeSpan(remainingDays, remainingHours, 0, 0);
     }
 
     private List<string> GetWeeklyRuleList(string[,] weeklyRules, int currentWeek)
