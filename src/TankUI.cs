@@ -202,9 +202,9 @@ public class TankUI : MonoBehaviour {
                             tank.healthBarName = tank.healthBar.transform.Find("TankName").GetComponent<Text>();
                         }
 
-                        // Anchored COMBO_TIME (1.5) tank radii above the tank, then 20 canvas
+                        // Anchored 1.5 tank radii above the tank, then 20 canvas
                         // units higher.
-                        tank.healthBar.rectTransform.anchoredPosition = GetScreenPos(tank.transform.position + new Vector3(0f, (float)tank.radius * COMBO_TIME, 0f)) + new Vector2(0f, 20);
+                        tank.healthBar.rectTransform.anchoredPosition = GetScreenPos(tank.transform.position + new Vector3(0f, (float)tank.radius * 1.5f, 0f)) + new Vector2(0f, 20);
                         // Names show only when the option is on, and in mission mode only for
                         // player-owned tanks.
                         tank.healthBarName.text = OptionsPanel.EnableNames ? (Game.MISSION_MODE && !tank.playerOwned) ? string.Empty : tank.tankName : string.Empty;
@@ -385,7 +385,7 @@ public class TankUI : MonoBehaviour {
                     tank.supportFill.enabled = true;
                     tank.supportBack.enabled = true;
 
-                    tank.supportBack.rectTransform.anchoredPosition = GetScreenPos(tank.transform.position + new Vector3(0f, (float)tank.radius * COMBO_TIME, 0f)) + new Vector2(0f, 20);
+                    tank.supportBack.rectTransform.anchoredPosition = GetScreenPos(tank.transform.position + new Vector3(0f, (float)tank.radius * 1.5f, 0f)) + new Vector2(0f, 20);
 
                     Vector2 resultPos = tank.supportBack.rectTransform.anchoredPosition;
 
