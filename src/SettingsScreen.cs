@@ -180,7 +180,6 @@ public class SettingsScreen : MonoBehaviour
 
 	void Update()
 	{
-		var match = Game.Instance.CurrentMatch;
 	}
 
 }

@@ -52,11 +52,6 @@ public class SupportIconUI : MonoBehaviour
 				// Scales up only on screens denser than 326 dpi. For example, 652 dpi gives 70
 				// instead of 35.
 				supportBack.rectTransform.sizeDelta = Vector2.one * DEFAULT_SIZE * Mathf.Max(1f, Screen.dpi / 326f);
-				if (_supportPower.tank != null)
-				{
-					var c = _supportPower.tank.colour;
-					c.a = 0.8f;
-				}
 
 				supportBack.fillAmount = 1;
 

@@ -209,9 +209,6 @@ public class TankUI : MonoBehaviour {
                         // player-owned tanks.
                         tank.healthBarName.text = OptionsPanel.EnableNames ? (Game.MISSION_MODE && !tank.playerOwned) ? string.Empty : tank.tankName : string.Empty;
 
-                        Vector2 resultPos = tank.healthBar.rectTransform.anchoredPosition;
-                        tank.healthBar.rectTransform.anchoredPosition = resultPos;
-
                         // Fill is current over maximum health; a maximum of zero would give a
                         // non-finite fill.
                         tank.healthBar.transform.Find("FillBar").GetComponent<Image>().fillAmount = (float)tank.currentHealth / (float)tank.health;
