@@ -17,8 +17,7 @@ public class RolladexAlpha : MonoBehaviour {
 	void Update () {
 		// Alpha is targetAlpha at the centre and 0 at the edge; with height 400, a card at y = 100
 		// gets (200 - 100) / 200 = 0.5 of targetAlpha.
-		var a = Mathf.Lerp(0f, targetAlpha, (Mathf.Abs(container.sizeDelta.y / 2f) - Mathf.Abs(card.anchoredPosition.y)) / (container.sizeDelta.y / 2f));
-		SetAlpha(a);
+		SetAlpha(Mathf.Lerp(0f, targetAlpha, (Mathf.Abs(container.sizeDelta.y / 2f) - Mathf.Abs(card.anchoredPosition.y)) / (container.sizeDelta.y / 2f)));
 	}
 
 	public void SetAlpha(float alpha) {
