@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using JaldaFen;
 using TMPro;
 using UnityEngine;
@@ -65,7 +64,7 @@ public partial class VSUI : UIScreen
 		this.redPanel.anchoredPosition = new Vector2(this.redPanel.rect.width, this.redPanel.anchoredPosition.y);
 		// The rules panel starts two panel heights above the screen top; hiding only sends it one
 		// height up, so a show always travels further than a hide.
-		this.rulesPanel.anchoredPosition = new Vector2(0f, (float)Screen.height + this.rulesPanel.rect.height * 2f);
+		this.rulesPanel.anchoredPosition = new Vector2(0f, Screen.height + this.rulesPanel.rect.height * 2f);
 		DDTween.TweenPosition(this.bluePanel, DDTween.EaseType.EaseIn, 0.5f, this.bluePos, true, 0f, false, -1f, false);
 		DDTween.TweenPosition(this.redPanel, DDTween.EaseType.EaseIn, 0.5f, this.redPos, true, 0f, false, -1f, false);
 		DDTween.TweenPosition(this.rulesPanel, DDTween.EaseType.EaseIn, 0.5f, this.rulesPos, true, 0f, false, -1f, false);
@@ -89,7 +88,7 @@ public partial class VSUI : UIScreen
 		this.rulesPanel.anchoredPosition = this.rulesPos;
 		DDTween.TweenPosition(this.bluePanel, DDTween.EaseType.EaseOutBack, 0.5f, new Vector2(-this.bluePanel.rect.width, this.bluePanel.anchoredPosition.y), true, 0f, false, -1f, false);
 		DDTween.TweenPosition(this.redPanel, DDTween.EaseType.EaseOutBack, 0.5f, new Vector2(this.redPanel.rect.width, this.redPanel.anchoredPosition.y), true, 0f, false, -1f, false);
-		DDTween.TweenPosition(this.rulesPanel, DDTween.EaseType.EaseOut, 0.5f, new Vector2(0f, (float)Screen.height + this.rulesPanel.rect.height), true, 0f, false, -1f, false);
+		DDTween.TweenPosition(this.rulesPanel, DDTween.EaseType.EaseOut, 0.5f, new Vector2(0f, Screen.height + this.rulesPanel.rect.height), true, 0f, false, -1f, false);
 		Color color = this.versusText.color;
 		color.a = 1f;
 		this.versusText.color = color;
@@ -118,7 +117,7 @@ public partial class VSUI : UIScreen
 		this.redArmyString.text = Game.Instance.CurrentMatch.redArmyName;
 		this.bluePanel.anchoredPosition = new Vector2(-this.bluePanel.rect.width, this.bluePanel.anchoredPosition.y);
 		this.redPanel.anchoredPosition = new Vector2(this.redPanel.rect.width, this.redPanel.anchoredPosition.y);
-		this.rulesPanel.anchoredPosition = new Vector2(0f, (float)Screen.height + this.rulesPanel.rect.height * 2f);
+		this.rulesPanel.anchoredPosition = new Vector2(0f, Screen.height + this.rulesPanel.rect.height * 2f);
 		DDTween.TweenPosition(this.bluePanel, DDTween.EaseType.EaseInBack, 0.5f, this.bluePos, true, 0f, false, -1f, false);
 		DDTween.TweenPosition(this.redPanel, DDTween.EaseType.EaseInBack, 0.5f, this.redPos, true, 0f, false, -1f, false);
 		DDTween.TweenPosition(this.rulesPanel, DDTween.EaseType.EaseIn, 0.5f, this.rulesPos, true, 0f, false, -1f, false);
@@ -131,7 +130,7 @@ public partial class VSUI : UIScreen
 		DDTween.TweenScale(this.versusText.rectTransform, DDTween.EaseType.EaseInBack, 0.25f, 1f, true, 0.5f, false, -1f, false);
 		DDTween.TweenPosition(this.bluePanel, DDTween.EaseType.EaseOutBack, 0.5f, new Vector2(-this.bluePanel.rect.width, this.bluePanel.anchoredPosition.y), false, 2f, false, -1f, false);
 		DDTween.TweenPosition(this.redPanel, DDTween.EaseType.EaseOutBack, 0.5f, new Vector2(this.redPanel.rect.width, this.redPanel.anchoredPosition.y), false, 2f, false, -1f, false);
-		DDTween.TweenPosition(this.rulesPanel, DDTween.EaseType.EaseOut, 0.5f, new Vector2(0f, (float)Screen.height + this.rulesPanel.rect.height), false, 2f, false, -1f, false);
+		DDTween.TweenPosition(this.rulesPanel, DDTween.EaseType.EaseOut, 0.5f, new Vector2(0f, Screen.height + this.rulesPanel.rect.height), false, 2f, false, -1f, false);
 		color.a = 1f;
 		color.a = 0f;
 		DDTween.TweenScale(this.versusText.rectTransform, DDTween.EaseType.EaseInBack, 0.25f, 0f, false, 2f, false, -1f, false);
