@@ -436,7 +436,7 @@ public class RulesPanel : MonoBehaviour
         rulesMessage.NextInteger(out FirstToAmount);
         // These starting values are overwritten by the reads that follow. The received integers
         // are cast without a range check.
-        int AI = 1;
+        int AI = (int)AIDifficulty.Normal;
         int IDV = (int)ItemVisibility.Random;
         int IDC = (int)ItemChance.Medium;
         rulesMessage.NextInteger(out AI);
