@@ -53,7 +53,7 @@ public class Grenade : SupportPowerItem
   {
     base.AllocateResources (reference);
     if (null == _vfx && null != _FloorHitVFX) {
-      _vfx = GameObject.Instantiate (_FloorHitVFX, Vector3.zero, Quaternion.Euler (0, UnityEngine.Random.value * 360f, 0)) as ParticleSystem;
+      _vfx = GameObject.Instantiate (_FloorHitVFX, Vector3.zero, Quaternion.Euler (0, UnityEngine.Random.value * 360f, 0));
       _vfx.transform.SetParent (Game.rootTransform, false);
       _vfx.transform.localPosition = Vector3.zero;
       _vfx.Stop ();
@@ -61,7 +61,7 @@ public class Grenade : SupportPowerItem
       _vfx.name = "GrenadeVFX" + reference;
     }
     if (null == _explosionPCT) {
-      _explosionPCT = GameObject.Instantiate (_FloorHitPCT, Vector3.zero, Quaternion.identity) as ParticleCollisionTest;
+      _explosionPCT = GameObject.Instantiate (_FloorHitPCT, Vector3.zero, Quaternion.identity);
       _explosionPCT.transform.SetParent (Game.rootTransform, false);
       _explosionPCT.transform.localPosition = Vector3.zero;
       _explosionPCT.gameObject.SetActive (false);

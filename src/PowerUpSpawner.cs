@@ -58,7 +58,7 @@ public const float CENTER_RANGE = 3f;
 
      // Spawned 13 units above and 13 units toward +z from its target. targetPosition is set right
      // after instantiation.
-     AirDrop airDrop = (GameObject.Instantiate (airDropPrefab.gameObject, pos + new Vector3 (0f, 13f, 13f), airDropPrefab.transform.rotation) as GameObject).GetComponent<AirDrop>();
+     AirDrop airDrop = GameObject.Instantiate (airDropPrefab.gameObject, pos + new Vector3 (0f, 13f, 13f), airDropPrefab.transform.rotation).GetComponent<AirDrop>();
      airDrop.targetPosition = pos;
 
      return airDrop;

@@ -583,7 +583,7 @@ public class SupportPower : ScriptableObject
 			for(int i = 0; i < num_mines; ++i)
 			{
 				_active++;
-				GameObject mg = (GameObject)GameObject.Instantiate(item, Vector3.zero, item.transform.rotation );
+				GameObject mg = GameObject.Instantiate(item, Vector3.zero, item.transform.rotation );
 				mg.transform.SetParent( Game.rootTransform, false );
 				mg.transform.localScale *= 1.0f;
 
@@ -617,7 +617,7 @@ public class SupportPower : ScriptableObject
 			for(int i = 0; i < 10; i++)
 			{
 				_active++;
-				GameObject mg = (GameObject)GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
+				GameObject mg = GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
 				mg.GetComponent<Renderer>().material.color = tank.colour;
 				mg.transform.SetParent(Game.rootTransform, false);
 				mg.transform.localScale *= 1.0f;
@@ -657,7 +657,7 @@ public class SupportPower : ScriptableObject
 		foreach(var item in items)
 		{
 			_active++;
-			GameObject go = (GameObject)GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
+			GameObject go = GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
 			go.transform.SetParent( Game.rootTransform, false );
 			go.GetComponent<Renderer>().material.color = tank.colour;
 			go.transform.localScale *= 1.0f;
@@ -704,7 +704,7 @@ public class SupportPower : ScriptableObject
 		{
 			for( int i = 0; i < activateParticles.Length; ++i )
 			{
-				GameObject activateParticle = (GameObject)GameObject.Instantiate( activateParticles[ i ], Vector3.zero, activateParticles[ i ].transform.rotation );
+				GameObject activateParticle = GameObject.Instantiate( activateParticles[ i ], Vector3.zero, activateParticles[ i ].transform.rotation );
 				activateParticle.transform.SetParent( Game.rootTransform, false );
 				activateParticle.transform.localPosition = (Vector3)position + new Vector3( 0.0f, activateParticles[ i ].transform.position.y, 0.0f );
 				// Each activation effect is destroyed after one cycle of its particle system.
@@ -725,7 +725,7 @@ public class SupportPower : ScriptableObject
 		{
 			for( int i = 0; i < blueParticles.Length; ++i )
 			{
-				particle = (GameObject)GameObject.Instantiate(blueParticles[i], Vector3.zero, blueParticles[i].transform.rotation);
+				particle = GameObject.Instantiate(blueParticles[i], Vector3.zero, blueParticles[i].transform.rotation);
 				particle.transform.SetParent( Game.rootTransform, false );
 				particle.transform.localPosition = (Vector3)position + new Vector3( 0.0f, blueParticles[ i ].transform.position.y, 0.0f );
 			}
@@ -734,7 +734,7 @@ public class SupportPower : ScriptableObject
 		{
 			for( int i = 0; i < redParticles.Length; ++i )
 			{
-				particle = (GameObject)GameObject.Instantiate(redParticles[i], Vector3.zero, redParticles[i].transform.rotation);
+				particle = GameObject.Instantiate(redParticles[i], Vector3.zero, redParticles[i].transform.rotation);
 				particle.transform.SetParent( Game.rootTransform, false );
 				particle.transform.localPosition = (Vector3)position + new Vector3( 0.0f, redParticles[ i ].transform.position.y, 0.0f );
 			}
@@ -822,7 +822,7 @@ public class SupportPower : ScriptableObject
 	/// </summary>
 	public ParticleCollisionTest _NewParticleCollisionTest( SupportPower supportPower, FixedObject parentObject )
 	{
-		GameObject ctgo = (GameObject)GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
+		GameObject ctgo = GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
 		ParticleCollisionTest ct = ctgo.GetComponent<ParticleCollisionTest>();
 		ct.SetParentSupportPower( supportPower, parentObject );
 		if( null == parentObject )
@@ -834,7 +834,7 @@ public class SupportPower : ScriptableObject
 
 	public ParticleCollisionTest _NewParticleCollisionTest( SupportPower supportPower, Fixed3 position, Fixed2 direction )
 	{
-		GameObject ctgo = ( GameObject )GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
+		GameObject ctgo = GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
 		ParticleCollisionTest ct = ctgo.GetComponent<ParticleCollisionTest>();
 		ct.SetParentSupportPower( supportPower, null );
 		ct.transform.SetParent( Game.rootTransform, false );
@@ -845,7 +845,7 @@ public class SupportPower : ScriptableObject
 
 	public ParticleCollisionTest _NewParticleCollisionTest( SupportPower supportPower, Fixed3 position, Fixed2 direction, ParticleCollisionTest particleCollisionTest )
 	{
-		GameObject ctgo = ( GameObject )GameObject.Instantiate( particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
+		GameObject ctgo = GameObject.Instantiate( particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
 		ParticleCollisionTest ct = ctgo.GetComponent<ParticleCollisionTest>();
 		ct.SetParentSupportPower( supportPower, null );
 		ct.transform.SetParent( Game.rootTransform, false );

@@ -27,7 +27,7 @@ public class SupportPowerMortar : SupportPower
 			if (_mortars.Count <= mineIter || _mortars[mineIter] == null || _mortars[mineIter].gameObject == null)
 			{
 				string nameIndex = "_" + mineIter;
-				Mortar mortar = (Mortar)GameObject.Instantiate(_MortarPrefab, Vector3.zero, Quaternion.identity);
+				Mortar mortar = GameObject.Instantiate(_MortarPrefab, Vector3.zero, Quaternion.identity);
 				mortar.transform.SetParent(Game.rootTransform, false);
 				mortar.gameObject.SetActive(false);
 				mortar.name = "Mortar" + nameIndex;

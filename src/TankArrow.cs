@@ -69,7 +69,7 @@ public class TankArrow : MonoBehaviour {
 		_parts = new Renderer[DRAG_ARROW_PARTS_COUNT];
 		_parts[0] = Part;
 		for(int i = 1; i < _parts.Length; ++i) {
-			Renderer r = (Object.Instantiate(Part.gameObject)as GameObject).GetComponent<Renderer>();
+			Renderer r = Object.Instantiate(Part.gameObject).GetComponent<Renderer>();
 			r.transform.SetParent(transform, false);
 			r.gameObject.SetActive(false);
 			r.name = Part.name + i.ToString();
