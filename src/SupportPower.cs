@@ -7,9 +7,6 @@ using JaldaFen;
 using Fixed = JaldaFen.Fixed;
 using Fixed2 = JaldaFen.Fixed2;
 using Fixed3 = JaldaFen.Fixed3;
-using Quat = JaldaFen.Fixed3;
-using TransformFixed = JaldaFen.Fixed3;
-using Vector = JaldaFen.Fixed3;
 
 public class SupportPower : ScriptableObject
 {
