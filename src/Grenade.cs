@@ -98,10 +98,10 @@ public class Grenade : SupportPowerItem
 
     Fixed angle = offsetAngleRad;
 
-    Fixed tempMin = _ElevationMin;
-    Fixed tempMax = _ElevationMax;
+    Fixed elevationMin = _ElevationMin;
+    Fixed elevationMax = _ElevationMax;
     // Elevation of 70 to 85 degrees makes a steep lob. Power of 5 to 15 sets the launch speed.
-    Fixed elevationDeg = tempMin + (tempMax - tempMin) * (Fixed)random.NextUnit("Grenade:Fire:elevation");
+    Fixed elevationDeg = elevationMin + (elevationMax - elevationMin) * (Fixed)random.NextUnit("Grenade:Fire:elevation");
     Fixed elevationRad = elevationDeg * Fixed.Deg2Rad;
 
     Fixed powerMin = _PowerMin;

@@ -42,18 +42,18 @@ public const float CENTER_RANGE = 3f;
      Plane plane = new Plane(Vector3.up,0.0f);
      // The screen's top-right corner projected onto the y = 0 ground plane gives the visible arena
      // corner, which bounds the drop position.
-     Vector2 mouse = new Vector2(Screen.width,Screen.height);
-     Ray ray = Camera.main.ScreenPointToRay(mouse);
+     Vector2 screenCorner = new Vector2(Screen.width,Screen.height);
+     Ray ray = Camera.main.ScreenPointToRay(screenCorner);
      float rayDistance;
      plane.Raycast(ray, out rayDistance);
-     Vector3 vector = ray.GetPoint(rayDistance);
+     Vector3 corner = ray.GetPoint(rayDistance);
      
      // Each axis gets a random sign and a magnitude from CENTER_RANGE up to one unit inside the
      // visible edge, so drops stay off the centre lines.
      Vector3 pos = new Vector3(
-       (Random.value > 0.5f ? -1f : 1f) * UnityEngine.Random.Range (CENTER_RANGE, vector.x - 1f),
+       (Random.value > 0.5f ? -1f : 1f) * UnityEngine.Random.Range (CENTER_RANGE, corner.x - 1f),
        0.75f,
-       (Random.value > 0.5f ? -1f : 1f) * Random.Range (CENTER_RANGE, vector.z - 1f)
+       (Random.value > 0.5f ? -1f : 1f) * Random.Range (CENTER_RANGE, corner.z - 1f)
      );
 
      // Spawned 13 units above and 13 units toward +z from its target. targetPosition is set right

@@ -636,13 +636,13 @@ public class SupportPower : ScriptableObject
 					while( null == targetTank || targetTank.dead || targetTank == tank );
 				}
 
-				HailfireMissile target = mg.GetComponent<HailfireMissile>();
+				HailfireMissile missile = mg.GetComponent<HailfireMissile>();
 
 				// Launch times are staggered 0.1 apart, so ten missiles span 0 to 0.9.
-				target.Fire( this, tank, targetTank, random, ( Fixed )0.1m * new Fixed( i ) );
-				target.position = tank.position;
-				_spawnedItems.Add( target );
-				ParticleCollisionTest particle = _NewParticleCollisionTest( this, target );
+				missile.Fire( this, tank, targetTank, random, ( Fixed )0.1m * new Fixed( i ) );
+				missile.position = tank.position;
+				_spawnedItems.Add( missile );
+				ParticleCollisionTest particle = _NewParticleCollisionTest( this, missile );
 				particle.Fire();
 			}
 		}

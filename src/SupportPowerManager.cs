@@ -151,11 +151,11 @@ public class SupportPowerManager : MonoBehaviour
 
     private SupportPower _GetRandomSupportPowerRef(Randoom random, int healthDiffOverride)
     {
-		int playerHealth = Game.Instance.CurrentMatch.playerTurn ? Game.Instance.CurrentMatch.enemyHealth : Game.Instance.CurrentMatch.playerHealth;
-		int oppoHealth = Game.Instance.CurrentMatch.playerTurn ? Game.Instance.CurrentMatch.playerHealth : Game.Instance.CurrentMatch.enemyHealth;
+		int opponentHealth = Game.Instance.CurrentMatch.playerTurn ? Game.Instance.CurrentMatch.enemyHealth : Game.Instance.CurrentMatch.playerHealth;
+		int ownHealth = Game.Instance.CurrentMatch.playerTurn ? Game.Instance.CurrentMatch.playerHealth : Game.Instance.CurrentMatch.enemyHealth;
 		// A positive override wins; otherwise the gap counts only when the side taking its turn
 		// has less health, else zero.
-		int healthDiff = healthDiffOverride > 0 ? healthDiffOverride : playerHealth > oppoHealth ? (playerHealth - oppoHealth) : 0;
+		int healthDiff = healthDiffOverride > 0 ? healthDiffOverride : opponentHealth > ownHealth ? (opponentHealth - ownHealth) : 0;
 
 		List<SupportPower> possibleSupports = new List<SupportPower>();
 		for (int i = 0; i < supportPowers.Length; i++)

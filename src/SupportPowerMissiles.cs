@@ -23,9 +23,9 @@ public class SupportPowerMissiles : SupportPower
 		// The pool only grows; null or destroyed entries are not refilled here.
 		if (_missiles.Count < _Count)
 		{
-			for (int mineIter = _missiles.Count; mineIter < _Count; ++mineIter)
+			for (int missileIter = _missiles.Count; missileIter < _Count; ++missileIter)
 			{
-				string nameIndex = "_" + mineIter;
+				string nameIndex = "_" + missileIter;
 				HailfireMissile missile = GameObject.Instantiate(_MissilePrefab, Vector3.zero, Quaternion.identity);
 				missile.transform.SetParent(Game.rootTransform, false);
 				missile.gameObject.SetActive(false);

@@ -20,26 +20,26 @@ public class SupportPowerMortar : SupportPower
 	{
 		base._AllocateResources();
 
-		for (int mineIter = 0; mineIter < _Count; ++mineIter)
+		for (int mortarIter = 0; mortarIter < _Count; ++mortarIter)
 		{
 			// Rebuilds only missing or destroyed slots so the pool can be reused across
 			// activations.
-			if (_mortars.Count <= mineIter || _mortars[mineIter] == null || _mortars[mineIter].gameObject == null)
+			if (_mortars.Count <= mortarIter || _mortars[mortarIter] == null || _mortars[mortarIter].gameObject == null)
 			{
-				string nameIndex = "_" + mineIter;
+				string nameIndex = "_" + mortarIter;
 				Mortar mortar = GameObject.Instantiate(_MortarPrefab, Vector3.zero, Quaternion.identity);
 				mortar.transform.SetParent(Game.rootTransform, false);
 				mortar.gameObject.SetActive(false);
 				mortar.name = "Mortar" + nameIndex;
 				mortar.AllocateResources(nameIndex);
 				mortar.pct = _NewParticleCollisionTest(this, mortar);
-				if (_mortars.Count <= mineIter)
+				if (_mortars.Count <= mortarIter)
 				{
 					_mortars.Add(mortar);
 				}
 				else
 				{
-					_mortars[mineIter] = mortar;
+					_mortars[mortarIter] = mortar;
 				}
 			}
 		}
@@ -83,9 +83,9 @@ public class SupportPowerMortar : SupportPower
 		JaldaFen.Fixed3 position = tank.position;
 		position.y += tank.extents.y;
 
-		for (int mineIter = 0; mineIter < _mortars.Count; ++mineIter)
+		for (int mortarIter = 0; mortarIter < _mortars.Count; ++mortarIter)
 		{
-			Mortar mortar = _mortars[mineIter];
+			Mortar mortar = _mortars[mortarIter];
 			mortar.gameObject.SetActive(false);
 			mortar.gameObject.GetComponent<Renderer>().material.color = tank.colour;
 

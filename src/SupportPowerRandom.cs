@@ -125,16 +125,16 @@ public class SupportPowerRandom : SupportPower
 
 	private Sprite GetRandomIcon(Sprite currentIcon, out Color color)
 	{
-		SupportPower random = null;
+		SupportPower randomPower = null;
 		do
 		{
 			// Uses Unity's random, not the match's, so the icons shown do not touch the shared
 			// random sequence.
-			random = _PowerSelection[UnityEngine.Random.Range(0, _PowerSelection.Length)];
-		} while (random.icon == currentIcon || random.supportType == SupportType.PowerUp);
+			randomPower = _PowerSelection[UnityEngine.Random.Range(0, _PowerSelection.Length)];
+		} while (randomPower.icon == currentIcon || randomPower.supportType == SupportType.PowerUp);
 
-		color = random.color;
-		return random.icon;
+		color = randomPower.color;
+		return randomPower.icon;
 	}
 
 	public override void FixedTick()
