@@ -487,28 +487,28 @@ public partial class CollisionResolver : MonoBehaviour
         var n = new Fixed2(collision.reflectionNormal.x, collision.reflectionNormal.z).normalized;
         if (!Game.MISSION_MODE)
         {
-            var tplr = tank.direction;
+            var prevDirection = tank.direction;
             // A tank with an active power-up keeps its course and is not added to interactions.
             // Only tank B reacts.
             if (!tank.tankPowerUp.activated)
             {
                 tank.power = Fixed.Two;
                 tank.SetPosition(collision.adjustedPosition, true);
-                tank.SetDirection(Fixed2.Reflect(tplr, n));
+                tank.SetDirection(Fixed2.Reflect(prevDirection, n));
                 tank.Knock(tank.direction, (Fixed)jFiz.TankThings.TankBonkPower);
-                _AddTankRotationForce(tank, tplr, tank.direction);
+                _AddTankRotationForce(tank, prevDirection, tank.direction);
                 tank.interactions.Add(tankB);
             }
 
             // Tank B
             tankB.power = Fixed.One;
-            tplr = tankB.direction;
+            prevDirection = tankB.direction;
             // Tank B is sent along the reversed normal at tank A's speed, scaled by B's bounce and
             // the team factor. For example, with A at speed 4, bounce 0.5 and factor 1, B leaves
             // at 2 if n has unit length.
             tankB.SetDirection((-n) * tank.direction.magnitude * tankB.bounce * teamForceFactor);
             tankB.Knock(tankB.direction, (Fixed)jFiz.TankThings.TankBonkPower * teamForceFactor);
-            _AddTankRotationForce(tankB, tplr, tankB.direction);
+            _AddTankRotationForce(tankB, prevDirection, tankB.direction);
             tankB.interactions.Add(tank);
         }
 

@@ -573,9 +573,9 @@ public class Tank : FancyObject
     {
         if (_dead) return;
 
-        var test = (Fixed)0.1m;
+        var threshold = (Fixed)0.1m;
         // going from stationary to a direction
-        if (_direction.magnitude <= test && direction.magnitude > test)
+        if (_direction.magnitude <= threshold && direction.magnitude > threshold)
         {
             SetInput(direction);
         }
@@ -689,7 +689,7 @@ public class Tank : FancyObject
         var y = _ArcLength(eulerAngles.y, tankFizz.WeebleRadius);
         // The root is lifted by the larger of the two arc offsets so a tilted model does not sink
         // below its resting height.
-        var abs = Mathf.Max(Mathf.Abs(z), Mathf.Abs(y));
+        var lift = Mathf.Max(Mathf.Abs(z), Mathf.Abs(y));
 
         //When a direction is being set we don't want to do any collision calcs and just keep the tank in place
         if (Fixed.Zero < _direction.sqrMagnitude)
@@ -701,7 +701,7 @@ public class Tank : FancyObject
         var root = ModelRoot;
         root.localPosition = new Vector3(
             _modelRootOffset.x - y,
-            _modelRootOffset.y + abs,
+            _modelRootOffset.y + lift,
             _modelRootOffset.z + z);
         var rootRotation = Quaternion.Euler(eulerAngles[0], 0, eulerAngles[1]);
         root.localRotation = rootRotation;
@@ -714,7 +714,7 @@ public class Tank : FancyObject
                 var offset = _tracksOffset[i];
                 root.localPosition = new Vector3(
                     offset.x - y * tankFizz.TracksPosDelta,
-                    offset.y + abs,
+                    offset.y + lift,
                     offset.z + z * tankFizz.TracksPosDelta);
                 var rotation = Quaternion.Slerp(Quaternion.identity, rootRotation, tankFizz.TracksRotDelta);
                 root.localRotation = rotation;
