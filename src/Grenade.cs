@@ -96,8 +96,6 @@ public class Grenade : SupportPowerItem
     // 2π ≈ 0.25 rad.
     Fixed offsetAngleRad = Fixed2.AngleRadians (direction) + Fixed.PiTimes2 * (0.08M) * ((Fixed)random.NextUnit("Grenade:Fire") * 2.0M - 1.0M);
 
-    Fixed angle = offsetAngleRad;
-
     Fixed elevationMin = _ElevationMin;
     Fixed elevationMax = _ElevationMax;
     // Elevation of 70 to 85 degrees makes a steep lob. Power of 5 to 15 sets the launch speed.
@@ -111,9 +109,9 @@ public class Grenade : SupportPowerItem
     // Spherical to cartesian. The heading is measured from +z toward +x, and cos(elevation) is the
     // horizontal share.
     _direction = new Fixed3(
-      power * Fixed.FastCos(elevationRad) * Fixed.FastSin(angle),
+      power * Fixed.FastCos(elevationRad) * Fixed.FastSin(offsetAngleRad),
       power * Fixed.FastSin(elevationRad),
-      power * Fixed.FastCos(elevationRad) * Fixed.FastCos(angle)
+      power * Fixed.FastCos(elevationRad) * Fixed.FastCos(offsetAngleRad)
     );
   }
   

@@ -93,7 +93,6 @@ public class Mortar : SupportPowerItem
 		// All three draws come from the shared Randoom in fixed order, so changing their order or
 		// count shifts every later draw in the match.
 		Fixed yaw = Fixed.PiTimes2 * random.NextUnit( "Mortar:Fire" );
-		Fixed radYaw = yaw;
 
 		Fixed elevationMin = this._ElevationMin;
 		Fixed elevationMax = this._ElevationMax;
@@ -108,7 +107,7 @@ public class Mortar : SupportPowerItem
 
 		// Spherical to Cartesian: the horizontal share is power*cos(elevation), split by yaw into
 		// x (sin) and z (cos); the vertical share is power*sin(elevation).
-		_direction = new Fixed3( power * Fixed.FastCos( radElevation ) * Fixed.FastSin( radYaw ), power * Fixed.FastSin( radElevation ), power * Fixed.FastCos( radElevation ) * Fixed.FastCos( radYaw ) );
+		_direction = new Fixed3( power * Fixed.FastCos( radElevation ) * Fixed.FastSin( yaw ), power * Fixed.FastSin( radElevation ), power * Fixed.FastCos( radElevation ) * Fixed.FastCos( yaw ) );
 	}
 
 	//----------------------------------------------------------------------------------------

@@ -236,9 +236,7 @@ public class Nuke : SupportPowerItem
 				{
 					position += (_detonate ? -Fixed3.up : Fixed3.up) * s;
 
-					FixedQuat newRotation = rotation;
-					newRotation *= FixedQuat.Euler(Fixed.Zero, (Fixed)5.0M, Fixed.Zero);
-					rotation = newRotation;
+					rotation *= FixedQuat.Euler(Fixed.Zero, (Fixed)5.0M, Fixed.Zero);
 
 					if ( _CeilingHeight <= position.y )
 					{

@@ -79,8 +79,7 @@ public const float CENTER_RANGE = 3f;
      }
    }
    if (powerUps.Count > 0) {
-     PowerUp[] arr = powerUps.ToArray ();
-     return arr [Random.Range (0, arr.Length)];
+     return powerUps [Random.Range (0, powerUps.Count)];
    }
    return null;
  }

@@ -177,8 +177,7 @@ public class SupportPowerManager : MonoBehaviour
 		}
 
 		// Throws when no enabled power has a chance of at least one, because the list is empty.
-		SupportPower support = possibleSupports[random.Next(possibleSupports.Count, "_GetRandomSupportPowerRef")];
-		return support;
+		return possibleSupports[random.Next(possibleSupports.Count, "_GetRandomSupportPowerRef")];
 	}
 
 	private bool IsSupportActive(SupportPower.SupportType supportType)
