@@ -31,7 +31,7 @@ public partial class AirDrop : MonoBehaviour
             {
                 // Each frame moves the crate a step toward targetPosition, scaled by frame time,
                 // until it drops to FLOOR_Y.
-                transform.position = Vector3.Lerp(transform.position, transform.position + ((targetPosition - transform.position).normalized * 2f), JaldaFen.IxvoFen.deltaTime * 10f);
+                transform.position = Vector3.Lerp(transform.position, transform.position + ((targetPosition - transform.position).normalized * DROP_SPEED), JaldaFen.IxvoFen.deltaTime * 10f);
             }
             else if(!_landed)
             {

@@ -125,7 +125,7 @@ public class ItemDrop : FancyObject
 		// the landed crate.
 		CrateChuteRoot.SetActive(true) ;
 		CrateRoot.transform.localPosition = _restPostion ;
-		CrateRoot.transform.localRotation = FixedQuat.Euler(Fixed.Zero, 180, Fixed.Zero) ;
+		CrateRoot.transform.localRotation = FixedQuat.Euler(Fixed.Zero, Fixed.OneHundredAndEighty, Fixed.Zero) ;
 		
 		CrateChuteRoot.SetActive(false) ;
 		CrateRoot.SetActive(true) ;
@@ -291,7 +291,7 @@ public class ItemDrop : FancyObject
 					if (OptionsPanel.EnableSFX) DDAudio.PlayEffect(LandSFX, Game.AdjustAudioPosition(transform.position)) ;
 						
 					CrateRoot.transform.localPosition = _restPostion ;
-					CrateRoot.transform.localRotation = FixedQuat.Euler(Fixed.Zero, 180, Fixed.Zero) ;
+					CrateRoot.transform.localRotation = FixedQuat.Euler(Fixed.Zero, Fixed.OneHundredAndEighty, Fixed.Zero) ;
 					
 					CrateChuteRoot.SetActive(false) ;
 					CrateRoot.SetActive(true) ;

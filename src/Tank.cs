@@ -948,9 +948,9 @@ public class Tank : FancyObject
     private void Wobble()
     {
         FixedQuat wobbleRotation = FixedQuat.Euler(
-            Mathf.Sin(Time.time * WOBBLE_MAX_SPEED) * _wobble * 8.0f,
+            Mathf.Sin(Time.time * WOBBLE_MAX_SPEED) * _wobble * WOBBLE_MAX_ANGLE,
             rotation.eulerAngles.y,
-            Mathf.Cos(Time.time * WOBBLE_MAX_SPEED) * _wobble * 8.0f);
+            Mathf.Cos(Time.time * WOBBLE_MAX_SPEED) * _wobble * WOBBLE_MAX_ANGLE);
         
         rotation = FixedQuat.Lerp(rotation, wobbleRotation, IxvoFen.deltaTime * 20.0f);
         _wobble -= IxvoFen.deltaTime;

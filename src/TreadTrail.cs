@@ -22,7 +22,7 @@ public partial class TreadTrail : MonoBehaviour {
 		var rotation = main.startRotation;
 		// Degrees to radians, turned 90 degrees so the tread marks lie across the direction of
 		// travel.
-		rotation.constant = (Mathf.PI/180)*(Game.VecAngle(new Vector2(direction.x, direction.z)) + 90);
+		rotation.constant = Mathf.Deg2Rad*(Game.VecAngle(new Vector2(direction.x, direction.z)) + 90);
 		main.startRotation = rotation;
 
 		_previousPosition = transform.position;
