@@ -1403,7 +1403,7 @@ public class Tank : FancyObject
             else
             {
                 GraveSprite = Instantiate(GraveSpritePrefab, transform.position, GraveSpritePrefab.transform.rotation);
-                GraveSprite.transform.position = new Vector3(GraveSprite.transform.position.x, WHEEL_SPEED_MAX, GraveSprite.transform.position.z + 0.5f);
+                GraveSprite.transform.position = new Vector3(GraveSprite.transform.position.x, 0.025f, GraveSprite.transform.position.z + 0.5f);
             }
         }
     }
