@@ -24,10 +24,9 @@ public class DumbMine : SupportPowerItem
     // the duration, it snaps exactly to target and notifies the parent once. After that it does
     // nothing.
     if (_time < _duration) {
-      Fixed3 vPos = new Fixed3 (FixedTween.Interpolate (FixedTweenType.QuadraticOut, start_position.x, target_position.x, _time, _duration),
+      position = new Fixed3 (FixedTween.Interpolate (FixedTweenType.QuadraticOut, start_position.x, target_position.x, _time, _duration),
                    FixedTween.Interpolate (FixedTweenType.QuadraticOut, start_position.y, target_position.y, _time, _duration),
        FixedTween.Interpolate (FixedTweenType.QuadraticOut, start_position.z, target_position.z, _time, _duration));
-      position = vPos;
       _time += Game.FixedTickTime;
       if (_time >= _duration) {
         position = target_position;
