@@ -53,7 +53,7 @@ public class Grenade : SupportPowerItem
   {
     base.AllocateResources (reference);
     if (null == _vfx && null != _FloorHitVFX) {
-      _vfx = GameObject.Instantiate (_FloorHitVFX, Vector3.zero, Quaternion.Euler (0, UnityEngine.Random.value * 360f, 0)) as ParticleSystem;
+      _vfx = GameObject.Instantiate (_FloorHitVFX, Vector3.zero, Quaternion.Euler (0, UnityEngine.Random.value * 360f, 0));
       _vfx.transform.SetParent (Game.rootTransform, false);
       _vfx.transform.localPosition = Vector3.zero;
       _vfx.Stop ();
@@ -61,7 +61,7 @@ public class Grenade : SupportPowerItem
       _vfx.name = "GrenadeVFX" + reference;
     }
     if (null == _explosionPCT) {
-      _explosionPCT = GameObject.Instantiate (_FloorHitPCT, Vector3.zero, Quaternion.identity) as ParticleCollisionTest;
+      _explosionPCT = GameObject.Instantiate (_FloorHitPCT, Vector3.zero, Quaternion.identity);
       _explosionPCT.transform.SetParent (Game.rootTransform, false);
       _explosionPCT.transform.localPosition = Vector3.zero;
       _explosionPCT.gameObject.SetActive (false);
@@ -96,12 +96,10 @@ public class Grenade : SupportPowerItem
     // 2π ≈ 0.25 rad.
     Fixed offsetAngleRad = Fixed2.AngleRadians (direction) + Fixed.PiTimes2 * (0.08M) * ((Fixed)random.NextUnit("Grenade:Fire") * 2.0M - 1.0M);
 
-    Fixed angle = offsetAngleRad;
-
-    Fixed tempMin = _ElevationMin;
-    Fixed tempMax = _ElevationMax;
+    Fixed elevationMin = _ElevationMin;
+    Fixed elevationMax = _ElevationMax;
     // Elevation of 70 to 85 degrees makes a steep lob. Power of 5 to 15 sets the launch speed.
-    Fixed elevationDeg = tempMin + (tempMax - tempMin) * (Fixed)random.NextUnit("Grenade:Fire:elevation");
+    Fixed elevationDeg = elevationMin + (elevationMax - elevationMin) * (Fixed)random.NextUnit("Grenade:Fire:elevation");
     Fixed elevationRad = elevationDeg * Fixed.Deg2Rad;
 
     Fixed powerMin = _PowerMin;
@@ -111,9 +109,9 @@ public class Grenade : SupportPowerItem
     // Spherical to cartesian. The heading is measured from +z toward +x, and cos(elevation) is the
     // horizontal share.
     _direction = new Fixed3(
-      power * Fixed.FastCos(elevationRad) * Fixed.FastSin(angle),
+      power * Fixed.FastCos(elevationRad) * Fixed.FastSin(offsetAngleRad),
       power * Fixed.FastSin(elevationRad),
-      power * Fixed.FastCos(elevationRad) * Fixed.FastCos(angle)
+      power * Fixed.FastCos(elevationRad) * Fixed.FastCos(offsetAngleRad)
     );
   }
   

@@ -42,23 +42,23 @@ public const float CENTER_RANGE = 3f;
      Plane plane = new Plane(Vector3.up,0.0f);
      // The screen's top-right corner projected onto the y = 0 ground plane gives the visible arena
      // corner, which bounds the drop position.
-     Vector2 mouse = new Vector2(Screen.width,Screen.height);
-     Ray ray = Camera.main.ScreenPointToRay(mouse);
+     Vector2 screenCorner = new Vector2(Screen.width,Screen.height);
+     Ray ray = Camera.main.ScreenPointToRay(screenCorner);
      float rayDistance;
      plane.Raycast(ray, out rayDistance);
-     Vector3 vector = ray.GetPoint(rayDistance);
+     Vector3 corner = ray.GetPoint(rayDistance);
      
      // Each axis gets a random sign and a magnitude from CENTER_RANGE up to one unit inside the
      // visible edge, so drops stay off the centre lines.
      Vector3 pos = new Vector3(
-       (Random.value > 0.5f ? -1f : 1f) * UnityEngine.Random.Range (CENTER_RANGE, vector.x - 1f),
+       (Random.value > 0.5f ? -1f : 1f) * UnityEngine.Random.Range (CENTER_RANGE, corner.x - 1f),
        0.75f,
-       (Random.value > 0.5f ? -1f : 1f) * Random.Range (CENTER_RANGE, vector.z - 1f)
+       (Random.value > 0.5f ? -1f : 1f) * Random.Range (CENTER_RANGE, corner.z - 1f)
      );
 
      // Spawned 13 units above and 13 units toward +z from its target. targetPosition is set right
      // after instantiation.
-     AirDrop airDrop = (GameObject.Instantiate (airDropPrefab.gameObject, pos + new Vector3 (0f, 13f, 13f), airDropPrefab.transform.rotation) as GameObject).GetComponent<AirDrop>();
+     AirDrop airDrop = GameObject.Instantiate (airDropPrefab.gameObject, pos + new Vector3 (0f, 13f, 13f), airDropPrefab.transform.rotation).GetComponent<AirDrop>();
      airDrop.targetPosition = pos;
 
      return airDrop;
@@ -79,8 +79,7 @@ public const float CENTER_RANGE = 3f;
      }
    }
    if (powerUps.Count > 0) {
-     PowerUp[] arr = powerUps.ToArray ();
-     return arr [Random.Range (0, arr.Length)];
+     return powerUps [Random.Range (0, powerUps.Count)];
    }
    return null;
  }

@@ -7,9 +7,6 @@ using JaldaFen;
 using Fixed = JaldaFen.Fixed;
 using Fixed2 = JaldaFen.Fixed2;
 using Fixed3 = JaldaFen.Fixed3;
-using Quat = JaldaFen.Fixed3;
-using TransformFixed = JaldaFen.Fixed3;
-using Vector = JaldaFen.Fixed3;
 
 public class SupportPower : ScriptableObject
 {
@@ -583,7 +580,7 @@ public class SupportPower : ScriptableObject
 			for(int i = 0; i < num_mines; ++i)
 			{
 				_active++;
-				GameObject mg = (GameObject)GameObject.Instantiate(item, Vector3.zero, item.transform.rotation );
+				GameObject mg = GameObject.Instantiate(item, Vector3.zero, item.transform.rotation );
 				mg.transform.SetParent( Game.rootTransform, false );
 				mg.transform.localScale *= 1.0f;
 
@@ -617,7 +614,7 @@ public class SupportPower : ScriptableObject
 			for(int i = 0; i < 10; i++)
 			{
 				_active++;
-				GameObject mg = (GameObject)GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
+				GameObject mg = GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
 				mg.GetComponent<Renderer>().material.color = tank.colour;
 				mg.transform.SetParent(Game.rootTransform, false);
 				mg.transform.localScale *= 1.0f;
@@ -639,13 +636,13 @@ public class SupportPower : ScriptableObject
 					while( null == targetTank || targetTank.dead || targetTank == tank );
 				}
 
-				HailfireMissile target = mg.GetComponent<HailfireMissile>();
+				HailfireMissile missile = mg.GetComponent<HailfireMissile>();
 
 				// Launch times are staggered 0.1 apart, so ten missiles span 0 to 0.9.
-				target.Fire( this, tank, targetTank, random, ( Fixed )0.1m * new Fixed( i ) );
-				target.position = tank.position;
-				_spawnedItems.Add( target );
-				ParticleCollisionTest particle = _NewParticleCollisionTest( this, target );
+				missile.Fire( this, tank, targetTank, random, ( Fixed )0.1m * new Fixed( i ) );
+				missile.position = tank.position;
+				_spawnedItems.Add( missile );
+				ParticleCollisionTest particle = _NewParticleCollisionTest( this, missile );
 				particle.Fire();
 			}
 		}
@@ -657,7 +654,7 @@ public class SupportPower : ScriptableObject
 		foreach(var item in items)
 		{
 			_active++;
-			GameObject go = (GameObject)GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
+			GameObject go = GameObject.Instantiate(item, Vector3.zero, item.transform.rotation);
 			go.transform.SetParent( Game.rootTransform, false );
 			go.GetComponent<Renderer>().material.color = tank.colour;
 			go.transform.localScale *= 1.0f;
@@ -704,7 +701,7 @@ public class SupportPower : ScriptableObject
 		{
 			for( int i = 0; i < activateParticles.Length; ++i )
 			{
-				GameObject activateParticle = (GameObject)GameObject.Instantiate( activateParticles[ i ], Vector3.zero, activateParticles[ i ].transform.rotation );
+				GameObject activateParticle = GameObject.Instantiate( activateParticles[ i ], Vector3.zero, activateParticles[ i ].transform.rotation );
 				activateParticle.transform.SetParent( Game.rootTransform, false );
 				activateParticle.transform.localPosition = (Vector3)position + new Vector3( 0.0f, activateParticles[ i ].transform.position.y, 0.0f );
 				// Each activation effect is destroyed after one cycle of its particle system.
@@ -725,7 +722,7 @@ public class SupportPower : ScriptableObject
 		{
 			for( int i = 0; i < blueParticles.Length; ++i )
 			{
-				particle = (GameObject)GameObject.Instantiate(blueParticles[i], Vector3.zero, blueParticles[i].transform.rotation);
+				particle = GameObject.Instantiate(blueParticles[i], Vector3.zero, blueParticles[i].transform.rotation);
 				particle.transform.SetParent( Game.rootTransform, false );
 				particle.transform.localPosition = (Vector3)position + new Vector3( 0.0f, blueParticles[ i ].transform.position.y, 0.0f );
 			}
@@ -734,7 +731,7 @@ public class SupportPower : ScriptableObject
 		{
 			for( int i = 0; i < redParticles.Length; ++i )
 			{
-				particle = (GameObject)GameObject.Instantiate(redParticles[i], Vector3.zero, redParticles[i].transform.rotation);
+				particle = GameObject.Instantiate(redParticles[i], Vector3.zero, redParticles[i].transform.rotation);
 				particle.transform.SetParent( Game.rootTransform, false );
 				particle.transform.localPosition = (Vector3)position + new Vector3( 0.0f, redParticles[ i ].transform.position.y, 0.0f );
 			}
@@ -822,7 +819,7 @@ public class SupportPower : ScriptableObject
 	/// </summary>
 	public ParticleCollisionTest _NewParticleCollisionTest( SupportPower supportPower, FixedObject parentObject )
 	{
-		GameObject ctgo = (GameObject)GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
+		GameObject ctgo = GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
 		ParticleCollisionTest ct = ctgo.GetComponent<ParticleCollisionTest>();
 		ct.SetParentSupportPower( supportPower, parentObject );
 		if( null == parentObject )
@@ -834,7 +831,7 @@ public class SupportPower : ScriptableObject
 
 	public ParticleCollisionTest _NewParticleCollisionTest( SupportPower supportPower, Fixed3 position, Fixed2 direction )
 	{
-		GameObject ctgo = ( GameObject )GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
+		GameObject ctgo = GameObject.Instantiate( this.particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
 		ParticleCollisionTest ct = ctgo.GetComponent<ParticleCollisionTest>();
 		ct.SetParentSupportPower( supportPower, null );
 		ct.transform.SetParent( Game.rootTransform, false );
@@ -845,7 +842,7 @@ public class SupportPower : ScriptableObject
 
 	public ParticleCollisionTest _NewParticleCollisionTest( SupportPower supportPower, Fixed3 position, Fixed2 direction, ParticleCollisionTest particleCollisionTest )
 	{
-		GameObject ctgo = ( GameObject )GameObject.Instantiate( particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
+		GameObject ctgo = GameObject.Instantiate( particleCollisionTest.gameObject, Vector3.zero, Quaternion.identity );
 		ParticleCollisionTest ct = ctgo.GetComponent<ParticleCollisionTest>();
 		ct.SetParentSupportPower( supportPower, null );
 		ct.transform.SetParent( Game.rootTransform, false );
