@@ -99,14 +99,14 @@ namespace JaldaFen
 			// from different inputs.
 			Fixed fsU = (Fixed) rsU;
 			Fixed fsaR = Fixed.Asin(fsU);
-			Fixed fcofsaR = Fixed.Acos(fsU);
-			Fixed ftoftaR = Fixed.Atan(fsU);
+			Fixed fcaR = Fixed.Acos(fsU);
+			Fixed ftaR = Fixed.Atan(fsU);
 			Debug.Log("[System][aSin] " + _PrintFloat(rsaR));
 			Debug.Log("[Fixed][aSin] " + fsaR.ToString());
 			Debug.Log("[System][aCos] " + _PrintFloat(rcaR));
-			Debug.Log("[Fixed][aCos] " + fcofsaR.ToString());
+			Debug.Log("[Fixed][aCos] " + fcaR.ToString());
 			Debug.Log("[System][aTan] " + _PrintFloat(rtaR));
-			Debug.Log("[Fixed][aTan] " + ftoftaR.ToString());
+			Debug.Log("[Fixed][aTan] " + ftaR.ToString());
 
 			// RUN
 			for(int i = 0; i < _NUM_TESTS; i++)
