@@ -269,42 +269,42 @@ namespace JaldaFen {
 		}
 		public static FixedQuat LookRotation(Fixed3 forward, Fixed3 up) {
 			// taken from the Mono implementation
-			Fixed3 vector = forward.normalized;
-			Fixed3 vector2 = Fixed3.Cross(up, vector).normalized;
-			Fixed3 vector3 = Fixed3.Cross(vector, vector2);
-			Fixed m00 = vector2.x;
-			Fixed m01 = vector2.y;
-			Fixed m02 = vector2.z;
-			Fixed m10 = vector3.x;
-			Fixed m11 = vector3.y;
-			Fixed m12 = vector3.z;
-			Fixed m20 = vector.x;
-			Fixed m21 = vector.y;
-			Fixed m22 = vector.z;
+			Fixed3 zAxis = forward.normalized;
+			Fixed3 xAxis = Fixed3.Cross(up, zAxis).normalized;
+			Fixed3 yAxis = Fixed3.Cross(zAxis, xAxis);
+			Fixed m00 = xAxis.x;
+			Fixed m01 = xAxis.y;
+			Fixed m02 = xAxis.z;
+			Fixed m10 = yAxis.x;
+			Fixed m11 = yAxis.y;
+			Fixed m12 = yAxis.z;
+			Fixed m20 = zAxis.x;
+			Fixed m21 = zAxis.y;
+			Fixed m22 = zAxis.z;
 
 			// The branch is chosen by the largest diagonal term so the sqrt argument stays well
 			// above zero.
-			Fixed num8 = (m00 + m11) + m22;
-			if (num8 > Fixed.Zero) {
-				Fixed num = Fixed.Sqrt(num8 + Fixed.One);
-				Fixed num3 = num * Fixed.Half;
-				num = Fixed.Half / num;
-				return new FixedQuat((m12 - m21) * num, (m20 - m02) * num, (m01 - m10) * num, num3);
+			Fixed trace = (m00 + m11) + m22;
+			if (trace > Fixed.Zero) {
+				Fixed scale = Fixed.Sqrt(trace + Fixed.One);
+				Fixed w = scale * Fixed.Half;
+				scale = Fixed.Half / scale;
+				return new FixedQuat((m12 - m21) * scale, (m20 - m02) * scale, (m01 - m10) * scale, w);
 			}
 			else if ((m00 >= m11) && (m00 >= m22)) {
-				Fixed num7 = Fixed.Sqrt((Fixed.One + m00) - m11 - m22);
-				Fixed num4 = Fixed.Half / num7;
-				return new FixedQuat(Fixed.Half * num7, (m01 + m10) * num4, (m02 + m20) * num4, (m12 - m21) * num4);
+				Fixed root = Fixed.Sqrt((Fixed.One + m00) - m11 - m22);
+				Fixed scale = Fixed.Half / root;
+				return new FixedQuat(Fixed.Half * root, (m01 + m10) * scale, (m02 + m20) * scale, (m12 - m21) * scale);
 			}
 			else if (m11 > m22) {
-				Fixed num6 = Fixed.Sqrt((Fixed.One + m11) - m00 - m22);
-				Fixed num2 = Fixed.Half / num6;
-				return new FixedQuat((m10 + m01) * num2, Fixed.Half * num6, (m21 + m12) * num2, (m20 - m02) * num2);
+				Fixed root = Fixed.Sqrt((Fixed.One + m11) - m00 - m22);
+				Fixed scale = Fixed.Half / root;
+				return new FixedQuat((m10 + m01) * scale, Fixed.Half * root, (m21 + m12) * scale, (m20 - m02) * scale);
 			}
 			else {
-				Fixed num5 = Fixed.Sqrt((Fixed.One + m22) - m00 - m11);
-				Fixed num = Fixed.Half / num5;
-				return new FixedQuat((m20 + m02) * num, (m21 + m12) * num, Fixed.Half * num5, (m01 - m10) * num);
+				Fixed root = Fixed.Sqrt((Fixed.One + m22) - m00 - m11);
+				Fixed scale = Fixed.Half / root;
+				return new FixedQuat((m20 + m02) * scale, (m21 + m12) * scale, Fixed.Half * root, (m01 - m10) * scale);
 			}
 		}
 
@@ -375,13 +375,13 @@ namespace JaldaFen {
 			// Components are reordered as (w, z, x, y) so the formulas below follow this file's
 			// axis convention.
 			FixedQuat thisClone = new FixedQuat(_w, _z, _x, _y);
-			Fixed sqX = Fixed.Two * thisClone.x;
+			Fixed twiceX = Fixed.Two * thisClone.x;
 			Fixed sqZ = thisClone._z * thisClone._z;
 			return new Fixed3(
 				_NormaliseAngle(Fixed.Asin(Fixed.Two * (thisClone.x * thisClone.z - thisClone.w * thisClone.y))),
-				_NormaliseAngle(Fixed.Atan2((sqX) * thisClone.w + Fixed.Two * thisClone.y * thisClone.z,
+				_NormaliseAngle(Fixed.Atan2(twiceX * thisClone.w + Fixed.Two * thisClone.y * thisClone.z,
 					Fixed.One - Fixed.Two * (sqZ + thisClone.w * thisClone.w))),
-				_NormaliseAngle(Fixed.Atan2((sqX) * thisClone.y + Fixed.Two * thisClone.z * thisClone.w,
+				_NormaliseAngle(Fixed.Atan2(twiceX * thisClone.y + Fixed.Two * thisClone.z * thisClone.w,
 					Fixed.One - Fixed.Two * (thisClone.y * thisClone.y + sqZ))));
 		}
 
