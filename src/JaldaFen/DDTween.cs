@@ -360,7 +360,7 @@ public static partial class DDTween {
 								// size changes move in visible steps.
 								_text.fontSize = Mathf.RoundToInt (Mathf.LerpUnclamped (_originalSizeText, _targetSizeText, _curve.Evaluate (_currentTime)));
 							} else if (_proText != null ) {
-								_proText.fontSize = (float) Mathf.RoundToInt (Mathf.LerpUnclamped (_originalSizeText, _targetSizeText, _curve.Evaluate (_currentTime)));
+								_proText.fontSize = Mathf.RoundToInt (Mathf.LerpUnclamped (_originalSizeText, _targetSizeText, _curve.Evaluate (_currentTime)));
 							} else {
 								Vector2 size = Vector2.LerpUnclamped (_originalSize2D, _targetSize2D, _curve.Evaluate (_currentTime));
 								_rectTransform.sizeDelta = new Vector3 (size.x, size.y, 1);
@@ -383,8 +383,7 @@ public static partial class DDTween {
 							}
 							break;
 						case TweenType.Scale:
-							Vector3 scale = Vector3.LerpUnclamped (_originalScale, _targetScale, _curve.Evaluate (_currentTime));
-							_transform.localScale = scale;
+							_transform.localScale = Vector3.LerpUnclamped (_originalScale, _targetScale, _curve.Evaluate (_currentTime));
 							break;
 						case TweenType.Rotation:
 							_transform.rotation = Quaternion.LerpUnclamped (_originalRotation, _targetRotation, _curve.Evaluate (_currentTime));
@@ -414,7 +413,7 @@ public static partial class DDTween {
 			Color colorTarget = _targetColor;
 			Vector2 scaleTarget2D = _targetScale2D;
 			Vector2 sizeTarget2D = _targetSize2D;
-			float sizeTextTarget2D = _targetSizeText;
+			float sizeTextTarget = _targetSizeText;
 			Quaternion rotationTarget = _targetRotation;
 			Vector3 positionTarget = _targetPosition;
 			Vector3 scaleTarget = _targetScale;
@@ -430,7 +429,7 @@ public static partial class DDTween {
 			_originalColor = colorTarget;
 			_originalScale2D = scaleTarget2D;
 			_originalSize2D = sizeTarget2D;
-			_originalSizeText = sizeTextTarget2D;
+			_originalSizeText = sizeTextTarget;
 			_originalRotation = rotationTarget;
 			_originalPosition = positionTarget;
 			_originalScale = scaleTarget;
@@ -472,7 +471,7 @@ public static partial class DDTween {
 					if (_text != null) {
 						_text.fontSize = Mathf.RoundToInt (_targetSizeText);
 					} else if (_proText != null) {
-						_proText.fontSize = (float) Mathf.RoundToInt (_targetSizeText);
+						_proText.fontSize = Mathf.RoundToInt (_targetSizeText);
 					} else {
 						_rectTransform.sizeDelta = new Vector3 (_targetSize2D.x, _targetSize2D.y, 1);
 					}
@@ -623,8 +622,7 @@ public static partial class DDTween {
 	public static void StopTweens (GameObject gameObject) {
 		DDTweenBehaviour[] tweens = gameObject.GetComponents<DDTweenBehaviour> ();
 		if (tweens != null) {
-			int num = tweens.Length;
-			for (int j = 0; j < num; j++) {
+			for (int j = 0; j < tweens.Length; j++) {
 				tweens [j].Stop ();	
 			}
 		}
@@ -637,8 +635,7 @@ public static partial class DDTween {
 	static private void EndTweens (GameObject gameObject, DDTweenBehaviour compareTween) {
 		DDTweenBehaviour[] tweens = gameObject.GetComponents<DDTweenBehaviour> ();
 		if (tweens != null) {
-			int num = tweens.Length;
-			for (int j = 0; j < num; j++) {
+			for (int j = 0; j < tweens.Length; j++) {
 				// Matches other tweens on this object of the same kind whose remaining time
 				// outlasts this tween's delay.
 				if (tweens [j] != compareTween && tweens [j].tweenType == compareTween.tweenType && tweens [j].time - tweens [j].currentTime > compareTween.delay) {
@@ -658,8 +655,7 @@ public static partial class DDTween {
 	public static void DestroyTweens (GameObject gameObject) {
 		DDTweenBehaviour[] tweens = gameObject.GetComponents<DDTweenBehaviour> ();
 		if (tweens != null) {
-			int num = tweens.Length;
-			for (int j = 0; j < num; j++) {
+			for (int j = 0; j < tweens.Length; j++) {
 				tweens [j].enabled = false;
 				GameObject.Destroy (tweens [j]);
 			}
