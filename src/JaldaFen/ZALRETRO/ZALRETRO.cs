@@ -873,14 +873,14 @@ namespace JaldaFen.ZALRETRO
                             // The match request packs the device name with value 1 and the device
                             // unique identifier with value 2 (see StartHosting); these lookups
                             // rely on those exact values.
-                            string retailer = uniqueIdentifiers.FirstOrDefault(x => x.Value == 1).Key;
-                            string opponent = uniqueIdentifiers.FirstOrDefault(x => x.Value == 2).Key;
+                            string deviceName = uniqueIdentifiers.FirstOrDefault(x => x.Value == 1).Key;
+                            string deviceId = uniqueIdentifiers.FirstOrDefault(x => x.Value == 2).Key;
 
                             // no point listing your own server as your are already connnected; another
                             // device may carry the same name (such as a default one), so both must match
                             if (networkMatch.networkId != _localID 
-                                && (MatchMaker.UniqueIdentifier != retailer 
-                                || deviceUniqueIdentifier != opponent))
+                                && (MatchMaker.UniqueIdentifier != deviceName 
+                                || deviceUniqueIdentifier != deviceId))
                             {
                                 PeerInfoUnity peerInfo = new PeerInfoUnity();
                                 peerInfo.networkID = networkMatch.networkId;
