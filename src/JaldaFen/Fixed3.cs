@@ -282,10 +282,10 @@ namespace JaldaFen
 
         public static Fixed Distance(Fixed3 a, Fixed3 b)
         {
-            Fixed sqrX = a._x - b._x;
-            Fixed sqrY = a._y - b._y;
-            Fixed sqrZ = a._z - b._z;
-            Fixed sqrDst = sqrX * sqrX + sqrY * sqrY + sqrZ * sqrZ;
+            Fixed xDiff = a._x - b._x;
+            Fixed yDiff = a._y - b._y;
+            Fixed zDiff = a._z - b._z;
+            Fixed sqrDst = xDiff * xDiff + yDiff * yDiff + zDiff * zDiff;
             return Fixed.Sqrt(sqrDst);
         }
 
@@ -304,10 +304,10 @@ namespace JaldaFen
 
         public static Fixed3 Reflect(Fixed3 f, Fixed3 normal)
         {
-            Fixed3 normal1 = normal.normalized;
+            Fixed3 unitNormal = normal.normalized;
             // The normal is normalized first, so a normal of any nonzero length gives the same
             // reflection.
-            return f - (normal1 * Fixed.Two * Dot(f, normal1));
+            return f - (unitNormal * Fixed.Two * Dot(f, unitNormal));
         }
 
         public static Fixed3 Lerp(Fixed3 a, Fixed3 b, Fixed delta)
