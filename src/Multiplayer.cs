@@ -120,7 +120,7 @@ public class Multiplayer : MonoBehaviour {
 		ZALRETRO.StartHosting(_PlayerConnected, _PlayerCancelled, _PlayerDisconnected);
 
 		// Polls for peers once a second until a peer is joined or one is found.
-		InvokeRepeating(("_CheckMatches"), 0, 1);
+		InvokeRepeating("_CheckMatches", 0, 1);
 	}
 
 	private void _RecievedMessage (Message message) {

@@ -55,7 +55,7 @@ namespace JaldaFen {
 			if (!kinematic) {
 				// Runs one sub-step per whole unit of the tick scalar. A scalar below one runs no
 				// steps.
-				for (int i = (int)(long)Game.FixedTickScalar; 0 < i; --i) {
+				for (int i = (int)Game.FixedTickScalar; 0 < i; --i) {
 					Fixed2 springApply = _energy;
 					Fixed energyMag = springApply.magnitude;
 					springApply.Normalize();
