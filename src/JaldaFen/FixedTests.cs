@@ -73,19 +73,19 @@ namespace JaldaFen
 
 			// SANITY CHECKS: ANGLE CONVERSIONS
 			Fixed targetDegrees = new Fixed(180); // Degrees
-			// Named "targetRadians" but holds Pi / 180, the radians-per-degree factor, so it is
-			// the value Fixed.Deg2Rad is compared against.
-			Fixed targetRadians = Fixed.Pi / targetDegrees;
+			// Holds Pi / 180, the radians-per-degree factor, so it is the value Fixed.Deg2Rad is
+			// compared against.
+			Fixed targetDeg2Rad = Fixed.Pi / targetDegrees;
 			// Holds 180 / Pi, the degrees-per-radian factor compared with Fixed.Rad2Deg. Both
 			// checks use exact equality, so they pass only if the library constants are built from
 			// the same division.
-			Fixed targetMultiplier = targetDegrees / Fixed.Pi;
+			Fixed targetRad2Deg = targetDegrees / Fixed.Pi;
 			Debug.Log("[System][Deg2Rad] " + _PrintFloat(Mathf.Deg2Rad));
 			Debug.Log("[Fixed][Deg2Rad] " + Fixed.Deg2Rad.ToString());
-			Debug.Log("[Fixed][Deg2Rad == Pi/180] " + ((Fixed.Deg2Rad == targetRadians) ? "true" : "false"));
+			Debug.Log("[Fixed][Deg2Rad == Pi/180] " + ((Fixed.Deg2Rad == targetDeg2Rad) ? "true" : "false"));
 			Debug.Log("[System][Rad2Deg] " + _PrintFloat(Mathf.Rad2Deg));
 			Debug.Log("[Fixed][Rad2Deg] " + Fixed.Rad2Deg.ToString());
-			Debug.Log("[Fixed][Rad2Deg == 180/Pi] " + ((Fixed.Rad2Deg == targetMultiplier) ? "true" : "false"));
+			Debug.Log("[Fixed][Rad2Deg == 180/Pi] " + ((Fixed.Rad2Deg == targetRad2Deg) ? "true" : "false"));
 
 			// SANITY CHECKS: ARC-CONVERSIONS
 			float rsU = _RandomUnitFloat();
