@@ -446,8 +446,7 @@ namespace JaldaFen
 			time01 = (Mathf.Sin(time01 * Mathf.PI * (.2f + 2.5f * time01 * time01 * time01)) *
 					  Mathf.Pow(1f - time01, 2.2f) + time01) * (1f + (1.2f * (1f - time01)));
 
-			float result = start + delta * time01;
-			return result;
+			return start + delta * time01;
 		}
 
 		static float _ElasticIn(float time, float start, float delta, float duration)
