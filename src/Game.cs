@@ -50,7 +50,7 @@ public class Game : MonoBehaviour
     private int _worldCameraCullMask = -1;
 
     private GameCamera _gameCamera;
-    private float _cameraFOV = CAMERA_OFFSET_DISTANCE;
+    private float _cameraFOV = PlayerInput.DEFAULT_FOV;
 
     /// <summary>
     /// Game time advances in Fixed steps of 1/30 s rather than in floats, so every device adds up

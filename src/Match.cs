@@ -1305,7 +1305,7 @@ public class Match
 					WallBoundary.InitWall( new System.Random( _seed ) );
 					// Obstacles do draw from the shared generator, so they must stay after the
 					// level and season draws on both devices.
-					ObstacleManager.InitObstacles(_obstacleGrid, random, CAMERA_TROOP_HIDE_DISTANCE);
+					ObstacleManager.InitObstacles(_obstacleGrid, random, 0.1f);
 
 					DelayState(Match.MatchState.MatchStarting, ( Game.MISSION_MODE ) ? 0f : 2f);
 
@@ -1319,9 +1319,8 @@ public class Match
 					}
 					else
 					{
-						// The value 0.1 is reused here as a polling delay in seconds while
-						// obstacles are still being built.
-						DelayState(Match.MatchState.MatchStarting, CAMERA_TROOP_HIDE_DISTANCE);
+						// Polls again every 0.1 s while obstacles are still being built.
+						DelayState(Match.MatchState.MatchStarting, 0.1f);
 					}
 					break;
 				}
@@ -1364,11 +1363,11 @@ public class Match
 
 						// No need to reintialise the walls.
 
-						ObstacleManager.InitObstacles(_obstacleGrid, random, CAMERA_TROOP_HIDE_DISTANCE);
+						ObstacleManager.InitObstacles(_obstacleGrid, random, 0.1f);
 					}
 					else if (DebugPanel.REGEN_ENV)
 					{
-						ObstacleManager.RegenObstacles(CAMERA_TROOP_HIDE_DISTANCE);
+						ObstacleManager.RegenObstacles(0.1f);
 					}
 
 					SetMatchState(MatchState.Ready);
@@ -1450,7 +1449,7 @@ public class Match
 							_redTankSelectUI.ShowSelector( _red_prev_select_dead, new Fixed[] { _enemyTanks[6].charge, _enemyTanks[7].charge, _enemyTanks[8].charge } );
 						}
 						else
-							DelayState(MatchState.TankSelect, CAMERA_TROOP_HIDE_DISTANCE);
+							DelayState(MatchState.TankSelect, 0.1f);
 					}
 					else
 					{
@@ -1465,7 +1464,7 @@ public class Match
 					// generation has finished.
 					if (_TanksMoving() || ObstacleManager.FinishedGen == false)
 					{
-						DelayState(MatchState.RoundStarting, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.RoundStarting, 0.1f);
 					}
 					else
 					{
@@ -1490,7 +1489,7 @@ public class Match
 							}
 							else
 							{
-								DelayState(MatchState.WaitForSync, CAMERA_TROOP_HIDE_DISTANCE);
+								DelayState(MatchState.WaitForSync, 0.1f);
 							}
 						}
 					}
@@ -1543,7 +1542,7 @@ public class Match
 					}
 					else
 					{
-						DelayState(MatchState.WaitForSync, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.WaitForSync, 0.1f);
 					}
 					break;
 				}
@@ -1715,7 +1714,7 @@ public class Match
 				{
 					if (_TanksMoving())
 					{
-						DelayState(MatchState.Transition, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.Transition, 0.1f);
 					}
 					else
 					{
@@ -1799,7 +1798,7 @@ public class Match
 					}
 					else
 					{
-						DelayState(MatchState.Rematching, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.Rematching, 0.1f);
 					}
 					break;
 				}

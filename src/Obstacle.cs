@@ -172,8 +172,8 @@ public class Obstacle : FancyObject
 
         // Each instance scales its sink timing by a random 0.75 to 1.25 factor so neighbouring
         // obstacles do not sink in step; e.g. 1.5 becomes 1.125 to 1.875 seconds.
-        SinkTime *= UnityEngine.Random.Range(SINK_DELAY, 1.25f);
-        SinkDelay *= UnityEngine.Random.Range(SINK_DELAY, 1.25f);
+        SinkTime *= UnityEngine.Random.Range(0.75f, 1.25f);
+        SinkDelay *= UnityEngine.Random.Range(0.75f, 1.25f);
 
         // The timer starts full so the first hit may start a sink straight away.
         _sinkTimer = SinkTime;
@@ -393,7 +393,7 @@ public class Obstacle : FancyObject
         JaldaFen.DDTween.TweenScale(transform, JaldaFen.DDTween.EaseType.EaseInBounce, growTime, (Vector3)_originalScale,
             true, totalTime);
 
-		if(UnityEngine.Random.value < SINK_DELAY) {
+		if(UnityEngine.Random.value < 0.75f) {
 			if (popSFX!=null)
 			{
 			}

@@ -166,11 +166,11 @@ public class Tower : TowerBlock
         // Only idle towers play the outro; falling or settled ones keep their current state.
         if (TowerBlockState.Idle == State)
         {
-            // The delay is drawn from the last KNOCK_BACK_RANGE of the given time, clamped so it
-            // never starts below 0.
+            // The delay is drawn from the last 0.1 s of the given time, clamped so it never
+            // starts below 0.
             float offset = Mathf.Max(
                 0f,
-                time - KNOCK_BACK_RANGE
+                time - 0.1f
             );
             float delay = RandomRange(
                 offset,
