@@ -305,7 +305,7 @@ public class Obstacle : FancyObject
 
 				// Every stage is spawned under this obstacle at its origin and then hidden;
 				// ShowParts turns on one stage at a time.
-				_spawnedStates[i] = (ObstacleState)Instantiate(buildingStates[i]);
+				_spawnedStates[i] = Instantiate(buildingStates[i]);
 				_spawnedStates[i].transform.SetParent(transform, false);	
 				_spawnedStates[i].transform.localPosition = Vector3.zero;
 

@@ -39,7 +39,7 @@ public class ObstacleManager : MonoBehaviour {
 			{
 				// Spawner keys are "<group>_<index>", e.g. ObstaclePrefabs[2][0] becomes "2_0";
 				// grid cells use the same two leading fields to pick a spawner.
-				this._obstacleSpawners.Add((i).ToString() + "_" + j.ToString(), this.ObstaclePrefabs[i][j]);
+				this._obstacleSpawners.Add(i.ToString() + "_" + j.ToString(), this.ObstaclePrefabs[i][j]);
 			}
 		}
     }

@@ -18,7 +18,7 @@ public class TowerRoofDetails : MonoBehaviour
 
         for (int i = 0; i < count; i++)
         {
-            GameObject spawnedPart = _spawnedRoofParts[i] = (GameObject)Instantiate(detailsPrefabs[Random.Range(0, detailsPrefabs.Length)]);
+            GameObject spawnedPart = _spawnedRoofParts[i] = Instantiate(detailsPrefabs[Random.Range(0, detailsPrefabs.Length)]);
             spawnedPart.transform.SetParent(transform, false);
             spawnedPart.transform.localScale = Vector3.one * 1f;
 
