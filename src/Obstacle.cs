@@ -58,7 +58,7 @@ public class Obstacle : FancyObject
 		_currentHeight = JaldaFen.Fixed.Zero;
         x = -1;
         z = -1;
-        SinkTime = 1.5f;
+        SinkTime = SINK_TIME;
         SinkDelay = SINK_DELAY;
         _sinkTimer = SinkTime;
         _mainColor = Color.white;
