@@ -1084,19 +1084,18 @@ public class Match
 		Game g = Game.Instance;
 
 		Color blueCol = g.playerColor;
-		Color red = g.enemyColor;
 		Color redCol = g.enemyColor;
 
 		bool invert = invertColours;
 
 		foreach (Tank tk in _playerTankArray)
 		{
-			tk.colour = invert ? red : blueCol;
+			tk.colour = invert ? redCol : blueCol;
 		}
 
 		foreach (Tank tk in _enemyTankArray)
 		{
-			tk.colour = Game.MISSION_MODE ? redCol : invert ? blueCol : red;
+			tk.colour = Game.MISSION_MODE ? redCol : invert ? blueCol : redCol;
 		}
 	}
 
@@ -1256,8 +1255,7 @@ public class Match
 							int index = (RulesPanel.MapPool.Count > 0) ? random.Next(0, RulesPanel.MapPool.Count, "MatchState.Initialising : selectedLevel =") : random.Next(0, _levelAssets.Length, "MatchState.Initialising : selectedLevel =");
                             if (RulesPanel.MapPool.Count > 0)
                             {
-                                var fromPool = ( Game.Instance.GetRandoMapFromPool(RulesPanel.MapPool) );
-                                _currentLevel = fromPool[index];
+                                _currentLevel = Game.Instance.GetRandoMapFromPool(RulesPanel.MapPool)[index];
                             }
                             else
                             {
@@ -1277,8 +1275,7 @@ public class Match
 						_firstLevel = null;
 					}
 
-					string[,] grid = CSVReader.SplitCsvGrid(_currentLevel.text);
-					_obstacleGrid = grid;
+					_obstacleGrid = CSVReader.SplitCsvGrid(_currentLevel.text);
 
 					// The season comes from the shared generator, so both devices must reach this
 					// draw in the same order. A test season other than Random overrides the draw
@@ -1358,8 +1355,7 @@ public class Match
 						while (previousLevel == _currentLevel && (_testLevel == null && _firstLevel == null));
 						_firstLevel = null;
 
-						string[,] grid = CSVReader.SplitCsvGrid(_currentLevel.text);
-						_obstacleGrid = grid;
+						_obstacleGrid = CSVReader.SplitCsvGrid(_currentLevel.text);
 
 						// No need to reintialise the walls.
 

@@ -294,7 +294,6 @@ public class ObstacleManager : MonoBehaviour {
 	/// </summary>
 	private void _InitObstacles(string[,] obstacleGrid, Randoom random, float delay)
     {
-		float _delay = delay;
 		this._savedObstacleGrid = obstacleGrid;
 		this._savedRandom = random;
 		this._ResetObstacles();
@@ -368,10 +367,10 @@ public class ObstacleManager : MonoBehaviour {
 								if(1 >= spawner.max_multiple)
 	                            {
 									float _time = Time.time;
-									this.PlaceObstacle(random, spawner, obstacle_option_1, obstacle_option_2, new Fixed3(objX, Fixed.Zero, objY), _delay, o, i);
+									this.PlaceObstacle(random, spawner, obstacle_option_1, obstacle_option_2, new Fixed3(objX, Fixed.Zero, objY), delay, o, i);
 									// Subtracts time spent placing from the intro delay so later
 									// obstacles start relative to when generation began.
-									_delay -= Time.time - _time;
+									delay -= Time.time - _time;
 								}
 								else
 	                            {
@@ -420,7 +419,7 @@ public class ObstacleManager : MonoBehaviour {
 									}
 									for (int _i = 0; _i < max; _i++)
 	                                {
-										this.PlaceObstacle(random, spawner, obstacle_option_1, obstacle_option_2, _pos[ind[_i]], _delay, o, i);
+										this.PlaceObstacle(random, spawner, obstacle_option_1, obstacle_option_2, _pos[ind[_i]], delay, o, i);
 									}
 	                            }
 							}

@@ -260,13 +260,12 @@ public class Tower : TowerBlock
     public void
     Fall( Fixed2 direction, Fixed force )
     {
-        var tmp = new Fixed3(
-            direction.x,
-            Fixed.Zero,
-            direction.y
-        ).normalized;
         _SetFalling(
-            tmp,
+            new Fixed3(
+                direction.x,
+                Fixed.Zero,
+                direction.y
+            ).normalized,
             force
         );
     }
@@ -403,12 +402,11 @@ public class Tower : TowerBlock
     private static Fixed3
     __FallVector( Fixed angleR )
     {
-        var o = new Fixed3 (
+        return new Fixed3 (
             Fixed.FastSin(angleR),
             Fixed.Zero,
             Fixed.FastCos(angleR)
         );
-        return o;
     }
 
     /// <summary>

@@ -618,8 +618,7 @@ public class TowerBlock : Obstacle
     }
     private void _ApplyFOPos()
     {
-        Fixed3 p = position;
-        _fo.transform.localPosition = p;
+        _fo.transform.localPosition = position;
     }
 
     private Fixed3 _GetAABBExtents()
