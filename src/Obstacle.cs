@@ -654,8 +654,8 @@ public class Obstacle : FancyObject
 					if(!_spawnedParts[stage][i].fired){
 						float delay = UnityEngine.Random.Range(0.01f, 0.25f);
 
-						float poww = (UnityEngine.Random.Range(PartForceMin, PartForceMax)/distance);
-						_spawnedParts[stage][i].Fire(attacker.transform.position, poww, PartForceRadius, delay);
+						float force = (UnityEngine.Random.Range(PartForceMin, PartForceMax)/distance);
+						_spawnedParts[stage][i].Fire(attacker.transform.position, force, PartForceRadius, delay);
 					}
                 }
             }

@@ -366,17 +366,17 @@ public class ObstacleManager : MonoBehaviour {
 	                            }
 								if(1 >= spawner.max_multiple)
 	                            {
-									float _time = Time.time;
+									float placeStart = Time.time;
 									this.PlaceObstacle(random, spawner, obstacle_option_1, obstacle_option_2, new Fixed3(objX, Fixed.Zero, objY), delay, o, i);
 									// Subtracts time spent placing from the intro delay so later
 									// obstacles start relative to when generation began.
-									delay -= Time.time - _time;
+									delay -= Time.time - placeStart;
 								}
 								else
 	                            {
 									// The four quarter positions of a 2-unit cell, offset 0.5 from
 									// the centre; ind picks which ones are filled.
-									Fixed3[] _pos = new Fixed3[4]
+									Fixed3[] quarters = new Fixed3[4]
 	                                {
 									new Fixed3(objX - (Fixed).5m, Fixed.Zero, objY - (Fixed).5m),
 									new Fixed3(objX - (Fixed).5m + (Fixed)1, Fixed.Zero, objY - (Fixed).5m),
@@ -385,9 +385,9 @@ public class ObstacleManager : MonoBehaviour {
 	                                };
 									// Upper bound is exclusive, hence +1 so max_multiple itself
 									// can be drawn.
-									int max = random.Next(spawner.min_multiple, spawner.max_multiple + 1, "ObstacleManager:_InitObstacles:multiple");
-									int[] ind = new int[max];
-									switch (max)
+									int count = random.Next(spawner.min_multiple, spawner.max_multiple + 1, "ObstacleManager:_InitObstacles:multiple");
+									int[] ind = new int[count];
+									switch (count)
 	                                {
 										case 2:
 											// Two obstacles always sit on a diagonal: corners 0
@@ -417,9 +417,9 @@ public class ObstacleManager : MonoBehaviour {
 											break;
 
 									}
-									for (int _i = 0; _i < max; _i++)
+									for (int j = 0; j < count; j++)
 	                                {
-										this.PlaceObstacle(random, spawner, obstacle_option_1, obstacle_option_2, _pos[ind[_i]], delay, o, i);
+										this.PlaceObstacle(random, spawner, obstacle_option_1, obstacle_option_2, quarters[ind[j]], delay, o, i);
 									}
 	                            }
 							}

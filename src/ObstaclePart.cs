@@ -21,7 +21,7 @@ public class ObstaclePart : FancyObject
         }
     }
 	private float _fireDelay;
-	private float _obstacle_radius;
+	private float _force_radius;
 	[HideInInspector]
 	public float maxDeprenetationVelocity = -1;
 	private float _force;
@@ -101,7 +101,7 @@ public class ObstaclePart : FancyObject
 		if (this._Fire)
 		{
 			this._fired = true;
-			this._obstacle_radius = radius;
+			this._force_radius = radius;
 			this._force = force;
 			this._force_position = position;
 			this._DelayedFire();
@@ -121,7 +121,7 @@ public class ObstaclePart : FancyObject
 		this.transform.SetParent(this.transform.parent, false);
 		this.body.isKinematic = false;
 		// The same force value serves as explosion force and upwards modifier.
-		this.body.AddExplosionForce(this._force, this._force_position, this._obstacle_radius, this._force, ForceMode.Impulse);
+		this.body.AddExplosionForce(this._force, this._force_position, this._force_radius, this._force, ForceMode.Impulse);
 		this._DoDestroy();
 	}
 

@@ -350,10 +350,10 @@ public class Tower : TowerBlock
     /// returns false.
     /// </summary>
     private bool
-    _IsTowerAt( int towerGridThingUnit )
+    _IsTowerAt( int directionIndex )
     {
         bool found = false;
-        switch (towerGridThingUnit)
+        switch (directionIndex)
         {
             case 0: // north
                 found |= __IsTowerAt(x, z - 1);
@@ -605,8 +605,8 @@ public class Tower : TowerBlock
         float random = Random.value;
         // Each tick has a chance of _blockCount percent to play a crumble sound, so taller towers
         // crumble more often.
-        float crumbleRandom = _blockCount * 0.01f;
-        if ( OptionsPanel.EnableSFX && random < crumbleRandom )
+        float crumbleChance = _blockCount * 0.01f;
+        if ( OptionsPanel.EnableSFX && random < crumbleChance )
         {
             DDAudio.PlayEffect(
                 _CrumbleSFX,

@@ -325,28 +325,28 @@ public class TowerBlock : Obstacle
     {
         // radius is used both as explosion radius and as the distance the origin is pushed from
         // the block.
-        float a = (float)radius;
+        float blastRadius = (float)radius;
         if (fromObject == this)
         {
             // HACK! BOOM!
-            Vector3 upTowards = Vector3.down * (a * 1.25f);
+            Vector3 upTowards = Vector3.down * (blastRadius * 1.25f);
             Vector3 origin = _fo.transform.position + upTowards;
-            _fo.Explode(origin, a, Vector3.down);
+            _fo.Explode(origin, blastRadius, Vector3.down);
         }
         else
         {
             Vector2 awayFrom = (fromObject.positionXZ - positionXZ).normalized;
             Vector3 launch = Game.rootTransform.TransformDirection(new Vector3(awayFrom.x, 0f, awayFrom.y));
-            Vector3 origin = _fo.transform.position + (launch * a);
+            Vector3 origin = _fo.transform.position + (launch * blastRadius);
             // Upper blocks burst with a fixed force and no launch velocity; only the base block
             // throws its chunks away from the hitter.
             if (null != _prev)
             {
-                _fo.Explode(origin, 100f, a, false, false, false, false);
+                _fo.Explode(origin, 100f, blastRadius, false, false, false, false);
             }
             else
             {
-                _fo.Explode(origin, a, launch * 4.5f);
+                _fo.Explode(origin, blastRadius, launch * 4.5f);
             }
         }
     }
@@ -639,11 +639,11 @@ public class TowerBlock : Obstacle
         };
         // Undoes the yaw of the fall direction so the box is measured in the object's own facing.
         Fixed r = Fixed.Atan2(_fallDirection.x, _fallDirection.z);
-        FixedQuat rixed = FixedQuat.EulerRadians(Fixed.Zero, -r, Fixed.Zero);
+        FixedQuat undoYaw = FixedQuat.EulerRadians(Fixed.Zero, -r, Fixed.Zero);
         foreach (Fixed3 v in verts)
         {
-            Fixed3 _v = rixed * ((_foRotation) * v);
-            Fixed3 av = new Fixed3(Fixed.Abs(_v.x), Fixed.Abs(_v.y), Fixed.Abs(_v.z));
+            Fixed3 rotated = undoYaw * ((_foRotation) * v);
+            Fixed3 av = new Fixed3(Fixed.Abs(rotated.x), Fixed.Abs(rotated.y), Fixed.Abs(rotated.z));
             if (av.x > aabb.x)
             {
                 aabb.x = av.x;

@@ -185,9 +185,9 @@ public class WallBoundary : MonoBehaviour
         
         // A property block varies "_Lerp" per wall without creating a material instance per
         // renderer.
-        MaterialPropertyBlock _myMPB = new MaterialPropertyBlock();
-        _myMPB.SetFloat("_Lerp", UnityEngine.Random.value);
-        wall.SetPropertyBlock(_myMPB);
+        MaterialPropertyBlock mpb = new MaterialPropertyBlock();
+        mpb.SetFloat("_Lerp", UnityEngine.Random.value);
+        wall.SetPropertyBlock(mpb);
         
         _walls.Add(tr);
     }
