@@ -1084,19 +1084,18 @@ public class Match
 		Game g = Game.Instance;
 
 		Color blueCol = g.playerColor;
-		Color red = g.enemyColor;
 		Color redCol = g.enemyColor;
 
 		bool invert = invertColours;
 
 		foreach (Tank tk in _playerTankArray)
 		{
-			tk.colour = invert ? red : blueCol;
+			tk.colour = invert ? redCol : blueCol;
 		}
 
 		foreach (Tank tk in _enemyTankArray)
 		{
-			tk.colour = Game.MISSION_MODE ? redCol : invert ? blueCol : red;
+			tk.colour = Game.MISSION_MODE ? redCol : invert ? blueCol : redCol;
 		}
 	}
 
@@ -1256,8 +1255,7 @@ public class Match
 							int index = (RulesPanel.MapPool.Count > 0) ? random.Next(0, RulesPanel.MapPool.Count, "MatchState.Initialising : selectedLevel =") : random.Next(0, _levelAssets.Length, "MatchState.Initialising : selectedLevel =");
                             if (RulesPanel.MapPool.Count > 0)
                             {
-                                var fromPool = ( Game.Instance.GetRandoMapFromPool(RulesPanel.MapPool) );
-                                _currentLevel = fromPool[index];
+                                _currentLevel = Game.Instance.GetRandoMapFromPool(RulesPanel.MapPool)[index];
                             }
                             else
                             {
@@ -1277,8 +1275,7 @@ public class Match
 						_firstLevel = null;
 					}
 
-					string[,] grid = CSVReader.SplitCsvGrid(_currentLevel.text);
-					_obstacleGrid = grid;
+					_obstacleGrid = CSVReader.SplitCsvGrid(_currentLevel.text);
 
 					// The season comes from the shared generator, so both devices must reach this
 					// draw in the same order. A test season other than Random overrides the draw
@@ -1305,7 +1302,7 @@ public class Match
 					WallBoundary.InitWall( new System.Random( _seed ) );
 					// Obstacles do draw from the shared generator, so they must stay after the
 					// level and season draws on both devices.
-					ObstacleManager.InitObstacles(_obstacleGrid, random, CAMERA_TROOP_HIDE_DISTANCE);
+					ObstacleManager.InitObstacles(_obstacleGrid, random, 0.1f);
 
 					DelayState(Match.MatchState.MatchStarting, ( Game.MISSION_MODE ) ? 0f : 2f);
 
@@ -1319,9 +1316,8 @@ public class Match
 					}
 					else
 					{
-						// The value 0.1 is reused here as a polling delay in seconds while
-						// obstacles are still being built.
-						DelayState(Match.MatchState.MatchStarting, CAMERA_TROOP_HIDE_DISTANCE);
+						// Polls again every 0.1 s while obstacles are still being built.
+						DelayState(Match.MatchState.MatchStarting, 0.1f);
 					}
 					break;
 				}
@@ -1359,16 +1355,15 @@ public class Match
 						while (previousLevel == _currentLevel && (_testLevel == null && _firstLevel == null));
 						_firstLevel = null;
 
-						string[,] grid = CSVReader.SplitCsvGrid(_currentLevel.text);
-						_obstacleGrid = grid;
+						_obstacleGrid = CSVReader.SplitCsvGrid(_currentLevel.text);
 
 						// No need to reintialise the walls.
 
-						ObstacleManager.InitObstacles(_obstacleGrid, random, CAMERA_TROOP_HIDE_DISTANCE);
+						ObstacleManager.InitObstacles(_obstacleGrid, random, 0.1f);
 					}
 					else if (DebugPanel.REGEN_ENV)
 					{
-						ObstacleManager.RegenObstacles(CAMERA_TROOP_HIDE_DISTANCE);
+						ObstacleManager.RegenObstacles(0.1f);
 					}
 
 					SetMatchState(MatchState.Ready);
@@ -1450,7 +1445,7 @@ public class Match
 							_redTankSelectUI.ShowSelector( _red_prev_select_dead, new Fixed[] { _enemyTanks[6].charge, _enemyTanks[7].charge, _enemyTanks[8].charge } );
 						}
 						else
-							DelayState(MatchState.TankSelect, CAMERA_TROOP_HIDE_DISTANCE);
+							DelayState(MatchState.TankSelect, 0.1f);
 					}
 					else
 					{
@@ -1465,7 +1460,7 @@ public class Match
 					// generation has finished.
 					if (_TanksMoving() || ObstacleManager.FinishedGen == false)
 					{
-						DelayState(MatchState.RoundStarting, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.RoundStarting, 0.1f);
 					}
 					else
 					{
@@ -1490,7 +1485,7 @@ public class Match
 							}
 							else
 							{
-								DelayState(MatchState.WaitForSync, CAMERA_TROOP_HIDE_DISTANCE);
+								DelayState(MatchState.WaitForSync, 0.1f);
 							}
 						}
 					}
@@ -1543,7 +1538,7 @@ public class Match
 					}
 					else
 					{
-						DelayState(MatchState.WaitForSync, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.WaitForSync, 0.1f);
 					}
 					break;
 				}
@@ -1715,7 +1710,7 @@ public class Match
 				{
 					if (_TanksMoving())
 					{
-						DelayState(MatchState.Transition, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.Transition, 0.1f);
 					}
 					else
 					{
@@ -1799,7 +1794,7 @@ public class Match
 					}
 					else
 					{
-						DelayState(MatchState.Rematching, CAMERA_TROOP_HIDE_DISTANCE);
+						DelayState(MatchState.Rematching, 0.1f);
 					}
 					break;
 				}

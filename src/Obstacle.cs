@@ -58,7 +58,7 @@ public class Obstacle : FancyObject
 		_currentHeight = JaldaFen.Fixed.Zero;
         x = -1;
         z = -1;
-        SinkTime = 1.5f;
+        SinkTime = SINK_TIME;
         SinkDelay = SINK_DELAY;
         _sinkTimer = SinkTime;
         _mainColor = Color.white;
@@ -172,8 +172,8 @@ public class Obstacle : FancyObject
 
         // Each instance scales its sink timing by a random 0.75 to 1.25 factor so neighbouring
         // obstacles do not sink in step; e.g. 1.5 becomes 1.125 to 1.875 seconds.
-        SinkTime *= UnityEngine.Random.Range(SINK_DELAY, 1.25f);
-        SinkDelay *= UnityEngine.Random.Range(SINK_DELAY, 1.25f);
+        SinkTime *= UnityEngine.Random.Range(0.75f, 1.25f);
+        SinkDelay *= UnityEngine.Random.Range(0.75f, 1.25f);
 
         // The timer starts full so the first hit may start a sink straight away.
         _sinkTimer = SinkTime;
@@ -305,7 +305,7 @@ public class Obstacle : FancyObject
 
 				// Every stage is spawned under this obstacle at its origin and then hidden;
 				// ShowParts turns on one stage at a time.
-				_spawnedStates[i] = (ObstacleState)Instantiate(buildingStates[i]);
+				_spawnedStates[i] = Instantiate(buildingStates[i]);
 				_spawnedStates[i].transform.SetParent(transform, false);	
 				_spawnedStates[i].transform.localPosition = Vector3.zero;
 
@@ -393,7 +393,7 @@ public class Obstacle : FancyObject
         JaldaFen.DDTween.TweenScale(transform, JaldaFen.DDTween.EaseType.EaseInBounce, growTime, (Vector3)_originalScale,
             true, totalTime);
 
-		if(UnityEngine.Random.value < SINK_DELAY) {
+		if(UnityEngine.Random.value < 0.75f) {
 			if (popSFX!=null)
 			{
 			}
@@ -654,8 +654,8 @@ public class Obstacle : FancyObject
 					if(!_spawnedParts[stage][i].fired){
 						float delay = UnityEngine.Random.Range(0.01f, 0.25f);
 
-						float poww = (UnityEngine.Random.Range(PartForceMin, PartForceMax)/distance);
-						_spawnedParts[stage][i].Fire(attacker.transform.position, poww, PartForceRadius, delay);
+						float force = (UnityEngine.Random.Range(PartForceMin, PartForceMax)/distance);
+						_spawnedParts[stage][i].Fire(attacker.transform.position, force, PartForceRadius, delay);
 					}
                 }
             }

@@ -166,11 +166,11 @@ public class Tower : TowerBlock
         // Only idle towers play the outro; falling or settled ones keep their current state.
         if (TowerBlockState.Idle == State)
         {
-            // The delay is drawn from the last KNOCK_BACK_RANGE of the given time, clamped so it
-            // never starts below 0.
+            // The delay is drawn from the last 0.1 s of the given time, clamped so it never
+            // starts below 0.
             float offset = Mathf.Max(
                 0f,
-                time - KNOCK_BACK_RANGE
+                time - 0.1f
             );
             float delay = RandomRange(
                 offset,
@@ -260,13 +260,12 @@ public class Tower : TowerBlock
     public void
     Fall( Fixed2 direction, Fixed force )
     {
-        var tmp = new Fixed3(
-            direction.x,
-            Fixed.Zero,
-            direction.y
-        ).normalized;
         _SetFalling(
-            tmp,
+            new Fixed3(
+                direction.x,
+                Fixed.Zero,
+                direction.y
+            ).normalized,
             force
         );
     }
@@ -351,10 +350,10 @@ public class Tower : TowerBlock
     /// returns false.
     /// </summary>
     private bool
-    _IsTowerAt( int towerGridThingUnit )
+    _IsTowerAt( int directionIndex )
     {
         bool found = false;
-        switch (towerGridThingUnit)
+        switch (directionIndex)
         {
             case 0: // north
                 found |= __IsTowerAt(x, z - 1);
@@ -403,12 +402,11 @@ public class Tower : TowerBlock
     private static Fixed3
     __FallVector( Fixed angleR )
     {
-        var o = new Fixed3 (
+        return new Fixed3 (
             Fixed.FastSin(angleR),
             Fixed.Zero,
             Fixed.FastCos(angleR)
         );
-        return o;
     }
 
     /// <summary>
@@ -607,8 +605,8 @@ public class Tower : TowerBlock
         float random = Random.value;
         // Each tick has a chance of _blockCount percent to play a crumble sound, so taller towers
         // crumble more often.
-        float crumbleRandom = _blockCount * 0.01f;
-        if ( OptionsPanel.EnableSFX && random < crumbleRandom )
+        float crumbleChance = _blockCount * 0.01f;
+        if ( OptionsPanel.EnableSFX && random < crumbleChance )
         {
             DDAudio.PlayEffect(
                 _CrumbleSFX,
