@@ -121,9 +121,7 @@ namespace UnityEngine
             if (method == null) return;
             try
             {
-                object result = method.Invoke(target, null);
-                if (result is System.Collections.IEnumerator routine && target is MonoBehaviour mb && message == "Start")
-                    mb.StartCoroutine(routine);
+                method.Invoke(target, null);
             }
             catch (Exception e)
             {
