@@ -13,15 +13,9 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { _seconds = seconds; }
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext() => keepWaiting;
-
-        public void Reset() { }
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
@@ -101,7 +95,7 @@ namespace UnityEngine
                 case WaitForSeconds wait:
                     _resumeTime = Time._time + wait._seconds;
                     break;
-                case IEnumerator nested when !(yielded is CustomYieldInstruction):
+                case IEnumerator nested:
                     yielded = Start(_owner, nested);
                     break;
             }
