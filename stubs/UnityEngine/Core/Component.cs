@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's Component, Behaviour and MonoBehaviour (coroutines and Invoke included).
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -49,7 +48,6 @@ namespace UnityEngine
     {
         internal bool _awoken;
         internal bool _started;
-        internal List<Coroutine> _coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -71,13 +69,14 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine)
         {
-            foreach (Coroutine c in _coroutines.ToArray())
-                if (c._routine == routine) c.Stop();
+            foreach (Coroutine c in EngineLoop.Coroutines)
+                if (c._owner == this && c._routine == routine) c.Stop();
         }
 
         public void StopAllCoroutines()
         {
-            foreach (Coroutine c in _coroutines.ToArray()) c.Stop();
+            foreach (Coroutine c in EngineLoop.Coroutines)
+                if (c._owner == this) c.Stop();
         }
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);

@@ -46,17 +46,12 @@ namespace UnityEngine
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             var c = new Coroutine(owner, routine);
-            owner._coroutines.Add(c);
             EngineLoop.Coroutines.Add(c);
             c.Advance();
             return c;
         }
 
-        internal void Stop()
-        {
-            _done = true;
-            _owner._coroutines.Remove(this);
-        }
+        internal void Stop() => _done = true;
 
         internal bool IsReady()
         {
