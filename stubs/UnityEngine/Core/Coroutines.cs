@@ -55,7 +55,7 @@ namespace UnityEngine
 
         internal bool IsReady()
         {
-            if (_done || Time.frameCount == _yieldFrame) return false;
+            if (_done || Time._frameCount == _yieldFrame) return false;
             switch (_waitingOn)
             {
                 case null: return true;
@@ -83,7 +83,7 @@ namespace UnityEngine
                 Stop();
                 return;
             }
-            _yieldFrame = Time.frameCount;
+            _yieldFrame = Time._frameCount;
             object yielded = _routine.Current;
             switch (yielded)
             {

@@ -311,8 +311,6 @@ namespace UnityEngine
 
         public static float realtimeSinceStartup => (float)_time;
 
-        internal static int frameCount => _frameCount;
-
         internal static void ResetClock()
         {
             _time = _fixedTime = 0;
