@@ -88,13 +88,7 @@ namespace UnityEngine
 
         private static void Activate(GameObject go) => EngineLoop.HierarchyActivationChanged(go, true);
 
-        private static Object NewInstance(Object original)
-        {
-            Type type = original.GetType();
-            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                return (Object)Activator.CreateInstance(type, true);
-            return original.CloneShallow();
-        }
+        private static Object NewInstance(Object original) => (Object)Activator.CreateInstance(original.GetType(), true);
 
         private static FieldInfo[] FieldsOf(Type type)
         {

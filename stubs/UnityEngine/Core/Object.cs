@@ -16,14 +16,6 @@ namespace UnityEngine
 
         internal virtual string NameCore { get => _name; set => _name = value ?? ""; }
 
-        internal Object CloneShallow()
-        {
-            var copy = (Object)MemberwiseClone();
-            copy._instanceId = ++__nextId;
-            copy._destroyed = false;
-            return copy;
-        }
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null, bNull = b is null;
