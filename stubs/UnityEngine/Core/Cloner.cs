@@ -43,7 +43,7 @@ namespace UnityEngine
                 root._transform.rotation = rotation;
             }
             Register(root._transform);
-            if (root.activeInHierarchy) Activate(root);
+            if (root.activeInHierarchy) EngineLoop.HierarchyActivationChanged(root, true);
             return (Object)pairs[original];
         }
 
@@ -86,8 +86,6 @@ namespace UnityEngine
             foreach (Transform child in t._children) Register(child);
         }
 
-        private static void Activate(GameObject go) => EngineLoop.HierarchyActivationChanged(go, true);
-
         private static Object NewInstance(Object original) => (Object)Activator.CreateInstance(original.GetType(), true);
 
         private static FieldInfo[] FieldsOf(Type type)
@@ -96,8 +94,7 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
-                if (t.Assembly == typeof(Object).Assembly && t.Namespace == "UnityEngine" &&
-                    (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject)))
+                if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject))
                     continue;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     list.Add(f);
