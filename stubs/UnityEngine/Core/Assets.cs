@@ -108,15 +108,6 @@ namespace UnityEngine
                 foreach (JsonElement e in json.EnumerateArray()) list.Add(JsonToValue(e, type.GetGenericArguments()[0]));
                 return list;
             }
-            if (json.ValueKind == JsonValueKind.Number)
-            {
-                // A number for a non-primitive type (e.g. a fixed-point value) goes through the type's conversion from double.
-                MethodInfo convert = type.GetMethods(BindingFlags.Public | BindingFlags.Static)
-                    .FirstOrDefault(m => (m.Name == "op_Implicit" || m.Name == "op_Explicit") && m.ReturnType == type &&
-                                         m.GetParameters()[0].ParameterType == typeof(double));
-                if (convert == null) throw new InvalidDataException("No conversion from a number to " + type);
-                return convert.Invoke(null, new object[] { json.GetDouble() });
-            }
             object target = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(type, true)
                 : RuntimeHelpers.GetUninitializedObject(type);
@@ -133,13 +124,11 @@ namespace UnityEngine
         private static MemberInfo FindMember(Type type, string name)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            foreach (StringComparison cmp in new[] { StringComparison.Ordinal, StringComparison.OrdinalIgnoreCase })
-                for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-                {
-                    MemberInfo m = t.GetFields(flags).FirstOrDefault(f => string.Equals(f.Name, name, cmp))
-                        ?? (MemberInfo)t.GetProperties(flags).FirstOrDefault(p => p.CanWrite && string.Equals(p.Name, name, cmp));
-                    if (m != null) return m;
-                }
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                MemberInfo m = t.GetField(name, flags) ?? (MemberInfo)t.GetProperties(flags).FirstOrDefault(p => p.CanWrite && p.Name == name);
+                if (m != null) return m;
+            }
             return null;
         }
     }
