@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's Component, Behaviour and MonoBehaviour (coroutines and Invoke included).
 using System;
 using System.Collections;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -20,7 +21,7 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 
-        public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>() => _gameObject.GetComponentsInChildren<T>().FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
     }

@@ -73,18 +73,14 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-
-        public Component GetComponent(Type type)
+        public T GetComponent<T>()
         {
             foreach (Component c in _components)
-                if (!c._destroyed && type.IsInstanceOfType(c)) return c;
-            return null;
+                if (!c._destroyed && c is T match) return match;
+            return default;
         }
 
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
-
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
