@@ -48,16 +48,7 @@ namespace UnityEngine
         public void Normalize()
         {
             float mag = magnitude;
-            if (mag > 1e-5f)
-            {
-                x /= mag;
-                y /= mag;
-            }
-            else
-            {
-                x = 0f;
-                y = 0f;
-            }
+            this = mag > 1e-5f ? this / mag : zero;
         }
 
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
