@@ -20,21 +20,19 @@ namespace UnityEngine
         public string text { get; }
     }
 
-    // Files under Root: TextAsset from .csv/.txt/.bytes/.json/.xml, a ScriptableObject from .json (its fields by name;
-    // an Object-typed field names another resource path), any other Object type a named placeholder from any file.
+    // Files under Resources/ beside the program: TextAsset from .csv/.txt/.bytes/.json/.xml, a ScriptableObject from .json
+    // (its fields by name; an Object-typed field names another resource path), any other Object type a named placeholder.
     public static class Resources
     {
         private static readonly string[] __textExtensions = { ".csv", ".txt", ".bytes", ".json", ".xml" };
         private static readonly Dictionary<(string, Type), Object> __cache = new Dictionary<(string, Type), Object>();
-
-        /// <summary>Folder holding the resources; default "Resources" next to the running program.</summary>
-        public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+        private static readonly string __root = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
         public static Object Load(string path, Type type)
         {
-            string full = Path.Combine(Root, path.Replace('\\', '/'));
+            string full = Path.Combine(__root, path.Replace('\\', '/'));
             string dir = Path.GetDirectoryName(full), stem = Path.GetFileName(full);
             if (!Directory.Exists(dir)) return null;
             string file = Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal)
@@ -46,7 +44,7 @@ namespace UnityEngine
 
         public static Object[] LoadAll(string path, Type type)
         {
-            string dir = Path.Combine(Root, path.Replace('\\', '/'));
+            string dir = Path.Combine(__root, path.Replace('\\', '/'));
             if (!Directory.Exists(dir)) return new Object[0];
             return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
                 .Where(f => Accepts(type, f)).Select(f => LoadFile(f, type)).Where(o => o != null).ToArray();

@@ -24,8 +24,8 @@ namespace UnityEngine
         private static readonly List<(Object obj, double time)> __destroys = new List<(Object, double)>();
         private static readonly Dictionary<(Type, string), MethodInfo> __methods = new Dictionary<(Type, string), MethodInfo>();
 
-        /// <summary>Length of one frame in seconds (default 1/60).</summary>
-        public static float FrameTime { get; set; } = 1f / 60f;
+        /// <summary>Length of one frame in seconds (1/60).</summary>
+        public static float FrameTime => 1f / 60f;
 
         /// <summary>When true, exceptions thrown by game code rethrow instead of being logged.</summary>
         public static bool RethrowExceptions { get; set; }
@@ -85,7 +85,7 @@ namespace UnityEngine
             __invokes.Clear();
             __destroys.Clear();
             Time.ResetClock();
-            Input.ResetAll();
+            Input.EndFrame();
             Resources.ClearCache();
             PlayerPrefs.ClearCache();
             Application.ResetState();
@@ -307,7 +307,7 @@ namespace UnityEngine
 
         public static float deltaTime => _inFixedStep ? fixedDeltaTime : _unscaledDeltaTime;
 
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime => 0.02f;
 
         public static float realtimeSinceStartup => (float)_time;
 
@@ -317,7 +317,6 @@ namespace UnityEngine
             _unscaledDeltaTime = 0f;
             _frameCount = 0;
             _inFixedStep = false;
-            fixedDeltaTime = 0.02f;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace UnityEngine
 
     public sealed class Gyroscope
     {
-        public Quaternion attitude { get; set; } = Quaternion.identity;
+        public Quaternion attitude => Quaternion.identity;
     }
 
     public static class Input
@@ -38,11 +38,11 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) => 0f;
 
-        public static Vector3 acceleration { get; set; }
+        public static Vector3 acceleration => Vector3.zero;
 
         public static Gyroscope gyro { get; } = new Gyroscope();
 
-        public static DeviceOrientation deviceOrientation { get; set; }
+        public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
 
         /// <summary>Touches seen by the next frame (cleared after it).</summary>
         public static void SetTouches(params Touch[] touches) => __touches = touches ?? new Touch[0];
@@ -58,14 +58,6 @@ namespace UnityEngine
             __touches = new Touch[0];
             __down.Clear();
             __up.Clear();
-        }
-
-        internal static void ResetAll()
-        {
-            EndFrame();
-            acceleration = Vector3.zero;
-            gyro.attitude = Quaternion.identity;
-            deviceOrientation = DeviceOrientation.Unknown;
         }
     }
 }

@@ -33,19 +33,19 @@ namespace UnityEngine
     {
         private static bool __quitRequested, __quitCancelled;
 
-        public static string version { get; set; } = "1.0.0";
+        public static string version => "1.0.0";
 
-        public static string identifier { get; set; } = "com.example.tanks";
+        public static string identifier => "com.example.tanks";
 
         public static bool isEditor => false;
 
         public static bool isPlaying => true;
 
-        public static bool isMobilePlatform { get; set; } = true;
+        public static bool isMobilePlatform => true;
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+        public static RuntimePlatform platform => RuntimePlatform.Android;
 
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
 
         public static int targetFrameRate { get; set; } = -1;
 
@@ -78,23 +78,17 @@ namespace UnityEngine
 
         public static int height { get; set; } = 1080;
 
-        public static float dpi { get; set; } = 326f;
+        public static float dpi => 326f;
     }
 
     public static class SystemInfo
     {
-        private static string __uniqueId;
-
         public static string deviceName { get; set; } = Environment.MachineName;
 
         public static string deviceModel { get; set; } = "Console";
 
-        /// <summary>Derived from deviceName unless set.</summary>
-        public static string deviceUniqueIdentifier
-        {
-            get => __uniqueId ?? Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(deviceName))).ToLowerInvariant();
-            set => __uniqueId = value;
-        }
+        /// <summary>Derived from deviceName.</summary>
+        public static string deviceUniqueIdentifier => Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(deviceName))).ToLowerInvariant();
     }
 
     public static class Debug
