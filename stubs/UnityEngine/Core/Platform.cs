@@ -8,9 +8,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        IPhonePlayer = 8,
         Android = 11,
-        LinuxPlayer = 13,
     }
 
     public enum SystemLanguage
