@@ -7,9 +7,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        private static int __nextId;
         private string _name = "";
-        internal int _instanceId = ++__nextId;
         internal bool _destroyed;
 
         public string name { get => NameCore; set => NameCore = value; }
@@ -31,7 +29,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && _destroyed;
 
-        public override int GetHashCode() => _instanceId;
+        public override int GetHashCode() => base.GetHashCode();
 
         public override string ToString() => $"{name} ({GetType().FullName})";
 
