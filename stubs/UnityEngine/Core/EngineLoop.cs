@@ -259,11 +259,7 @@ namespace UnityEngine
                     Debug.LogError("Destroying a Transform is not permitted; destroy the GameObject instead.");
                     break;
                 case Component c:
-                    if (c is MonoBehaviour mb)
-                    {
-                        if (mb._enabled && mb._awoken && c._gameObject.activeInHierarchy) Send(mb, "OnDisable");
-                        mb.StopAllCoroutines();
-                    }
+                    if (c is MonoBehaviour mb && mb._enabled && mb._awoken && c._gameObject.activeInHierarchy) Send(mb, "OnDisable");
                     RemoveComponent(c);
                     c._gameObject._components.Remove(c);
                     break;
