@@ -1,12 +1,10 @@
-// Stand-in for UnityEngine's coroutine types: Coroutine, YieldInstruction, WaitForSeconds, CustomYieldInstruction, WaitWhile.
+// Stand-in for UnityEngine's coroutine types: Coroutine, WaitForSeconds, CustomYieldInstruction, WaitWhile.
 using System;
 using System.Collections;
 
 namespace UnityEngine
 {
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float _seconds;
 
@@ -28,7 +26,7 @@ namespace UnityEngine
     }
 
     // A running routine; the engine loop resumes it once per frame when what it yielded is over.
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour _owner;
         internal readonly IEnumerator _routine;
