@@ -23,29 +23,11 @@ namespace UnityEngine
 
         public RigidbodyInterpolation interpolation { get; set; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force * (Time.fixedDeltaTime / mass); break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
-        }
+        // Forces and spin are not simulated.
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
 
-        // Pushes away from the centre, weaker with distance and none beyond the radius.
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
-        {
-            Vector3 away = transform.position - (explosionPosition - Vector3.up * upwardsModifier);
-            float distance = away.magnitude;
-            if (explosionRadius > 0f && distance > explosionRadius) return;
-            float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
-            AddForce(away.normalized * (explosionForce * falloff), mode);
-        }
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode) { }
 
-        // Spin is not simulated.
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
     }
 
