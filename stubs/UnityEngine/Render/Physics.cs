@@ -88,10 +88,7 @@ namespace UnityEngine
             float disc = b * b - (oc.sqrMagnitude - r * r);
             if (disc < 0f) return false;
             float t = -b - Mathf.Sqrt(disc);
-            if (t < 0f || t > maxDistance) return false;
-            Vector3 point = ray.origin + d * t;
-            hitInfo = new RaycastHit { point = point, normal = (point - c).normalized, distance = t };
-            return true;
+            return t >= 0f && t <= maxDistance;
         }
     }
 
@@ -104,12 +101,6 @@ namespace UnityEngine
         public float skinWidth { get; set; }
     }
 
-    public struct RaycastHit
-    {
-        public Vector3 point { get; set; }
-
-        public Vector3 normal { get; set; }
-
-        public float distance { get; set; }
-    }
+    // The game only asks whether a ray hit.
+    public struct RaycastHit { }
 }
