@@ -36,13 +36,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
-        // The largest scale axis, which is how a sphere grows with its object.
-        internal float MaxScale()
-        {
-            Vector3 s = transform.lossyScale;
-            return Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
-        }
     }
 
     public sealed class BoxCollider : Collider
@@ -74,14 +67,13 @@ namespace UnityEngine
 
         public float radius { get; set; } = 0.5f;
 
-        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * radius * MaxScale()));
-
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
             if (!enabled || !gameObject.activeInHierarchy) return false;
-            Vector3 c = transform.TransformPoint(center);
-            float r = radius * MaxScale();
+            Vector3 c = transform.TransformPoint(center), scale = transform.lossyScale;
+            // The sphere grows with its object's largest scale axis.
+            float r = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
             Vector3 d = ray.direction.normalized;
             Vector3 oc = ray.origin - c;
             float b = Vector3.Dot(oc, d);
