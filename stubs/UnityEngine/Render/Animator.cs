@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator: it remembers the state last played and the parameters set, and animates nothing.
+// Stand-in for UnityEngine's Animator: it remembers the state last played and animates nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,13 +6,12 @@ namespace UnityEngine
     public sealed class Animator : Behaviour
     {
         private readonly Dictionary<int, string> _states = new Dictionary<int, string>();
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
 
         public void Play(string stateName, int layer, float normalizedTime = float.NegativeInfinity) => _states[layer] = stateName;
 
         public void StopPlayback() { }
 
-        public void SetFloat(string name, float value) => _floats[name] = value;
+        public void SetFloat(string name, float value) { }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo(_states.TryGetValue(layerIndex, out string s) ? s : null);
