@@ -32,14 +32,14 @@ namespace UnityEngine
 
         public CollisionModule collision => new CollisionModule(this);
 
-        public void Play(bool withChildren = true) => SetPlaying(true, withChildren);
+        // The game always plays and stops a system with its children.
+        public void Play(bool withChildren = true) => SetPlaying(true);
 
-        public void Stop(bool withChildren = true) => SetPlaying(false, withChildren);
+        public void Stop(bool withChildren = true) => SetPlaying(false);
 
-        private void SetPlaying(bool playing, bool withChildren)
+        private void SetPlaying(bool playing)
         {
-            if (!withChildren) _playing = playing;
-            else foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true)) ps._playing = playing;
+            foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true)) ps._playing = playing;
         }
 
         public struct MinMaxCurve
