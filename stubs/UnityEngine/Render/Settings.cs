@@ -9,25 +9,14 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // The built-in layers; a user layer is given the next free number when a name is first asked for.
-        private static readonly string[] __names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
-            null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null };
+        // The built-in layers and the game's own AR layer.
+        private static readonly string[] __names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "AR" };
 
         public int value;
 
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 
-        public static int NameToLayer(string layerName)
-        {
-            int free = -1;
-            for (int i = 0; i < __names.Length; i++)
-            {
-                if (__names[i] == layerName) return i;
-                if (free < 0 && i >= 8 && __names[i] is null) free = i;
-            }
-            if (free >= 0) __names[free] = layerName;
-            return free;
-        }
+        public static int NameToLayer(string layerName) => layerName is null ? -1 : System.Array.IndexOf(__names, layerName);
 
         public static int GetMask(params string[] layerNames)
         {
