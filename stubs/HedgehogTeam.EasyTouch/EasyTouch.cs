@@ -1,5 +1,4 @@
 // Stand-in for HedgehogTeam.EasyTouch's EasyTouch and Gesture: a scene component that turns each frame's touches into gesture events (one finger: touch, tap, drag; two: twist and pinch). It picks no objects.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace HedgehogTeam.EasyTouch
@@ -16,8 +15,6 @@ namespace HedgehogTeam.EasyTouch
     public class EasyTouch : MonoBehaviour
     {
         public delegate void GestureHandler(Gesture gesture);
-
-        private static readonly List<Camera> __cameras = new List<Camera>();
 
         public static event GestureHandler On_TouchDown;
         public static event GestureHandler On_TouchUp;
@@ -41,18 +38,14 @@ namespace HedgehogTeam.EasyTouch
 
         public static void Set3DPickableLayer(LayerMask mask) { }
 
-        public static void AddCamera(Camera cam, bool guiCam)
-        {
-            if (!__cameras.Contains(cam)) __cameras.Add(cam);
-        }
+        public static void AddCamera(Camera cam, bool guiCam) { }
 
-        public static void RemoveCamera(Camera cam) => __cameras.Remove(cam);
+        public static void RemoveCamera(Camera cam) { }
 
         // A new scene's recogniser starts with no subscribers from the last one.
         private void Awake()
         {
             On_TouchDown = On_TouchUp = On_SimpleTap = On_DragStart = On_Drag = On_DragEnd = On_Twist = On_TwistEnd = On_Pinch = On_PinchEnd = null;
-            __cameras.Clear();
             __enabled = true;
         }
 
