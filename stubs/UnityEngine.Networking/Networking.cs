@@ -44,7 +44,8 @@ namespace UnityEngine.Networking
 
     public static class NetworkServer
     {
-        public static bool active { get; private set; }
+        // Listening always fails, so the server is never active.
+        public static bool active => false;
 
         public static bool Configure(HostTopology topology) => true;
 
@@ -54,21 +55,19 @@ namespace UnityEngine.Networking
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) { }
 
         // With no connections, a send to all reaches nobody.
-        public static bool SendByChannelToAll(short msgType, MessageBase msg, int channelId) => active;
+        public static bool SendByChannelToAll(short msgType, MessageBase msg, int channelId) => false;
 
         public static void DisconnectAll() { }
 
-        public static void Shutdown() => active = false;
+        public static void Shutdown() { }
 
-        public static void Reset()
-        {
-            active = false;
-        }
+        public static void Reset() { }
     }
 
     public class NetworkClient
     {
-        public static bool active { get; private set; }
+        // Nothing is reachable, so no client is ever active.
+        public static bool active => false;
 
         public bool Configure(HostTopology topology) => true;
 
@@ -80,7 +79,7 @@ namespace UnityEngine.Networking
         // Nothing is reachable, so no connection is made.
         public void Connect(MatchInfo matchInfo) { }
 
-        public static void ShutdownAll() => active = false;
+        public static void ShutdownAll() { }
     }
 
     public class NetworkManager : MonoBehaviour
