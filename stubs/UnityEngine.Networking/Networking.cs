@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Networking's manager, server, client and settings: nothing is ever reached, so nothing connects and nothing arrives.
-using System.Collections.Generic;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
 
@@ -16,17 +15,14 @@ namespace UnityEngine.Networking
 
     public class ConnectionConfig
     {
-        private readonly List<QosType> _channels = new List<QosType>();
+        private byte _channels;
 
         public uint ConnectTimeout { get; set; } = 2000;
 
         public byte MaxConnectionAttempt { get; set; } = 10;
 
-        public byte AddChannel(QosType value)
-        {
-            _channels.Add(value);
-            return (byte)(_channels.Count - 1);
-        }
+        // The new channel's index.
+        public byte AddChannel(QosType value) => _channels++;
     }
 
     public class HostTopology
