@@ -151,23 +151,11 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         public static byte[] ReadFrame(Stream stream)
         {
             byte[] header = new byte[4];
-            if (!ReadExactly(stream, header)) return null;
+            if (stream.ReadAtLeast(header, header.Length, false) < header.Length) return null;
             int length = BinaryPrimitives.ReadInt32LittleEndian(header);
             if (length < 1 || length > MaxFrame) throw new IOException("bad relay frame length " + length);
             byte[] frame = new byte[length];
-            return ReadExactly(stream, frame) ? frame : null;
-        }
-
-        private static bool ReadExactly(Stream stream, byte[] buffer)
-        {
-            int read = 0;
-            while (read < buffer.Length)
-            {
-                int n = stream.Read(buffer, read, buffer.Length - read);
-                if (n == 0) return false;
-                read += n;
-            }
-            return true;
+            return stream.ReadAtLeast(frame, length, false) < length ? null : frame;
         }
     }
 }
