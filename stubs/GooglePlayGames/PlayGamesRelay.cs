@@ -14,7 +14,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
     // A frame is a 4-byte little-endian length, then a kind byte and its payload.
     internal static class PlayGamesRelay
     {
-        public const byte Hello = (byte)'H', Paired = (byte)'P', Data = (byte)'D', Left = (byte)'L';
+        public const byte Hello = (byte)'H', Paired = (byte)'P', Data = (byte)'D';
         private const int MaxFrame = 1 << 20, ConnectTimeoutMs = 2000;
 
         private sealed class Peer
@@ -122,12 +122,9 @@ namespace GooglePlayGames.BasicApi.Multiplayer
                     peer.Partner = null;
                     if (partner != null) partner.Partner = null;
                 }
+                // Closing the partner's connection tells it that the room is over.
                 client.Close();
-                if (partner != null)
-                {
-                    Send(partner, Left, Array.Empty<byte>());
-                    partner.Client.Close();
-                }
+                partner?.Client.Close();
             }
         }
 
