@@ -9,6 +9,9 @@ public class MNPopup
     private readonly List<KeyValuePair<string, Action>> _actions = new List<KeyValuePair<string, Action>>();
     private Action _onDismiss;
 
+    // The popup on screen until it is answered.
+    private static MNPopup __showing;
+
     public MNPopup(string title, string message)
     {
         _title = title;
@@ -19,23 +22,20 @@ public class MNPopup
 
     public void AddDismissListener(Action callback) => _onDismiss += callback;
 
-    /// <summary>The popup on screen until it is answered.</summary>
-    public static MNPopup Showing { get; private set; }
-
     public void Show()
     {
         var choices = new List<string>();
         foreach (var a in _actions) choices.Add(choices.Count + 1 + " " + a.Key);
         Console.WriteLine("Popup: " + _title + " | " + _message + " [" + string.Join(" / ", choices) + "]");
-        Showing = this;
+        __showing = this;
     }
 
     /// <summary>Answers the popup on screen: 1..n runs that action, 0 dismisses it. False if none is showing or no such action.</summary>
     public static bool Answer(int choice)
     {
-        MNPopup popup = Showing;
+        MNPopup popup = __showing;
         if (popup == null || choice < 0 || choice > popup._actions.Count) return false;
-        Showing = null;
+        __showing = null;
         if (choice == 0) popup._onDismiss?.Invoke();
         else popup._actions[choice - 1].Value?.Invoke();
         return true;
