@@ -23,15 +23,14 @@ namespace UnityEngine.XR.iOS
         public string anchorIdentifier;
     }
 
-    /// <summary>The tracked device and the surface it has found, in tracking space (metres). The player and tests move it.</summary>
+    /// <summary>The tracked device, in tracking space (metres), over the surface it has found: a level 1.2 m by 0.8 m
+    /// table (x by z) centred at the origin. The player and tests move it.</summary>
     public static class ARDevice
     {
         public static Vector3 Position;
         public static Quaternion Rotation;
         public static float FieldOfView;
-        /// <summary>The surface: a level rectangle of this size (x by z) centred here.</summary>
-        public static Vector3 SurfaceCentre;
-        public static Vector2 SurfaceSize;
+        internal static readonly Vector2 SurfaceSize = new Vector2(1.2f, 0.8f);
 
         static ARDevice() => Reset();
 
@@ -41,8 +40,6 @@ namespace UnityEngine.XR.iOS
             Position = new Vector3(0f, 0.5f, -0.6f);
             Rotation = Quaternion.identity;
             FieldOfView = 60f;
-            SurfaceCentre = Vector3.zero;
-            SurfaceSize = new Vector2(1.2f, 0.8f);
         }
     }
 
@@ -63,11 +60,10 @@ namespace UnityEngine.XR.iOS
             var hits = new List<ARHitTestResult>();
             float tan = Mathf.Tan(ARDevice.FieldOfView * 0.5f * Mathf.Deg2Rad), aspect = (float)Screen.width / Screen.height;
             Vector3 ray = ARDevice.Rotation * new Vector3(((float)point.x * 2f - 1f) * tan * aspect, ((float)point.y * 2f - 1f) * tan, 1f);
-            float height = ARDevice.Position.y - ARDevice.SurfaceCentre.y;
+            float height = ARDevice.Position.y;
             if (ray.y >= 0f || height <= 0f) return hits;
             Vector3 hit = ARDevice.Position + ray * (height / -ray.y);
-            Vector3 offset = hit - ARDevice.SurfaceCentre;
-            if (Mathf.Abs(offset.x) <= ARDevice.SurfaceSize.x * 0.5f && Mathf.Abs(offset.z) <= ARDevice.SurfaceSize.y * 0.5f)
+            if (Mathf.Abs(hit.x) <= ARDevice.SurfaceSize.x * 0.5f && Mathf.Abs(hit.z) <= ARDevice.SurfaceSize.y * 0.5f)
                 hits.Add(new ARHitTestResult { worldTransform = Matrix4x4.Translate(hit), anchorIdentifier = "Surface" });
             return hits;
         }
