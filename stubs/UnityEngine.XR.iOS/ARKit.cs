@@ -11,10 +11,7 @@ namespace UnityEngine.XR.iOS
 
     public enum ARHitTestResultType : long
     {
-        ARHitTestResultTypeFeaturePoint = 1,
-        ARHitTestResultTypeEstimatedHorizontalPlane = 2,
         ARHitTestResultTypeExistingPlane = 8,
-        ARHitTestResultTypeExistingPlaneUsingExtent = 16,
     }
 
     public struct ARHitTestResult
