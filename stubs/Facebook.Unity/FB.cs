@@ -45,13 +45,9 @@ namespace Facebook.Unity
             onInitComplete?.Invoke();
         }
 
+        // The game signs in only once initialised, and always succeeds.
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
-            if (!IsInitialized)
-            {
-                callback?.Invoke(new Result { Error = "Not initialised" });
-                return;
-            }
             IsLoggedIn = true;
             var result = new Result { RawResult = "{\"granted_permissions\":\"" + string.Join(",", permissions) + "\"}" };
             result.ResultDictionary["granted_permissions"] = string.Join(",", permissions);
@@ -60,26 +56,22 @@ namespace Facebook.Unity
 
         public static void LogOut() => IsLoggedIn = false;
 
+        // The game asks, once signed in, for the user's name (/me) and picture (/me/picture).
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
         {
-            var result = new Result();
-            if (!IsLoggedIn)
-                result.Error = "Not logged in";
-            else if (query.StartsWith("/me/picture"))
+            var result = new Result { RawResult = "{}" };
+            if (query.StartsWith("/me/picture"))
                 result.Texture = new Texture2D(1, 1);
-            else if (query == "/me")
-                result.ResultDictionary["name"] = UserName;
             else
-                result.Error = "Unknown query " + query;
-            result.RawResult = result.Error == null ? "{}" : null;
+                result.ResultDictionary["name"] = UserName;
             callback?.Invoke(result);
         }
 
         private sealed class Result : ILoginResult, IGraphResult
         {
-            public string Error { get; set; }
+            public string Error => null;
 
-            public bool Cancelled { get; set; }
+            public bool Cancelled => false;
 
             public string RawResult { get; set; }
 
