@@ -5,15 +5,12 @@ using System.Linq;
 
 namespace UnityEngine.Analytics
 {
-    public enum AnalyticsResult { Ok }
-
     public static class Analytics
     {
-        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        public static void CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             string data = eventData == null ? "" : string.Join(", ", eventData.Select(p => p.Key + "=" + p.Value));
             Console.WriteLine("Analytics: " + customEventName + " {" + data + "}");
-            return AnalyticsResult.Ok;
         }
     }
 }
