@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's Graphic, MaskableGraphic, Image, Text and GridLayoutGroup: they hold what they would draw.
+// Stand-in for UnityEngine.UI's Graphic, Image, Text and GridLayoutGroup: they hold what they would draw.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -21,9 +21,7 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => gameObject.AddComponent<RectTransform>();
     }
 
-    public abstract class MaskableGraphic : Graphic { }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         private float _fillAmount = 1f;
 
@@ -32,7 +30,7 @@ namespace UnityEngine.UI
         public float fillAmount { get => _fillAmount; set => _fillAmount = Mathf.Clamp01(value); }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = "";
 
