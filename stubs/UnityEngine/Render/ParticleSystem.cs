@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         private float _duration = 5f;
         private bool _loop = true;
-        private MinMaxGradient _startColor = new MinMaxGradient(Color.white);
+        private MinMaxGradient _startColor = new MinMaxGradient { color = Color.white };
         private MinMaxCurve _startSpeed = 5f;
         private MinMaxCurve _startRotation = 0f;
         private bool _emissionEnabled = true;
@@ -46,16 +46,12 @@ namespace UnityEngine
         {
             public float constant;
 
-            public MinMaxCurve(float constant) { this.constant = constant; }
-
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve { constant = constant };
         }
 
         public struct MinMaxGradient
         {
             public Color color;
-
-            public MinMaxGradient(Color color) { this.color = color; }
         }
 
         public struct Burst
