@@ -14,7 +14,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
     // A frame is a 4-byte little-endian length, then a kind byte and its payload.
     internal static class PlayGamesRelay
     {
-        public const byte Hello = (byte)'H', Paired = (byte)'P', Data = (byte)'D', Left = (byte)'L';
+        public const byte Hello = (byte)'H', Paired = (byte)'P', Data = (byte)'D';
         private const int MaxFrame = 1 << 20, ConnectTimeoutMs = 2000;
 
         private sealed class Peer
@@ -122,12 +122,9 @@ namespace GooglePlayGames.BasicApi.Multiplayer
                     peer.Partner = null;
                     if (partner != null) partner.Partner = null;
                 }
+                // Closing the partner's connection tells it that the room is over.
                 client.Close();
-                if (partner != null)
-                {
-                    Send(partner, Left, Array.Empty<byte>());
-                    partner.Client.Close();
-                }
+                partner?.Client.Close();
             }
         }
 
@@ -151,23 +148,11 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         public static byte[] ReadFrame(Stream stream)
         {
             byte[] header = new byte[4];
-            if (!ReadExactly(stream, header)) return null;
+            if (stream.ReadAtLeast(header, header.Length, false) < header.Length) return null;
             int length = BinaryPrimitives.ReadInt32LittleEndian(header);
             if (length < 1 || length > MaxFrame) throw new IOException("bad relay frame length " + length);
             byte[] frame = new byte[length];
-            return ReadExactly(stream, frame) ? frame : null;
-        }
-
-        private static bool ReadExactly(Stream stream, byte[] buffer)
-        {
-            int read = 0;
-            while (read < buffer.Length)
-            {
-                int n = stream.Read(buffer, read, buffer.Length - read);
-                if (n == 0) return false;
-                read += n;
-            }
-            return true;
+            return stream.ReadAtLeast(frame, length, false) < length ? null : frame;
         }
     }
 }

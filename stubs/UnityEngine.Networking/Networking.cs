@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Networking's manager, server, client and settings: nothing is ever reached, so nothing connects and nothing arrives.
-using System.Collections.Generic;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
 
@@ -16,17 +15,14 @@ namespace UnityEngine.Networking
 
     public class ConnectionConfig
     {
-        private readonly List<QosType> _channels = new List<QosType>();
+        private byte _channels;
 
         public uint ConnectTimeout { get; set; } = 2000;
 
         public byte MaxConnectionAttempt { get; set; } = 10;
 
-        public byte AddChannel(QosType value)
-        {
-            _channels.Add(value);
-            return (byte)(_channels.Count - 1);
-        }
+        // The new channel's index.
+        public byte AddChannel(QosType value) => _channels++;
     }
 
     public class HostTopology
@@ -44,7 +40,8 @@ namespace UnityEngine.Networking
 
     public static class NetworkServer
     {
-        public static bool active { get; private set; }
+        // Listening always fails, so the server is never active.
+        public static bool active => false;
 
         public static bool Configure(HostTopology topology) => true;
 
@@ -54,21 +51,19 @@ namespace UnityEngine.Networking
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) { }
 
         // With no connections, a send to all reaches nobody.
-        public static bool SendByChannelToAll(short msgType, MessageBase msg, int channelId) => active;
+        public static bool SendByChannelToAll(short msgType, MessageBase msg, int channelId) => false;
 
         public static void DisconnectAll() { }
 
-        public static void Shutdown() => active = false;
+        public static void Shutdown() { }
 
-        public static void Reset()
-        {
-            active = false;
-        }
+        public static void Reset() { }
     }
 
     public class NetworkClient
     {
-        public static bool active { get; private set; }
+        // Nothing is reachable, so no client is ever active.
+        public static bool active => false;
 
         public bool Configure(HostTopology topology) => true;
 
@@ -80,7 +75,7 @@ namespace UnityEngine.Networking
         // Nothing is reachable, so no connection is made.
         public void Connect(MatchInfo matchInfo) { }
 
-        public static void ShutdownAll() => active = false;
+        public static void ShutdownAll() { }
     }
 
     public class NetworkManager : MonoBehaviour

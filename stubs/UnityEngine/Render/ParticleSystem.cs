@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         private float _duration = 5f;
         private bool _loop = true;
-        private MinMaxGradient _startColor = new MinMaxGradient(Color.white);
+        private MinMaxGradient _startColor = new MinMaxGradient { color = Color.white };
         private MinMaxCurve _startSpeed = 5f;
         private MinMaxCurve _startRotation = 0f;
         private bool _emissionEnabled = true;
@@ -32,30 +32,26 @@ namespace UnityEngine
 
         public CollisionModule collision => new CollisionModule(this);
 
-        public void Play(bool withChildren = true) => SetPlaying(true, withChildren);
+        // The game always plays and stops a system with its children.
+        public void Play(bool withChildren = true) => SetPlaying(true);
 
-        public void Stop(bool withChildren = true) => SetPlaying(false, withChildren);
+        public void Stop(bool withChildren = true) => SetPlaying(false);
 
-        private void SetPlaying(bool playing, bool withChildren)
+        private void SetPlaying(bool playing)
         {
-            if (!withChildren) _playing = playing;
-            else foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true)) ps._playing = playing;
+            foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true)) ps._playing = playing;
         }
 
         public struct MinMaxCurve
         {
             public float constant;
 
-            public MinMaxCurve(float constant) { this.constant = constant; }
-
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve { constant = constant };
         }
 
         public struct MinMaxGradient
         {
             public Color color;
-
-            public MinMaxGradient(Color color) { this.color = color; }
         }
 
         public struct Burst

@@ -23,29 +23,11 @@ namespace UnityEngine
 
         public RigidbodyInterpolation interpolation { get; set; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force * (Time.fixedDeltaTime / mass); break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
-        }
+        // Forces and spin are not simulated.
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
 
-        // Pushes away from the centre, weaker with distance and none beyond the radius.
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
-        {
-            Vector3 away = transform.position - (explosionPosition - Vector3.up * upwardsModifier);
-            float distance = away.magnitude;
-            if (explosionRadius > 0f && distance > explosionRadius) return;
-            float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
-            AddForce(away.normalized * (explosionForce * falloff), mode);
-        }
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode) { }
 
-        // Spin is not simulated.
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
     }
 
@@ -54,13 +36,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
-        // The largest scale axis, which is how a sphere grows with its object.
-        internal float MaxScale()
-        {
-            Vector3 s = transform.lossyScale;
-            return Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
-        }
     }
 
     public sealed class BoxCollider : Collider
@@ -92,24 +67,20 @@ namespace UnityEngine
 
         public float radius { get; set; } = 0.5f;
 
-        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * radius * MaxScale()));
-
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
             if (!enabled || !gameObject.activeInHierarchy) return false;
-            Vector3 c = transform.TransformPoint(center);
-            float r = radius * MaxScale();
+            Vector3 c = transform.TransformPoint(center), scale = transform.lossyScale;
+            // The sphere grows with its object's largest scale axis.
+            float r = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
             Vector3 d = ray.direction.normalized;
             Vector3 oc = ray.origin - c;
             float b = Vector3.Dot(oc, d);
             float disc = b * b - (oc.sqrMagnitude - r * r);
             if (disc < 0f) return false;
             float t = -b - Mathf.Sqrt(disc);
-            if (t < 0f || t > maxDistance) return false;
-            Vector3 point = ray.origin + d * t;
-            hitInfo = new RaycastHit { point = point, normal = (point - c).normalized, distance = t };
-            return true;
+            return t >= 0f && t <= maxDistance;
         }
     }
 
@@ -122,12 +93,6 @@ namespace UnityEngine
         public float skinWidth { get; set; }
     }
 
-    public struct RaycastHit
-    {
-        public Vector3 point { get; set; }
-
-        public Vector3 normal { get; set; }
-
-        public float distance { get; set; }
-    }
+    // The game only asks whether a ray hit.
+    public struct RaycastHit { }
 }
