@@ -6,25 +6,14 @@ using Xunit;
 
 public class ARTests
 {
-	private readonly Game _game;
-	private readonly Commands _commands;
+	private readonly Play _play;
 
-	// The player's scene with --ar, on a device that has seen the menu before (or not, on a first start).
-	public ARTests() : this(false) { }
-
-	private ARTests(bool firstStart)
+	// The player's scene with --ar, on a device that has seen the menu before.
+	public ARTests()
 	{
 		string prefs = Directory.CreateTempSubdirectory().FullName;
-		if (!firstStart) File.WriteAllText(Path.Combine(prefs, "playerprefs.json"), "{\"ShownTutorial\":1}");
-		_game = Scene.Build(new PlayerOptions { AR = true, Prefs = prefs });
-		EngineLoop.RethrowExceptions = true;
-		_commands = new Commands(_game, new StringWriter());
-	}
-
-	private ARTests Run(params string[] lines)
-	{
-		foreach (string line in lines) _commands.Run(line);
-		return this;
+		File.WriteAllText(Path.Combine(prefs, "playerprefs.json"), "{\"ShownTutorial\":1}");
+		_play = new Play(prefs: prefs, ar: true);
 	}
 
 	// Where the device's centre ray meets the table (tracking space, metres).
@@ -36,34 +25,34 @@ public class ARTests
 
 	private static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
 
-	private bool Searching => _game.lookAroundText.gameObject.activeInHierarchy && !_game.arOriginButton.gameObject.activeInHierarchy;
+	private bool Searching => _play.Game.lookAroundText.gameObject.activeInHierarchy && !_play.Game.arOriginButton.gameObject.activeInHierarchy;
 
 	// ---- placement through the player's scene ----
 
 	[Fact]
 	public void TheBoardIsPlacedWhereTheCentreRayMeetsTheSurface()
 	{
-		Run("wait 1");
+		_play.Run("wait 1");
 		Assert.True(Searching); // held level: nothing below the screen centre
-		Run("look 40", "frames 2");
+		_play.Run("look 40", "frames 2");
 		Assert.False(Searching);
 		Assert.True(Game.WorldScalar > 10f);
 		Near(CentreHit() * Game.WorldScalar, Game.WorldOrigin);
-		Near(ARDevice.Position * Game.WorldScalar, _game.WorldCamera.transform.position);
+		Near(ARDevice.Position * Game.WorldScalar, _play.Game.WorldCamera.transform.position);
 	}
 
 	[Fact]
 	public void GesturesMoveTurnAndScaleThePlacedBoard()
 	{
-		Run("look 40", "frames 2");
+		_play.Run("look 40", "frames 2");
 		float scalar = Game.WorldScalar;
-		Run("pinch 2");
+		_play.Run("pinch 2");
 		Assert.InRange(Game.WorldScalar / scalar, 0.45f, 0.55f); // spreading the fingers makes the board bigger on the table
 		Near(CentreHit() * Game.WorldScalar, Game.WorldOrigin); // still on the same spot of the table
-		Run("twist 30");
+		_play.Run("twist 30");
 		Assert.Equal(330f, Game.WorldOrientation.eulerAngles.y, 1);
 		Vector3 before = Game.WorldOrigin;
-		Run("drag 960 540 1160 540");
+		_play.Run("drag 960 540 1160 540");
 		Assert.True(Game.WorldOrigin.x - before.x > 1f);
 		Assert.Equal(0f, Game.WorldOrigin.y, 3); // along the surface
 	}
@@ -71,44 +60,44 @@ public class ARTests
 	[Fact]
 	public void AHitTestThatMissesTheSurfacePlacesNothingAndTheScanGoesOn()
 	{
-		Run("look 15", "wait 2"); // the centre ray passes beyond the table's far edge
+		_play.Run("look 15", "wait 2"); // the centre ray passes beyond the table's far edge
 		var point = new ARPoint { x = 0.5, y = 0.5 };
 		Assert.Empty(UnityARSessionNativeInterface.GetARSessionNativeInterface().HitTest(point, ARHitTestResultType.ARHitTestResultTypeExistingPlane));
 		Assert.True(Searching);
 		Assert.Equal(Vector3.zero, Game.WorldOrigin);
 		Assert.Equal(1f, Game.WorldScalar);
-		Run("look 40", "frames 2");
+		_play.Run("look 40", "frames 2");
 		Assert.False(Searching);
 	}
 
 	[Fact]
 	public void ConfirmingGoesToTheMenuAndResetOrShowGoBackToPlacement()
 	{
-		Run("look 40", "frames 2", "call Game.ChooseAROrigin");
-		Assert.True(_game.welcomeScreen.IsShowing);
-		Assert.False(_game.AR2D.activeSelf);
+		_play.Run("look 40", "frames 2", "call Game.ChooseAROrigin");
+		Assert.True(_play.Game.welcomeScreen.IsShowing);
+		Assert.False(_play.Game.AR2D.activeSelf);
 		Vector3 origin = Game.WorldOrigin;
-		Run("call Game.ShowAR");
-		Assert.True(_game.AR2D.activeSelf && _game.arOriginButton.gameObject.activeSelf);
+		_play.Run("call Game.ShowAR");
+		Assert.True(_play.Game.AR2D.activeSelf && _play.Game.arOriginButton.gameObject.activeSelf);
 		Assert.Equal(origin, Game.WorldOrigin);
-		Run("call Game.ResetAR");
+		_play.Run("call Game.ResetAR");
 		Assert.True(Searching);
 		Assert.Equal(1f, Game.WorldScalar);
-		Run("wait 0.5");
+		_play.Run("wait 0.5");
 		Assert.True(Searching); // hit tests wait a second after a reset
-		Run("wait 1");
+		_play.Run("wait 1");
 		Near(origin, Game.WorldOrigin);
-		Run("call Game.ChooseAROrigin");
-		Assert.False(_game.AR2D.activeSelf);
+		_play.Run("call Game.ChooseAROrigin");
+		Assert.False(_play.Game.AR2D.activeSelf);
 	}
 
 	[Fact]
 	public void LeavingTheSearchStopsTheScanSoundAndBringsTheMusicBack()
 	{
-		Run("wait 2");
+		_play.Run("wait 2");
 		AudioSource scan = Object.FindObjectsOfType<AudioSource>().Single(a => a.name.StartsWith("TempAudio") && a.loop);
 		Assert.True(scan.isPlaying);
-		Run("call Game.ChooseAROrigin", "wait 3");
+		_play.Run("call Game.ChooseAROrigin", "wait 3");
 		Assert.False(scan.isPlaying);
 		Assert.True(Object.FindObjectsOfType<AudioSource>().Single(a => a.name.StartsWith("MusicAudio")).volume > 0.5f);
 	}
@@ -116,9 +105,9 @@ public class ARTests
 	[Fact]
 	public void OnAFirstStartConfirmingGoesToTheFirstMission()
 	{
-		var first = new ARTests(true).Run("look 40", "frames 2", "call Game.ChooseAROrigin");
+		var first = new Play(ar: true).Run("look 40", "frames 2", "call Game.ChooseAROrigin");
 		Assert.True(Game.MISSION_MODE);
-		Assert.NotNull(first._game.CurrentMatch);
+		Assert.NotNull(first.Match);
 	}
 
 	// ---- ARTarget's sizing: the blueprint (20 by 26) fills a share of the view at the hit distance ----
@@ -135,7 +124,7 @@ public class ARTests
 			SystemInfo.deviceModel = model;
 			Screen.width = width;
 			Screen.height = height;
-			Run("look 40", "frames 2");
+			_play.Run("look 40", "frames 2");
 			float visibleHeight = 2f * Mathf.Tan(ARDevice.FieldOfView * 0.5f * Mathf.Deg2Rad) * (ARDevice.Position - CentreHit()).magnitude;
 			float visible = width < height ? visibleHeight * width / height : visibleHeight;
 			Assert.Equal(side / (visible * share), Game.WorldScalar, 3);
@@ -153,14 +142,14 @@ public class ARTests
 	[Fact]
 	public void TheARScreensShowTurnRoundScoreAndVictory()
 	{
-		Run("look 40", "frames 2", "call Game.ChooseAROrigin", "call Game.HideModeSelection HotSeat", "wait 3");
+		_play.Run("look 40", "frames 2", "call Game.ChooseAROrigin", "call Game.HideModeSelection HotSeat", "wait 3");
 		UI_AR screens = Object.FindObjectOfType<UI_AR>();
 		Assert.Equal("Round 1", screens.roundScreen.RoundText.text);
-		Run("wait 5");
-		Match match = _game.CurrentMatch;
+		_play.Run("wait 5");
+		Match match = _play.Game.CurrentMatch;
 		Assert.Equal(Match.MatchState.PlayerTurn, match.CurrentState);
 		Assert.Equal("Blue Turn", screens.turnScreen.Text.text);
-		Assert.Equal(_game.playerColor, screens.turnScreen.Text.color);
+		Assert.Equal(_play.Game.playerColor, screens.turnScreen.Text.color);
 
 		UI_AR.ChangeMatchUIState(Match.MatchState.EnemyTurn);
 		Assert.Equal("Red Turn", screens.turnScreen.Text.text);
@@ -176,10 +165,10 @@ public class ARTests
 
 		UI_AR.ChangeMatchUIState(Match.MatchState.MatchOver);
 		Assert.Equal("Victory!", screens.victoryScreen.Text.text);
-		Assert.Equal(_game.playerColor, screens.victoryScreen.Background.material.color);
+		Assert.Equal(_play.Game.playerColor, screens.victoryScreen.Background.material.color);
 		Assert.True(screens.scoreScreen.blueWins[1].enabled);
 		// The next match starts the markers over.
-		Run("call Game.QuitMatch", "wait 2", "call Game.HideModeSelection HotSeat", "wait 3");
+		_play.Run("call Game.QuitMatch", "wait 2", "call Game.HideModeSelection HotSeat", "wait 3");
 		Assert.DoesNotContain(screens.scoreScreen.blueWins, r => r.enabled);
 	}
 }

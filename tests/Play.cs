@@ -9,9 +9,9 @@ public class Play
 	public readonly Commands Commands;
 	public readonly StringWriter Output = new StringWriter();
 
-	public Play(string name = null, string prefs = null)
+	public Play(string name = null, string prefs = null, bool ar = false)
 	{
-		Game = Scene.Build(new PlayerOptions { Name = name, Prefs = prefs ?? Directory.CreateTempSubdirectory().FullName });
+		Game = Scene.Build(new PlayerOptions { AR = ar, Name = name, Prefs = prefs ?? Directory.CreateTempSubdirectory().FullName });
 		EngineLoop.RethrowExceptions = true;
 		Commands = new Commands(Game, Output);
 	}
