@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using JaldaFen;
@@ -24,12 +23,7 @@ namespace Tests
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             UnityEngine.Random.InitState(12345);
-            TextWriter saved = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try { FixedTests.Run(); }
-            finally { Console.SetOut(saved); }
-            string[] lines = log.ToString().Split('\n').Select(l => l.Trim()).ToArray();
+            string[] lines = Play.Log(FixedTests.Run).Split('\n').Select(l => l.Trim()).ToArray();
 
             Assert.Contains("[Fixed][Deg2Rad == Pi/180] true", lines);
             Assert.Contains("[Fixed][Rad2Deg == 180/Pi] true", lines);

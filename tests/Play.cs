@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -39,4 +40,15 @@ public class Play
 
 	public static string Positions(Match match) =>
 		string.Join(" ", match.tanks.Select(t => $"{t.id}:{t.position.x.RawValue},{t.position.z.RawValue}"));
+
+	/// <summary>What the action writes to standard output (Debug.Log goes there).</summary>
+	public static string Log(Action action)
+	{
+		TextWriter old = Console.Out;
+		var text = new StringWriter();
+		Console.SetOut(text);
+		try { action(); }
+		finally { Console.SetOut(old); }
+		return text.ToString();
+	}
 }

@@ -23,16 +23,6 @@ public class SettingsTests : IDisposable
 
 	private static GameObject Panel(Play play, Func<SettingsScreen, RectTransform> panel) => panel(play.Game.settingsScreen).gameObject;
 
-	private static string Console(Action action)
-	{
-		TextWriter old = System.Console.Out;
-		var text = new StringWriter();
-		System.Console.SetOut(text);
-		try { action(); }
-		finally { System.Console.SetOut(old); }
-		return text.ToString();
-	}
-
 	[Fact]
 	public void SettingsOpenOnThePanelsAndEscapeStepsBack()
 	{
@@ -100,7 +90,7 @@ public class SettingsTests : IDisposable
 		Assert.Equal("4 tanks", rules.TankSub[0].text);
 		Assert.False(rules.NukeToggle.isOn);
 
-		string log = Console(() => play.Run("call SettingsScreen.ShowCategoryPanel", "call Game.HideModeSelection HotSeat", "wait 8"));
+		string log = Play.Log(() => play.Run("call SettingsScreen.ShowCategoryPanel", "call Game.HideModeSelection HotSeat", "wait 8"));
 		Assert.Contains("TankAmount=4, FirstToAmount=3", log);
 		Assert.Equal(4, play.Match.playerTanks.Count(t => t.gameObject.activeInHierarchy && !t.dead));
 		Assert.Equal(4, play.Match.enemyTanks.Count(t => t.gameObject.activeInHierarchy && !t.dead));
@@ -198,13 +188,13 @@ public class SettingsTests : IDisposable
 
 		play.Run("call Game.ChooseArmy Red");
 		Assert.Contains("\"Army\": \"Red\"", File.ReadAllText(Path.Combine(PlayerPrefs.Folder, "playerprefs.json")));
-		string urls = Console(() => play.Run("call RateUsLink.OpenRatePage", "call FacebookLink.OpenFacebookPage", "call SendSupportEmail.SendEmail"));
+		string urls = Play.Log(() => play.Run("call RateUsLink.OpenRatePage", "call FacebookLink.OpenFacebookPage", "call SendSupportEmail.SendEmail"));
 		Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id" + Application.identifier, urls);
 		Assert.Contains("[OpenURL] https://www.facebook.com/", urls);
 		Assert.Contains("[OpenURL] mailto:feedback@studio.example?subject=SmashTanks%21%20%28", urls);
 
 		// Escape on the menu asks first: "No" keeps the game, "Yes" ends it.
-		Assert.Contains("Quit the game? [1 Yes / 2 No]", Console(() => play.Run("key Escape")));
+		Assert.Contains("Quit the game? [1 Yes / 2 No]", Play.Log(() => play.Run("key Escape")));
 		Assert.Contains("no popup choice 3", play.Run("popup 3").Output.ToString());
 		Assert.True(play.Commands.Run("popup 2"));
 		play.Run("key Escape");
