@@ -25,12 +25,18 @@ public class Play
 		return this;
 	}
 
+	/// <summary>The living tank of the other side nearest the active tank.</summary>
+	public Tank NearestEnemy()
+	{
+		Tank active = Match.ActiveTank;
+		return Match.tanks.Where(t => t.playerOwned != active.playerOwned && !t.dead && t.gameObject.activeInHierarchy)
+			.OrderBy(t => ((Vector3)t.position - (Vector3)active.position).sqrMagnitude).First();
+	}
+
 	/// <summary>Launches the active tank at the nearest living tank of the other side, as a drag on the screen.</summary>
 	public Tank Launch()
 	{
-		Tank active = Match.ActiveTank;
-		Tank target = Match.tanks.Where(t => t.playerOwned != active.playerOwned && !t.dead && t.gameObject.activeInHierarchy)
-			.OrderBy(t => ((Vector3)t.position - (Vector3)active.position).sqrMagnitude).First();
+		Tank active = Match.ActiveTank, target = NearestEnemy();
 		Camera cam = Game.WorldCamera;
 		Vector3 a = cam.WorldToScreenPoint(active.transform.position), b = cam.WorldToScreenPoint(target.transform.position);
 		Vector2 away = -((Vector2)(b - a)).normalized * 400f;

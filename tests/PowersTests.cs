@@ -40,12 +40,9 @@ public class PowersTests : IDisposable
 	// Charges the active tank's power as hits would, then taps towards the target.
 	private static Tank Fire(Play play, Tank target = null, float seconds = 6f)
 	{
-		Tank active = play.Match.ActiveTank;
-		active.supportPower.hits = Fixed.One;
-		target = target ?? play.Match.tanks.Where(t => t.playerOwned != active.playerOwned && !t.dead && t.gameObject.activeInHierarchy)
-			.OrderBy(t => ((Vector3)t.position - (Vector3)active.position).sqrMagnitude).First();
-		Vector2 from = Screen(play, active), to = Screen(play, target);
-		Vector2 tap = to;
+		play.Match.ActiveTank.supportPower.hits = Fixed.One;
+		target = target ?? play.NearestEnemy();
+		Vector2 tap = Screen(play, target);
 		play.Run($"tap {tap.x:0} {tap.y:0}", $"wait {seconds}");
 		return target;
 	}
