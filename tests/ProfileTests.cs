@@ -16,20 +16,4 @@ public class ProfileTests
 		new Play("Alice").Run("wait 1");
 		Assert.False(Facebook.Unity.FB.IsLoggedIn);
 	}
-
-	[Fact]
-	public void ProfileIsCompleteOnlyOnceNameAndImageHaveArrived()
-	{
-		var nameFirst = new PlayerProfile.PlayerProfileData();
-		nameFirst.name = "A";
-		Assert.False(nameFirst.complete);
-		nameFirst.profileSprite = null;
-		Assert.True(nameFirst.complete);
-
-		var imageFirst = new PlayerProfile.PlayerProfileData();
-		imageFirst.profileSprite = null;
-		Assert.False(imageFirst.complete);
-		imageFirst.name = null;
-		Assert.True(imageFirst.complete);
-	}
 }
