@@ -65,7 +65,7 @@ public static class Scene
         Set(game, "_Light", Add<Light>(scene, "Light"));
         Set(game, "_Ground", Go("Ground", scene));
         Set(game, "_ARTarget", Add<ARTarget>(scene, "ARTarget"));
-        Fill(game, "arManager menuMusic gameMusic modeSelectSFX arOriginTapSFX arResetTapSFX aiArmySprites*3 missionInfoIcon bluePlayerProfileImage redPlayerProfileImage");
+        Fill(game, "arManager aiArmySprites*3");
         game.NormalWorldCam = WorldCamera(scene, "NormalWorldCam", true);
         game.ARWorldCam = WorldCamera(scene, "ARWorldCam", false);
         game.ARAndroidWorldCam = WorldCamera(scene, "ARAndroidWorldCam", false);
@@ -143,7 +143,7 @@ public static class Scene
         var match = Fill(Add<MatchUI>(canvas, "MatchUI"),
             "coPortraitImage readyText tanksText1 tanksText2 missionDescription missionSuccessDescription turnBanner turnCentroid turnText turnIcon turnBluePortrait turnRedPortrait " +
             "winnerBanner winnerText winnerBluePortrait winnerRedPortrait koPanel koKText koOText scorePanel blueBanner redBanner winScoreDivider blueScoreIcon redScoreIcon blueScoreName redScoreName " +
-            "blueScores*5 redScores*5 blueStuds*5 redStuds*5 versusMusic");
+            "blueScores*5 redScores*5 blueStuds*5 redStuds*5");
         foreach (Image slot in match.blueScores.Concat(match.redScores)) Add<Image>(slot.transform, "Scored");
 
         var tankUI = Add<TankUI>(canvas, "TankUI");
@@ -172,11 +172,11 @@ public static class Scene
             "alertBox alertCloseButton alertTitle alertDescription alertBlur purchaseAlertBox trialButton purchaseAlertTitle trialButtonText purchaseTrialRemaining purchaseButtonText restoreButtonText quitAlertBox quitAlertTitle quitYesButtonText quitNoButtonText");
         Fill(Add<MedalManager>(canvas, "MedalManager"), "DisplayArea").MedalPrefab =
             Fill(Add<Medal>(_prefabs, "Medal"), $"medalSprites*{(int)Medal.MedalType.COUNT} medalVO*{(int)Medal.MedalType.COUNT} MedalTransform MedalImage MedalTitle");
-        Fill(Add<UIFeedback>(canvas, "UIFeedback"), "PositiveFeedbackSFX NegativeFeedbackSFX");
+        Add<UIFeedback>(canvas, "UIFeedback");
         var tankSelect = Fill(Add<TankSelectUI>(canvas, "TankSelectUI"), "panel tankGrid readyButton readyButtonText tankPreview1 tankPreview2 tankPreview3");
-        foreach (TankPreview preview in new[] { tankSelect.tankPreview1, tankSelect.tankPreview2, tankSelect.tankPreview3 }) Fill(preview, "tankImage blueTank redTank");
+        foreach (TankPreview preview in new[] { tankSelect.tankPreview1, tankSelect.tankPreview2, tankSelect.tankPreview3 }) Fill(preview, "tankImage");
         Add<Text>(tankSelect.readyButton.transform, "Text");
-        var button = Fill(Add<TankButton>(_prefabs, "TankButton"), "blueTank redTank button subButton panel tankImage graveImage supportWeaponText");
+        var button = Fill(Add<TankButton>(_prefabs, "TankButton"), "button subButton panel tankImage graveImage supportWeaponText");
         button.supportIconUI = SupportIcon(button.transform, "SupportIcon");
         tankSelect.tankButtonPrefab = button.gameObject;
         return canvas;
@@ -226,7 +226,6 @@ public static class Scene
         tank.explosionParticles = Add<ParticleSystem>(_prefabs, "Explosion").gameObject;
         tank.supportPower = Resources.Load<SupportPower>("SupportPowers/00_Empty");
         Set(tank, "supportPowers", Resources.LoadAll<SupportPower>("SupportPowers"));
-        tank.wallCollisionSFX = Resources.Load<SFXGroup>("SFX/Blank");
         tank.driverRenderer.sharedMaterial = tank.referenceMaterials[0];
         Fill(tank.tankShield, "shieldCollider shieldRenderer shieldLight");
         Fill(tank.tankPowerUp, "powerUpParticles*0");
@@ -487,7 +486,6 @@ public static class Scene
         Power("06_Repair", Pct("Repair", 4f));
         var nuke = Item<Nuke>("Nuke", 0.5f);
         Set(nuke, "_FloorHitPCT", Pct("NukeExplosion", 8f));
-        Set(nuke, "_SirenSFX", Resources.Load<SFXGroup>("SFX/Blank"));
         var indicator = Add<NukeIndicator>(_prefabs, "NukeIndicator");
         indicator.nukeRenderer = indicator.gameObject.AddComponent<MeshRenderer>();
         Set(nuke, "_BlastAreaIndicator", indicator);
