@@ -159,8 +159,7 @@ public static class Scene
         tankUI.supportIconPrefab = SupportIcon(tankUI.transform, "SupportIcon");
         tankUI.supportIconPrefab.gameObject.SetActive(false);
 
-        Fill(Add<VSUI>(canvas, "VSUI"), "bluePanel redPanel blueArmyIcon blueArmyString rulesIcon redArmyIcon redArmyString versusText rulesPanel rulesText youLabels*2");
-        VSUI vs = canvas.GetComponentsInChildren<VSUI>(true)[0];
+        VSUI vs = Fill(Add<VSUI>(canvas, "VSUI"), "bluePanel redPanel blueArmyIcon blueArmyString rulesIcon redArmyIcon redArmyString versusText rulesPanel rulesText youLabels*2");
         vs.blueYou = Add<TextMeshProUGUI>(Rect(vs.transform, "BlueYouLabel"), "blueYou");
         vs.redYou = Add<TextMeshProUGUI>(Rect(vs.transform, "RedYouLabel"), "redYou");
         Fill(Add<RematchUI>(canvas, "RematchUI"), "panel");
