@@ -4,11 +4,9 @@ public class ARScan : MonoBehaviour
 {
 	public virtual void BeginScan(Transform device, float delay)
 	{
-		base.gameObject.SetActive(true);
 	}
 
 	public virtual void EndScan()
 	{
-		base.gameObject.SetActive(false);
 	}
 }
